@@ -1,0 +1,5 @@
+using CyreTro.Os.App;
+
+namespace Peldevio.KazooLib
+{
+}

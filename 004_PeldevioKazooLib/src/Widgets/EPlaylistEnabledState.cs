@@ -1,0 +1,12 @@
+namespace Peldevio.KazooLib.Widgets
+{
+    /// <summary>
+    /// Empty is kept apart from Disabled so an empty playlist can be shown differently.
+    /// </summary>
+    public enum EPlaylistEnabledState
+    {
+        Disabled,
+        Enabled,
+        Empty
+    }
+}

@@ -1,0 +1,10 @@
+namespace Peldevio.KazooLib
+{
+    public enum ePopoverDirection
+    {
+        TopRight,
+        MiddleRight,
+        BottomRight,
+        CenterScreen
+    }
+}

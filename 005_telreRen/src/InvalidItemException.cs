@@ -1,0 +1,14 @@
+namespace telreRen
+{
+    /// <summary>
+    /// Carries the item that failed validation.
+    /// </summary>
+    public class InvalidItemException<T> : ValidationException<T>
+    {
+
+        public InvalidItemException(T aItem)
+            : base(aItem)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyreTro.Org
+{
+    public interface IInitable
+    {
+        /// <summary>
+        /// Returns whether initialisation succeeded, so callers can check the result.
+        /// </summary>
+        bool Init();
+    }
+}

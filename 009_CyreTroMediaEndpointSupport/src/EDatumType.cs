@@ -1,0 +1,14 @@
+namespace CyreTro.MediaEndpoint.Support
+{
+    /// <summary>
+    /// Kind of browse node, as reported by IBrowseTreeSupport.GetDatumType.
+    /// </summary>
+    public enum EDatumType
+    {
+        Album,
+        Artist,
+        Playlist,
+        Track,
+        Container
+    }
+}
