@@ -938,7 +938,7 @@ namespace CyreTro.Org
             ControlEval(string.Format("{0}.decoratePlugin()", iSelector));
         }
 
-        public void DoAction(string aAction, string[] aParameters)
+        public void DoAction(string aAction, params string[] aParameters)
         {
             // Unlike the container version, this always calls through data('ohj'), and the
             // parameters must already be script literals.

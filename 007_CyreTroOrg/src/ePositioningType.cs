@@ -6,6 +6,8 @@ namespace CyreTro.Org
         /// Values are numbered from zero; the second member implicitly takes one.
         /// </summary>
         CenterScaledAndClipped = 0,
-        CenterScaledNoClip
+        CenterScaledNoClip,
+        Contain,
+        DimensionsChange
     }
 }

@@ -1,0 +1,8 @@
+using System;
+
+namespace CyreTro.Os.App
+{
+    public interface IDisposableFolderWatcherManager : IFolderWatcherManager, IDisposable
+    {
+    }
+}

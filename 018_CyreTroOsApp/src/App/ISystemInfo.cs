@@ -1,0 +1,6 @@
+namespace CyreTro.Os.App
+{
+    public interface ISystemInfo
+    {
+    }
+}

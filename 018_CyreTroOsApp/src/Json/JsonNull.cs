@@ -1,0 +1,14 @@
+namespace CyreTro.Os.App
+{
+    public class JsonNull : JsonValue
+    {
+        internal JsonNull()
+        {
+        }
+
+        public override string Serialise()
+        {
+            return "null";
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyreTro.Os.App
+{
+    public enum MediaEndpointSessionError
+    {
+        Generic,
+        eServiceUnavailable,
+        eTimeout
+    }
+}

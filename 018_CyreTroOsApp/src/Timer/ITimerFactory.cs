@@ -1,0 +1,9 @@
+using System;
+
+namespace CyreTro.Os.App
+{
+    public interface ITimerFactory
+    {
+        IWatchableThreadTimer CreateWatchableThreadTimer(Action aAction);
+    }
+}

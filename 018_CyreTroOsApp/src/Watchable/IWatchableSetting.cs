@@ -1,0 +1,6 @@
+namespace CyreTro.Os.App
+{
+    public interface IWatchableSetting<T> : IWatchable<T>
+    {
+    }
+}
