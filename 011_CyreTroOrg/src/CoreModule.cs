@@ -27,8 +27,15 @@ namespace CyreTro.Org
             return iResourceFolder.GetResource(aLri);
         }
 
+        /// <summary>
+        /// jQuery first; mobileinit.js must come between jQuery and jQuery Mobile, which is loaded
+        /// for its virtual mouse events only.
+        /// </summary>
         protected override void Initialise(IXappFormsHtmlHandler aHandler)
         {
+            aHandler.AddBodyScript("jquery.js");
+            aHandler.AddBodyScript("mobileinit.js");
+            aHandler.AddBodyScript("jquery.mobile.js");
             aHandler.AddBodyScript("xappforms.js");
         }
 

@@ -1,0 +1,69 @@
+/* ohjdraggablecontainer: an element that can be dragged (from its .ohjdraghandle if it has one)
+   inside the element data-dragboundscontainerid. posY is the pointer's offset from the top of the
+   scrolled content of that element. Fires ohjdraggablecontainer.dragstart(e, posY) on itself,
+   ohjdraggablecontainer.dragmove(e, posY) on the bounds element, then
+   ohjdraggablecontainer.dragend (released inside the bounds) or .dragcancel. While dragging, the
+   .ohjdroppable element under the pointer gets vcandrop, and vdropped when released on it.
+   setBadge(text). */
+(function ($) {
+    'use strict';
+    $.ohj.plugin('ohjdraggablecontainer', {
+        init: function () {
+            var self = this;
+            this.$el.on('vmousedown', function (e) {
+                var handles = self.$el.find('.ohjdraghandle');
+                if (handles.length && !$(e.target).closest(handles).length) { return; }
+                self.press(e);
+            });
+        },
+        bounds: function () { return $(document.getElementById(String(this.o.dragboundscontainerid))); },
+        posY: function (aEvent) {
+            var b = this.bounds();
+            return b.length ? Math.round(aEvent.pageY - b.offset().top + b[0].scrollTop) : aEvent.pageY;
+        },
+        target: function (aEvent) {
+            return $(document.elementFromPoint(aEvent.clientX, aEvent.clientY)).closest('.ohjdroppable').not(this.el);
+        },
+        press: function (aDown) {
+            var self = this, dragging = false, over = $(), last = 0, pending = null;
+            $(document).on('vmousemove.ohjdrag', function (e) {
+                if (!dragging && Math.abs(e.pageY - aDown.pageY) + Math.abs(e.pageX - aDown.pageX) < 5) { return; }
+                if (!dragging) {
+                    dragging = true;
+                    self.$el.addClass('ohjdragging');
+                    self.fire('ohjdraggablecontainer.dragstart', [self.posY(aDown)]);
+                }
+                var t = self.target(e), now = new Date().getTime();
+                pending = self.posY(e);
+                if (now - last >= 50) {
+                    last = now;
+                    self.bounds().triggerHandler('ohjdraggablecontainer.dragmove', [pending]);
+                    pending = null;
+                }
+                if (t[0] !== over[0]) {
+                    over = t;
+                    t.triggerHandler('vcandrop');
+                }
+                return $.fn.stopEvent(e);
+            }).one('vmouseup', function (e) {
+                var b = self.bounds(), r = b.length ? b[0].getBoundingClientRect() : null, t;
+                $(document).off('vmousemove.ohjdrag');
+                if (!dragging) { return; }
+                if (pending !== null) { b.triggerHandler('ohjdraggablecontainer.dragmove', [pending]); }
+                self.$el.removeClass('ohjdragging');
+                if (r && (e.clientX < r.left || e.clientX > r.right || e.clientY < r.top || e.clientY > r.bottom)) {
+                    self.fire('ohjdraggablecontainer.dragcancel');
+                    return;
+                }
+                t = self.target(e);
+                t.triggerHandler('vdropped');
+                self.fire('ohjdraggablecontainer.dragend');
+            });
+        },
+        setBadge: function (aText) {
+            var badge = this.$el.children('.ohjdraggablecontainer-badge');
+            if (!badge.length) { badge = $('<span class="ohjdraggablecontainer-badge"></span>').appendTo(this.$el); }
+            badge.text(aText === undefined || aText === null ? '' : aText).toggle(aText !== undefined && aText !== null && aText !== '');
+        }
+    });
+}(jQuery));
