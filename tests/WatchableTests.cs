@@ -126,16 +126,16 @@ namespace Tests
         public void WaitUntilQuietRunsOnceAfterTheBurstStops()
         {
             int runs = 0;
-            using (var moderator = new ModeratorWaitUntilQuiet(400, () => Interlocked.Increment(ref runs)))
+            using (var moderator = new ModeratorWaitUntilQuiet(600, () => Interlocked.Increment(ref runs)))
             {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < 16; i++)
                 {
                     moderator.Signal();
-                    Thread.Sleep(100);
+                    Thread.Sleep(50);
                 }
                 // The burst lasted longer than the timeout, but each Signal restarted the wait.
                 Assert.Equal(0, Volatile.Read(ref runs));
-                Thread.Sleep(1000);
+                Thread.Sleep(1500);
                 Assert.Equal(1, Volatile.Read(ref runs));
             }
         }

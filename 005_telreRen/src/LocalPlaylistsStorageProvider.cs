@@ -57,7 +57,7 @@ namespace telreRen
             iCommandQueue = new CommandQueue(GetCommandAction);
 
             // Enabled stays false until the first load finishes.
-            iEnabled = new Watchable<bool>(iWatchablePlaylists, "LocalPlaylistsStorageProvier.Loaded", false);
+            iEnabled = new Watchable<bool>(iWatchableThread, "LocalPlaylistsStorageProvier.Loaded", false);
 
             iStorage.Changed += (s, e) =>
             {
@@ -242,7 +242,7 @@ namespace telreRen
                 }
 
                 List<IPlaylist> workingPlaylists = new List<IPlaylist>(iCurrentPlaylists);
-                workingPlaylists.Insert(aPlaylist.Position, aPlaylist);
+                workingPlaylists.Insert((int)aPlaylist.Position, aPlaylist);
                 Do.Assert(workingPlaylists.Count(p => p.Id == aPlaylist.Id) == 1);
 
                 var now = DateTime.Now;
@@ -275,7 +275,7 @@ namespace telreRen
                 // This removes the stored entry by Id equality, and the new copy is inserted at
                 // its requested position before renumbering.
                 workingPlaylists.Remove(loadedPlaylist);
-                workingPlaylists.Insert(updatedPlaylist.Position, updatedPlaylist);
+                workingPlaylists.Insert((int)updatedPlaylist.Position, updatedPlaylist);
                 Do.Assert(workingPlaylists.Count(p => p.Id == aPlaylist.Id) == 1);
 
                 iStorage.Update(updatedPlaylist);
@@ -330,7 +330,7 @@ namespace telreRen
 
             List<ITrack> workingList = new List<ITrack>(existingPlaylist.Tracks);
             Do.Assert(aTrack.Position <= workingList.Count);
-            workingList.Insert(aTrack.Position, aTrack);
+            workingList.Insert((int)aTrack.Position, aTrack);
 
             // now save it
             UpdatePlaylist(new Playlist(existingPlaylist) { Tracks = RenumberTracks(workingList) });
@@ -350,7 +350,7 @@ namespace telreRen
 
             List<ITrack> workingList = new List<ITrack>(existingPlaylist.Tracks);
             Do.Assert(workingList.Remove(existingTrack));
-            workingList.Insert(aTrack.Position, aTrack);
+            workingList.Insert((int)aTrack.Position, aTrack);
 
             UpdatePlaylist(new Playlist(existingPlaylist) { Tracks = RenumberTracks(workingList) });
         }

@@ -19,31 +19,31 @@ namespace CyreTro.MediaEndpoint.Support
         public MediaDatum CreatePlaylist(IMediaDatum aParentContainer, string aId)
         {
             Do.Assert(aParentContainer == null || Supports(aParentContainer));
-            return CreateDatum(aParentContainer, EDatumType.Playlist, IdKeyName(EDatumType.Playlist), aId, iTagManager.Playlist.Playlist);
+            return CreateDatum(aParentContainer, EDatumType.ePlaylist, IdKeyName(EDatumType.ePlaylist), aId, iTagManager.Playlist.Playlist);
         }
 
         public MediaDatum CreateAlbum(IMediaDatum aParentContainer, string aId)
         {
             Do.Assert(aParentContainer == null || Supports(aParentContainer));
-            return CreateDatum(aParentContainer, EDatumType.Album, IdKeyName(EDatumType.Album), aId, iTagManager.Audio.Album);
+            return CreateDatum(aParentContainer, EDatumType.eAlbum, IdKeyName(EDatumType.eAlbum), aId, iTagManager.Audio.Album);
         }
 
         public MediaDatum CreateArtist(IMediaDatum aParentContainer, string aId)
         {
             Do.Assert(aParentContainer == null || Supports(aParentContainer));
-            return CreateDatum(aParentContainer, EDatumType.Artist, IdKeyName(EDatumType.Artist), aId, iTagManager.Audio.Artist);
+            return CreateDatum(aParentContainer, EDatumType.eArtist, IdKeyName(EDatumType.eArtist), aId, iTagManager.Audio.Artist);
         }
 
         public MediaDatum CreateTrack(IMediaDatum aParentContainer, string aId)
         {
             Do.Assert(aParentContainer == null || Supports(aParentContainer));
-            return CreateDatum(aParentContainer, EDatumType.Track, IdKeyName(EDatumType.Track), aId);
+            return CreateDatum(aParentContainer, EDatumType.eTrack, IdKeyName(EDatumType.eTrack), aId);
         }
 
         public MediaDatum CreateContainer(IMediaDatum aParentContainer, string aPathKey, string aPathValue, params ITag[] aType)
         {
             Do.Assert(aParentContainer == null || Supports(aParentContainer));
-            return CreateDatum(aParentContainer, EDatumType.Container, aPathKey, aPathValue, aType);
+            return CreateDatum(aParentContainer, EDatumType.eContainer, aPathKey, aPathValue, aType);
         }
 
         public bool Supports(IMediaDatum aMediaDatum)
@@ -74,7 +74,7 @@ namespace CyreTro.MediaEndpoint.Support
             Do.Assert(Supports(aDatum));
             EDatumType datumType = GetDatumType(aDatum);
             // Containers use a caller-chosen key rather than "<Type>Id", so they have no key id.
-            Do.Assert(datumType != EDatumType.Container);
+            Do.Assert(datumType != EDatumType.eContainer);
             return Search(aDatum, IdKeyName(datumType));
         }
 
@@ -89,7 +89,7 @@ namespace CyreTro.MediaEndpoint.Support
 
         private string IdKeyName(EDatumType aDatumType)
         {
-            // For example, EDatumType.Album gives "AlbumId".
+            // For example, EDatumType.eAlbum gives "eAlbumId".
             return aDatumType + "Id";
         }
 

@@ -5,10 +5,11 @@ namespace CyreTro.MediaEndpoint.Support
     /// </summary>
     public enum EDatumType
     {
-        Album,
-        Artist,
-        Playlist,
-        Track,
-        Container
+        eAlbum,
+        eArtist,
+        ePlaylist,
+        eTrack,
+        eContainer,
+        eRoot = eContainer
     }
 }

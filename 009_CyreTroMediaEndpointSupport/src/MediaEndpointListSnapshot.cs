@@ -5,28 +5,6 @@ using System.Threading;
 
 namespace CyreTro.MediaEndpoint.Support
 {
-    internal class ListFragment<T> : IFragment<T>
-    {
-        private readonly IEnumerable<T> iItems;
-        private readonly uint iIndex;
-
-        public ListFragment(uint aIndex, IEnumerable<T> aItems)
-        {
-            iIndex = aIndex;
-            iItems = aItems;
-        }
-
-        public IEnumerable<T> Data
-        {
-            get { return iItems; }
-        }
-
-        public uint Index
-        {
-            get { return iIndex; }
-        }
-    }
-
     /// <summary>
     /// Serves reads straight from an in-memory list without conversion. Reads always answer
     /// synchronously through aCallback.
@@ -36,7 +14,7 @@ namespace CyreTro.MediaEndpoint.Support
         private readonly IList<T> iList;
         private readonly string iETag;
 
-        public ListSnapshot(IList<T> aList, string aETag)
+        public ListSnapshot(IList<T> aList, string aETag = null)
         {
             iList = aList;
             iETag = aETag;
@@ -51,7 +29,7 @@ namespace CyreTro.MediaEndpoint.Support
         {
             // Skip/Take are deferred, so items are taken from the list when Data is enumerated. A
             // start past the end gives an empty fragment.
-            aCallback(new ListFragment<T>(aIndex, iList.Skip((int)aIndex).Take((int)aCount)));
+            aCallback(new Fragment<T>(aIndex, iList.Skip((int)aIndex).Take((int)aCount)));
         }
 
         public uint Total

@@ -13,7 +13,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
     /// Browsing session over one streaming client. Each Browse, List or Match replaces the current
     /// snapshot, and all calls and callbacks run on the watchable thread.
     /// </summary>
-    class QobuzMediaEndpointSession : IMediaEndpointSession
+    partial class QobuzMediaEndpointSession : IMediaEndpointSession
     {
         readonly string kRoot = "root";
         readonly string kLevel1 = "level1";

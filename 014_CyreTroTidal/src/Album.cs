@@ -11,7 +11,7 @@ namespace CyreTro.Tidal
     /// Response model for an album. Deserialize must run before any method that goes through
     /// Client, or those calls throw on a null Client.
     /// </summary>
-    class Album : IAlbum
+    class Album : IAlbum, IDeserializable<TidalClient>
     {
         public Album()
         {

@@ -12,7 +12,7 @@ namespace CyreTro.Tidal
     /// <summary>
     /// Response model for an artist, including any extra images listed under "images".
     /// </summary>
-    class Artist : IArtist
+    class Artist : IArtist, IDeserializable<TidalClient>
     {
         public Artist()
         {

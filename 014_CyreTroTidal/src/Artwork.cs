@@ -9,7 +9,7 @@ namespace CyreTro.Tidal
     /// <summary>
     /// One image entry of an artist; Main holds the image key from the response.
     /// </summary>
-    class Artwork : IArtwork
+    class Artwork : IArtwork, IDeserializable<TidalClient>
     {
         public Artwork()
         {

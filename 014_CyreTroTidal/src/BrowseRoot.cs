@@ -11,7 +11,7 @@ namespace CyreTro.Tidal
     /// A browse category. The Has flags say which listings exist, and each Get method asks the
     /// client for that listing of this root.
     /// </summary>
-    class BrowseRoot : IBrowseRoot
+    class BrowseRoot : IBrowseRoot, IDeserializable<TidalClient>
     {
         public BrowseRoot()
         {

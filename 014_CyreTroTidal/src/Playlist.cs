@@ -11,7 +11,7 @@ namespace CyreTro.Tidal
     /// <summary>
     /// Response model for a playlist. Tracks and artwork are looked up by Uuid, not Id.
     /// </summary>
-    class Playlist : IPlaylist
+    class Playlist : IPlaylist, IDeserializable<TidalClient>
     {
         public Playlist()
         {

@@ -7,7 +7,7 @@ namespace CyreTro.Tidal
     /// <summary>
     /// Label details nested in album and track responses; no client calls are made from here.
     /// </summary>
-    class RecordLabel : IRecordLabel
+    class RecordLabel : IRecordLabel, IDeserializable<TidalClient>
     {
         public RecordLabel()
         {

@@ -10,7 +10,7 @@ namespace CyreTro.Tidal
     /// <summary>
     /// Response model for a track, with nested artist, album and record label.
     /// </summary>
-    class Track : ITrack
+    class Track : ITrack, IDeserializable<TidalClient>
     {
         public Track()
         {

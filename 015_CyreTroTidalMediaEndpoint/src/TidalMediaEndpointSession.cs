@@ -545,7 +545,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                 CreateSortedSnapshot<IAlbum>(() =>
                 {
                     return iClient.GetArtistAlbums(uint.Parse(iFactory.Support.GetKeyId(aDatum)),
-                                                   EAlbumTypeFilter.eAll,
+                                                   EAlbumTypeFilter.ALL,
                                                    cancellationToken);
                 },
                 (album) =>

@@ -99,7 +99,7 @@ namespace CyreTro.TuneIn
         }
 
         // converter used between folder list and tunein responses
-        public static ISnapshot<IBody> ChildToBody(IEnumerable<IChild> aChild)
+        public static ISnapshot<IBody> ChildToBody(this IEnumerable<IChild> aChild)
         {
             List<IBody> lBody = new List<IBody>();
             // The cast to Child throws InvalidCastException if the sequence holds any other IChild

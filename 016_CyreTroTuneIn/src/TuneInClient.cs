@@ -582,7 +582,7 @@ namespace CyreTro.TuneIn
                         // Appends a fixed "popular" entry to every home page. It is added before
                         // the Deserialize loop so it is initialised together with the server's
                         // items.
-                        result.Add(new Body() { Text = "Random TuneIn Selection", Key = "kHomePopular", Link="http://opml.radiotime.com/Browse.ashx?c=popular", Type="outline"} );
+                        result.Add(new Body() { Text = "Random TuneIn Selection", Key = "kHomePopular", Link=iOptions.BaseUri + "/Browse.ashx?c=popular", Type="outline"} );
                         foreach (var item in result)
                         {
                             item.Deserialize(this, tag);

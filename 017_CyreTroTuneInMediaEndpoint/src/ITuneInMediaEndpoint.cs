@@ -8,7 +8,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
     /// <summary>
     /// Adds login state, credentials and schedule lookup to the shared streaming endpoint.
     /// </summary>
-    public interface ITuneInEndpoint : IStreamingServiceMediaEndpoint
+    public interface ITuneInEndpoint : IStreamingServiceMediaEndpoint, IFolderProvider
     {
         bool IsAuthenticated { get; }
         string Username { get; set; }

@@ -29,6 +29,7 @@
         open: function () {
             var self = this, o = this.o, parent = $(o.parentselector || 'body').first();
             if (this.isopen) { return; }
+            if (!parent.length) { parent = $(document.body); }
             if (o.autocloseotherdialogs === true) {
                 $('.ohjdialog-open').not(this.el).each(function () { $(this).data('ohj').close(); });
             }

@@ -23,7 +23,6 @@ namespace CyreTro.Os.App
     /// </summary>
     public interface ITopologyGroup
     {
-        string Name { get; }
         ITopologyRegistration Registration { get; }
         IWatchable<bool> Standby { get; }
         void SetStandby(bool aValue);

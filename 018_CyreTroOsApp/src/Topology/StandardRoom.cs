@@ -40,7 +40,6 @@ namespace CyreTro.Os.App
         public string Name { get; private set; }
         public ITopologyGroup Group { get; private set; }
         public ITopologyNetwork Network { get { return iHouse.Network; } }
-        public IStandardHouse House { get { return iHouse; } }
         public IWatchable<EStandby> Standby { get { return iStandby.Watchable; } }
         public IWatchable<ITopologySource> Source { get { return Group.Source; } }
         public IWatchableOrdered<IStandardRoom> Satellites { get { return iSatellites; } }

@@ -1,0 +1,13 @@
+using System;
+
+namespace CyreTro.Os.Support
+{
+    /// <summary>
+    /// Finds devices and hands them to the framework through the add and remove actions it was
+    /// made with; disposing it removes what it added.
+    /// </summary>
+    public abstract class Injector : IDisposable
+    {
+        public abstract void Dispose();
+    }
+}

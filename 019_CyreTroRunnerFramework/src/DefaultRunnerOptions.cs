@@ -1,0 +1,25 @@
+using System;
+
+namespace CyreTro.Runner.Framework
+{
+    public class DefaultRunnerOptions : IRunnerOptions
+    {
+        private readonly RunnerOptionsDesktop iDesktopOptions = new RunnerOptionsDesktop();
+
+        public string CrashReportSubmissionHandler { get; set; }
+        public string CrashReportSupportEmail { get; set; }
+        public string AutoUpdateFeedLocation { get; set; }
+        public string HelpUri { get; set; }
+        public Action ShowPreferences { get; set; }
+
+        public RunnerOptionsDesktop DesktopOptions
+        {
+            get { return iDesktopOptions; }
+        }
+
+        IRunnerOptionsDesktop IRunnerOptions.DesktopOptions
+        {
+            get { return iDesktopOptions; }
+        }
+    }
+}

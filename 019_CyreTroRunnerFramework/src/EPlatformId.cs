@@ -1,0 +1,10 @@
+namespace CyreTro.Runner.Framework
+{
+    public enum EPlatformId
+    {
+        EWindows,
+        EMacOs,
+        ELinux,
+        Java
+    }
+}

@@ -1,0 +1,11 @@
+namespace CyreTro.Runner.Framework
+{
+    public enum EReleaseQuality
+    {
+        EDeveloper,
+        ENightly,
+        EDevelopment,
+        EBeta,
+        ERelease
+    }
+}

@@ -1,0 +1,7 @@
+namespace CyreTro.Runner.Framework
+{
+    public interface IConfigurationManager
+    {
+        string GetConfigurationValue(string aKey, string aDefault);
+    }
+}

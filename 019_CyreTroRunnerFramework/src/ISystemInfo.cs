@@ -1,0 +1,7 @@
+namespace CyreTro.Runner.Framework
+{
+    public interface ISystemInfo
+    {
+        EPlatformId Platform { get; }
+    }
+}
