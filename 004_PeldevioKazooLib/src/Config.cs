@@ -13,6 +13,10 @@ namespace Peldevio.KazooLib
         public static string kDefaultSmallAlbumImage = "img/artwork-sm-default.png";
         public static string kDefaultSmallErrorImage = "img/artwork-sm-error.png";
         public static string kDefaultErrorImage = "img/artwork-error.png";
+        /// <summary>
+        /// CSS class of a tile whose image is an icon drawn on a blank background (inputs).
+        /// </summary>
+        public static string kBlankItemIcon = "blank-item-icon";
 
         /// <summary>
         /// These are mutable statics, so any change is seen by every user of Config for the process

@@ -27,6 +27,26 @@ namespace Peldevio.KazooLib
         const string kIdMultiroomSettings = "Settings.Multiroom";
         const string kIdTuneInViewSettings = "Settings.TuneIn";
 
+        /// <summary>
+        /// Starts from the view state saved in the runner's options and writes the whole state
+        /// back there, at most once per kModerationTimeout, when any setting changes.
+        /// </summary>
+        public KazooSettings( IWatchableThread aWatchableThread, IPlatformRunnerOptions aPlatformRunnerOptions, ITagManager aTagManager )
+            : base( aWatchableThread, kModerationTimeout, ParseJson( aPlatformRunnerOptions.WatchableViewStateOption.Value ), aJson => aPlatformRunnerOptions.SetViewStateOption( aJson.Serialise() ) )
+        {
+            var musicViewSerialiser = new MusicViewSettingsJsonSerialiser( aTagManager );
+            foreach( string id in new string[] { kIdMusicViewSettings, kIdTidalMusicViewSettings, kIdQobuzMusicViewSettings, kIdPlaylistsMusicViewSettings, kIdTuneInViewSettings } )
+            {
+                Add( new WatchableJsonSettings<IMusicViewSettings>( aWatchableThread, id, new MusicViewSettings(), musicViewSerialiser ) );
+            }
+            Add( new WatchableJsonSettings<IMainTabSettings>( aWatchableThread, kIdMainTabSettings, new MainTabSettings(), new MainTabSettingsJsonSerialiser() ) );
+            var scrollSerialiser = new ScrollSettingsJsonSerialiser();
+            foreach( string id in new string[] { kIdRadioSettings, kIdDiscSettings, kIdExternalSettings, kIdMultiroomSettings } )
+            {
+                Add( new WatchableJsonSettings<IScrollSettings>( aWatchableThread, id, new ScrollSettings(), scrollSerialiser ) );
+            }
+        }
+
         public IWatchableJsonSettings<IMusicViewSettings> TuneInViewSettings
         {
             get { return Get<IMusicViewSettings>( kIdTuneInViewSettings ); }

@@ -7,7 +7,7 @@ namespace CyreTro.Org
     /// <summary>
     /// Div container for child controls that can also act as a single click target.
     /// </summary>
-    public class JButtonContainer : ContainerControl, IClickableControl
+    public class JButtonContainer : ContainerControl, IContainerControl, IClickableControl
     {
         private EventHandler<EventArgs> iVclick;
         

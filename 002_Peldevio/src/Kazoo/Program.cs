@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 
 using CyreTro.Xen.Net;
 using CyreTro.Xen.Diagnostics;

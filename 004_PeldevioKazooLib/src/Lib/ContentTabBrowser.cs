@@ -15,7 +15,6 @@ using Peldevio.KazooLib.Widgets;
 using Peldevio.KazooLib.Views.CommonView;
 using Peldevio.KazooLib.Views.MediaView.ContentView;
 using Peldevio.KazooLib.Views.ContentItemView;
-using ContainerWidget = Peldevio.KazooLib.Views.CommonView.ContainerWidget;
 using Peldevio.KazooLib.Views;
 using Peldevio.KazooLib.Views.ContentView;
 
@@ -314,7 +313,7 @@ namespace Peldevio.KazooLib.Lib {
             // 245 + 40 = 285.
             var splitView = new SplitView(iHandlers, iAlphamap ? kSplitterWidth + kAlphaMapWidth : kSplitterWidth);
 
-            IBasicWidget iNoDataWidget = null;
+            NoDataWidget iNoDataWidget = null;
 
             // One action widget per tab key is created and placed in the right-hand pane.
             // LoadRightHandPane looks it up by that key and will fail if it was never added.

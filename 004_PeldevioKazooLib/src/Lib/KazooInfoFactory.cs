@@ -4,7 +4,6 @@ using Peldevio.Kazoo.Info;
 using Peldevio.Kazoo.Info.EchoNest;
 using Peldevio.Kazoo.Info.LastFm;
 
-using ohLog = global::Upnp.Utils.Log;
 
 using CyreTro.Os.App;
 
@@ -32,12 +31,12 @@ namespace Peldevio.KazooLib.Lib
                 {
                     switch (result.State)
                     {
-                        case EQueryState.Pending:
+                        case EQueryState.eInProgress:
                             break;
-                        case EQueryState.Error:
+                        case EQueryState.eFailed:
                             aCallback(default(T));
                             break;
-                        case EQueryState.Fetched:
+                        case EQueryState.eComplete:
                             aCallback(result.Result);
                             break;
                     }

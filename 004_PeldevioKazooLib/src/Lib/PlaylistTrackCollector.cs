@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using telreRen;
 
-using ohLog = global::Upnp.Utils.Log;
 
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;

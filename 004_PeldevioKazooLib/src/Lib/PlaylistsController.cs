@@ -9,7 +9,6 @@ using telreRen;
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
 
-using ohLog = global::Upnp.Utils.Log;
 
 using CyreTro.Runner.Framework;
 

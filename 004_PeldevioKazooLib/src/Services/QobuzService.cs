@@ -66,7 +66,7 @@ namespace Peldevio.KazooLib.Services
             try
             {
                 var statusJson = JsonParser.Parse(aMessage);
-                var userMessage = ((statusJson as JsonObject)["userMessage"]).ToString();
+                var userMessage = ((statusJson as CyreTro.Os.App.JsonObject)["userMessage"]).ToString();
                 return userMessage;
             }
             catch
@@ -102,7 +102,7 @@ namespace Peldevio.KazooLib.Services
                 }
 
                 var statusJson = JsonParser.Parse(aCredentials.Status);
-                var status = ((statusJson as JsonObject)["status"]).ToString();
+                var status = ((statusJson as CyreTro.Os.App.JsonObject)["status"]).ToString();
                 return status == "401";
             }
             catch

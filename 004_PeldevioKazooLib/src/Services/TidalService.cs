@@ -88,7 +88,7 @@ namespace Peldevio.KazooLib.Services
                 // The JSON parse is tried first; any failure, such as a non-JSON body, a
                 // non-object root or a missing "userMessage", drops into the catch below.
                 var json = JsonParser.Parse(aMessage);
-                var status = (json as JsonObject)["userMessage"].ToString();
+                var status = (json as CyreTro.Os.App.JsonObject)["userMessage"].ToString();
                 return status;
             }
             catch
@@ -128,7 +128,7 @@ namespace Peldevio.KazooLib.Services
                 var json = JsonParser.Parse(aCredentials.Status);
                 // Only a JSON "status" of exactly "401" counts as invalid; any parse failure or
                 // missing key returns false rather than throwing.
-                var status = (json as JsonObject)["status"].ToString();
+                var status = (json as CyreTro.Os.App.JsonObject)["status"].ToString();
 
                 return status == "401";
             }

@@ -1,4 +1,5 @@
 using System;
+using CyreTro.Os.App;
 using ohApp = CyreTro.Os.App;
 using ohOrg = CyreTro.Org;
 using Peldevio.KazooLib.Lib;

@@ -338,7 +338,7 @@ namespace Peldevio.KazooLib.Views
                           "view-menu-tile-primary common-text skin-music-primary common-tile common-shadow",
                           "img/01_Music/Music_Inactive.svg",
                           "My Music",
-                          string.Empty);
+                          string.Empty, false, true, false);
 
                         music.Container.AddClass("invisible");
                         music.Clicked += (s, e) =>
@@ -357,7 +357,7 @@ namespace Peldevio.KazooLib.Views
                             "view-menu-tile-primary common-text skin-playlist-primary common-tile common-shadow",
                             "img/01_Music/Music_Inactive.svg",
                             "My Playlists",
-                            string.Empty);
+                            string.Empty, false, true, false);
                         playLists.Container.AddClass("invisible");
                         playLists.Clicked += (s, e) =>
                         {
@@ -378,7 +378,7 @@ namespace Peldevio.KazooLib.Views
                             "view-menu-tile-primary common-text skin-mediaapp-primary common-tile common-shadow",
                             "img/01_Music/Music_Inactive.svg",
                             "Tidal",
-                            string.Empty);
+                            string.Empty, false, true, false);
 
                         tidal.Container.AddClass("invisible");
                         tidal.Clicked += (s, e) =>
@@ -399,7 +399,7 @@ namespace Peldevio.KazooLib.Views
                             "view-menu-tile-primary common-text skin-mediaapp-primary common-tile common-shadow",
                             "lmc-icon-radio",
                             "TuneIn",
-                            string.Empty);
+                            string.Empty, true, false, false);
 
                         tunein.Container.AddClass("invisible");
                         tunein.Clicked += (s, e) =>
@@ -420,7 +420,7 @@ namespace Peldevio.KazooLib.Views
                             "view-menu-tile-primary common-text skin-mediaapp-primary common-tile common-shadow",
                             "img/01_Music/Music_Inactive.svg",
                             "Qobuz",
-                            string.Empty);
+                            string.Empty, false, true, false);
 
                         qobuz.Container.AddClass("invisible");
                         qobuz.Clicked += (s, e) =>
@@ -441,7 +441,7 @@ namespace Peldevio.KazooLib.Views
                             "view-menu-tile-primary common-text skin-radio-primary common-tile common-shadow",
                             "lmc-icon-radio",
                             "Radio",
-                            string.Empty);
+                            string.Empty, true, false, false);
                         radio.Container.AddClass("invisible");
                         radio.Clicked += (s, e) =>
                         {
@@ -465,7 +465,7 @@ namespace Peldevio.KazooLib.Views
                       "view-menu-tile-primary common-text skin-multiroom-primary common-tile common-shadow",
                       "img/04_Senders/Senders_Inactive.svg",
                       "Multiroom",
-                      string.Empty);
+                      string.Empty, false, true, false);
 
                     multiroom.Container.AddClass("invisible");
                     multiroom.Clicked += (s, e) =>
@@ -488,7 +488,7 @@ namespace Peldevio.KazooLib.Views
                                 "view-menu-tile-primary common-text skin-external-primary common-tile common-shadow",
                                 "lmc-icon-input",
                                 "Inputs",
-                                string.Empty);
+                                string.Empty, true, false, false);
 
                         external.Container.AddClass("invisible");
                         external.Clicked += (s, e) =>

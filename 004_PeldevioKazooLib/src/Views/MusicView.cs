@@ -199,7 +199,7 @@ namespace Peldevio.KazooLib.Views
                                                                       {
                                                                           // Each level is keyed only by its title, with a
                                                                           // placeholder datum id "0".
-                                                                          views.Add(new MediaView(new MediaDatum("0"), title));
+                                                                          views.Add(new ContentView.MediaView(new MediaDatum("0"), title));
                                                                       }
 
                                                                       iPersistence.SetBrowserHistory(views);

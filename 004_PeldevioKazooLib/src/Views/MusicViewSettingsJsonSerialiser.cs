@@ -103,7 +103,7 @@ namespace Peldevio.KazooLib.Views
                     {
                         datum = (v["Datum"] as JsonObject).ToMediaDatum(iTagManager);
                     }
-                    MediaView browserHistoryItem = new MediaView(datum, v.GetStringValue("Title"));
+                    ContentView.MediaView browserHistoryItem = new ContentView.MediaView(datum, v.GetStringValue("Title"));
                     // The stored integer is narrowed to int with an unchecked cast.
                     browserHistoryItem.ScrollPosition = (int)v.GetIntegerValue("ScrollPosition");
                     browserHistoryItem.IsRoot = (v["IsRoot"] as JsonBool).Value;

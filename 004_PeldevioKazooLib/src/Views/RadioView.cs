@@ -10,11 +10,11 @@ namespace Peldevio.KazooLib.Views
     /// Shows the current room's radio presets as tiles and hands out that room's preset snapshot to
     /// the data provider it builds.
     /// </summary>
-    public class RadioView : SourceView, ContentData.IMediaPresetSnapshotProvider
+    public class RadioView : SourceView, Lib.ContentData.IMediaPresetSnapshotProvider
     {
         private IRoomController iCurrentRoom;
         private ITopologyNetwork ITopologyNetwork;
-        private ContentData.SnapshotProviderPreset iDataMediaPreset;
+        private Lib.ContentData.SnapshotProviderPreset iDataMediaPreset;
         private AppTab iAppTab;
         private ViewColumnLayout<IMediaPreset> iView;
 
@@ -38,7 +38,7 @@ namespace Peldevio.KazooLib.Views
 
             if (iCurrentRoom != null)
             {
-                iDataMediaPreset = new ContentData.SnapshotProviderPreset(iCurrentRoom.Radio.Enabled, this);
+                iDataMediaPreset = new Lib.ContentData.SnapshotProviderPreset(iCurrentRoom.Radio.Enabled, this);
                 iView = new ViewColumnLayout<IMediaPreset>(
                     iAppTab,
                     iDataMediaPreset,
@@ -77,7 +77,7 @@ namespace Peldevio.KazooLib.Views
             else
             {
                 // With no room yet, a placeholder stands in until SetRoom is called with a room.
-                iContainer.Add(new NoDataWidget(iAppTab.TabHandler, "Searching for room..."));
+                iContainer.Add(new Widgets.NoDataWidget(iAppTab.TabHandler, "Searching for room..."));
             }
         }
 

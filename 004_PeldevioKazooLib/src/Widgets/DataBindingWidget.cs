@@ -45,7 +45,7 @@ namespace Peldevio.KazooLib.Widgets
         /// aAction must be assigned before Bind on the provider, because the provider may call back
         /// at once.
         /// </summary>
-        public void Bind(ContentView.ISnapshotProvider<T> aContentData, Action<IWatchableSnapshot<T>> aAction)
+        public void Bind(Views.ContentView.ISnapshotProvider<T> aContentData, Action<IWatchableSnapshot<T>> aAction)
         {
             this.iAction = aAction;
             aContentData.Bind(CheckForErrors);

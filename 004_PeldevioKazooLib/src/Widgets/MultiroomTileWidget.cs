@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Peldevio.KazooLib;
 using Peldevio.KazooLib.Lib;
-using Peldevio.KazooLib.Lib.InfoBinding;
+using static Peldevio.KazooLib.Lib.InfoBinding;
 using Peldevio.KazooLib.Views.CommonView;
 using CyreTro.Os.App;
 using CyreTro.Org;

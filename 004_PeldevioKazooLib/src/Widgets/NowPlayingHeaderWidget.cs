@@ -4,7 +4,7 @@ using CyreTro.Os.App;
 using CyreTro.Av;
 
 using Peldevio.KazooLib.Lib;
-using Peldevio.KazooLib.Lib.InfoBinding;
+using static Peldevio.KazooLib.Lib.InfoBinding;
 using CyreTro.Os.Av;
 using CyreTro.Org;
 using CyreTro.Runner.Framework;

@@ -421,7 +421,7 @@ namespace Peldevio.KazooLib.Widgets
                     var msg = string.IsNullOrEmpty(error)
                                   ? Lib.Helper.FormatAddedTracksMessage(tracks.Count, playlistTitle)
                                   : error;
-                    new ToastWidget(iAppTab.TabHandler, iAppTab.Network, iMessageContainer, msg, resultClass, Config.kToastTimeout);
+                    new ToastWidget(iAppTab.TabHandler, iAppTab.Network, iMessageContainer, msg, resultClass, Config.kToastTimeout, null, null);
                 });
             });
         }

@@ -5,7 +5,7 @@ using CyreTro.Os.App;
 using CyreTro.Org;
 
 using Peldevio.KazooLib.Lib;
-using Peldevio.KazooLib.Lib.InfoBinding;
+using static Peldevio.KazooLib.Lib.InfoBinding;
 
 using ohOs;
 using CyreTro.Runner.Framework;

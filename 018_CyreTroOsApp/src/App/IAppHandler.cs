@@ -12,6 +12,7 @@ namespace CyreTro.Os.App
         string AppRoot { get; }
         string DataRoot { get; }
         IFolderWatcherManager FolderWatcherManager { get; }
+        IMediaNetwork MediaNetwork { get; }
         ITopologyNetwork TopologyNetwork { get; }
         IWatchableUnordered<ITopologyRoom> TopologyRooms { get; }
 

@@ -116,50 +116,23 @@ namespace CyreTro.Os.App
         /// </summary>
         private void Collect(IProxyMediaEndpoint aEndpoint, IEnumerable<IMediaDatum> aData, Func<IMediaDatum, bool> aFilter, Action<List<IMediaDatum>> aTracks, Action<string> aError)
         {
-            var pending = new List<IMediaDatum>(aData);
             var tracks = new List<IMediaDatum>();
-            aEndpoint.CreateSession("StandardPlaylistWriter", session =>
+            var collector = new TrackCollector(iNetwork, aEndpoint);
+            collector.Start(aData, d =>
             {
-                if (session == null)
+                if (aFilter(d))
                 {
-                    aError("Unable to reach " + aEndpoint.Name);
-                    return;
+                    tracks.Add(d);
                 }
-                session.Error = e =>
-                {
-                    session.Dispose();
-                    aError(e.ToString());
-                };
-                Action next = null;
-                next = () =>
-                {
-                    while (pending.Count > 0 && !pending[0].Type.Any())
-                    {
-                        if (aFilter(pending[0]))
-                        {
-                            tracks.Add(pending[0]);
-                        }
-                        pending.RemoveAt(0);
-                    }
-                    if (pending.Count == 0)
-                    {
-                        session.Dispose();
-                        aTracks(tracks);
-                        return;
-                    }
-                    var container = pending[0];
-                    pending.RemoveAt(0);
-                    session.Browse(container, () =>
-                    {
-                        var snapshot = session.Snapshot;
-                        snapshot.Read(0, snapshot.Total, fragment =>
-                        {
-                            pending.InsertRange(0, fragment.Data);
-                            next();
-                        });
-                    });
-                };
-                next();
+                return true;
+            }, () =>
+            {
+                collector.Dispose();
+                aTracks(tracks);
+            }, () =>
+            {
+                collector.Dispose();
+                aError("Unable to read from " + aEndpoint.Name);
             });
         }
 

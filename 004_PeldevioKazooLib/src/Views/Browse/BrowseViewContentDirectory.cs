@@ -36,7 +36,7 @@ namespace Peldevio.KazooLib.Views.Browse
             // The server must be set before history is loaded so the saved paths resolve against
             // this endpoint.
             iContentBrowser.SetServer(aMediaEndpoint);
-            iContentBrowser.LoadHistory(aPersistence.WatchableSettings.Value.BrowserHistory);
+            iContentBrowser.LoadHistory(aPersistence.WatchableSettings.Value.BrowserHistory, null);
         }
 
         public void Show()
@@ -84,7 +84,7 @@ namespace Peldevio.KazooLib.Views.Browse
 
         public void Navigate(ohApp.IMediaDatum aMediaDatum)
         {
-            iContentBrowser.NavigateToMedia(aMediaDatum);
+            iContentBrowser.NavigateToMedia(aMediaDatum, null, 0);
         }
 
         private void CreateBindings()

@@ -8,6 +8,7 @@ using Peldevio.KazooLib.Services;
 using Peldevio.KazooLib.Widgets;
 using Peldevio.KazooLib.Views.ContentItemView;
 
+using CyreTro.Os.App;
 using ohApp = CyreTro.Os.App;
 
 namespace Peldevio.KazooLib.Views.Browse
@@ -190,7 +191,7 @@ namespace Peldevio.KazooLib.Views.Browse
                     iCreateSessionActionWidget,
                     delegate(ohApp.IMediaEndpointSession aSession)
                     {   // create Snapshot provider
-                        return new ContentData.SnapshotProviderList(aSession, tagProfile.Value);
+                        return new Lib.ContentData.SnapshotProviderList(aSession, tagProfile.Value);
                     }
                 ));
             }

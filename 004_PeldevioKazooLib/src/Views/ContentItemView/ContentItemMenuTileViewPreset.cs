@@ -21,6 +21,39 @@ namespace Peldevio.KazooLib.Views.ContentItemView
         private ILabelControl iPlaying;
         private IContainerControl iLoaderContainer;
 
+        /// <summary>
+        /// Shows the preset's image (aIcon, when showIcon and not empty) with its title and quality;
+        /// a playing mark and a spinner follow the preset's state. showBanner and useEllipsis only
+        /// add the tile classes that style the text as a banner or let it wrap.
+        /// </summary>
+        public ContentItemMenuTileViewPreset(AppTab aAppTab, string aCssClass, string aIcon, ITopologyNetwork aNetwork, IMediaPreset aMediaPreset, bool showBanner, bool useEllipsis, bool showIcon)
+            : base(aAppTab.TabHandler, aCssClass, aIcon, Helper.GetPresetTitle(aNetwork, aMediaPreset), Helper.GetPresetQuality(aNetwork.TagManager, aMediaPreset.Metadata), false, showIcon && !string.IsNullOrEmpty(aIcon), true)
+        {
+            if (showBanner)
+            {
+                Container.AddClass("view-menu-tile-banner");
+            }
+            if (!useEllipsis)
+            {
+                Container.AddClass("view-menu-tile-wrap");
+            }
+            iDisposeHandler = new DisposeHandler();
+            iMediaPreset = aMediaPreset;
+            iMediaPresetState = aMediaPreset.CreateState();
+
+            iPlaying = aAppTab.TabHandler.Handler.CreateLabel(string.Empty).WithClass("icon-Play view-menu-tile-playing");
+            iPlaying.Visible = false;
+            Container.Add(iPlaying);
+            iLoaderContainer = aAppTab.TabHandler.Handler.CreateContainer().WithClass("view-menu-tile-loader");
+            iLoaderContainer.Add(new SpinnerWidget(aAppTab.TabHandler, "spinner-sm", false));
+            iLoaderContainer.Visible = false;
+            Container.Add(iLoaderContainer);
+
+            iPlayingBinding = new Binding<bool>(iMediaPresetState.Playing, aPlaying => iDisposeHandler.WhenNotDisposed(() => iPlaying.Visible = aPlaying));
+            iBufferingBinding = new Binding<bool>(iMediaPresetState.Buffering, aBuffering => iDisposeHandler.WhenNotDisposed(() => iLoaderContainer.Visible = aBuffering));
+            Clicked += OnPlayClicked;
+        }
+
         public override void Dispose()
         {
             // The dispose handler goes first, then each binding, then the preset state, then the

@@ -173,7 +173,7 @@ namespace Peldevio.KazooLib.Views.ContentItemView
                             {
                                 // Swapping the session and rebuilding the views happen under the
                                 // searcher lock.
-                                using (iSearcher.Lock())
+                                lock (iSearcher)
                                 {
                                     // The callback can run more than once. Each run replaces the
                                     // previous session and widgets instead of stacking them.

@@ -312,8 +312,7 @@ namespace Peldevio.KazooLib.Views.ContentItemView
             // track in the group; any other row passes only its own datum.
             iTrackSelectedActionsWidget.SetMediaDatums(aItem.MediaPresetDisplayType == DraggableListItemType.HEADER ? iMediaDatums : new List<IMediaDatum> { iMediaDatum }, false);
 
-            var isLastDraggableTypeInGroup = (aItem.MediaPresetDisplayType == DraggableListItemType.LASTINGROUP) ||
-                (aItem.MediaPresetDisplayType == DraggableListItemType.LASTTRACK);
+            var isLastDraggableTypeInGroup = aItem.MediaPresetDisplayType == DraggableListItemType.LASTTRACK;
             iIsAlbumHeader = aItem.MediaPresetDisplayType == DraggableListItemType.HEADER;
 
             var artist = Helper.GetTagValue(iMediaDatum[iAppTab.Network.TagManager.Audio.Artist]);

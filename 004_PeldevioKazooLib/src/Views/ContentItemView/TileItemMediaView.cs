@@ -12,11 +12,6 @@ using Peldevio.KazooLib.Services;
 
 namespace Peldevio.KazooLib.Views.ContentItemView
 {
-    public class IndexedMediaDatumEventArgs : EventArgs
-    {
-        public IMediaDatum Datum { get; set; }
-    }
-
     /// <summary>
     /// Tile that toggles its own selection to reveal track actions, rather than navigating;
     /// navigation is left to subscribers of Clicked.
@@ -112,9 +107,9 @@ namespace Peldevio.KazooLib.Views.ContentItemView
 					iPlaylists,
 					iFavouritesManager,
 					true,
-					htmlClass: "view-tile-track-actions",
-					showMetadata: iShowMetadata,
-					clickAction: () =>
+					aCssClass: "view-tile-track-actions", aFavouritesToggled: null,
+					aShowDetailsView: iShowMetadata, aActionDisclosureShown: null,
+					aActionCompleted: () =>
 					{
 						// Clicking an action closes the tile's actions by deselecting it, so the
 						// selection manager and the buttons stay in step.
@@ -134,9 +129,9 @@ namespace Peldevio.KazooLib.Views.ContentItemView
 					iPlaylists,
 					iFavouritesManager,
 					true,
-					htmlClass: "view-tile-track-actions",
-					showMetadata: iShowMetadata,
-					clickAction: () =>
+					aCssClass: "view-tile-track-actions", aFavouritesToggled: null,
+					aShowDetailsView: iShowMetadata, aActionDisclosureShown: null,
+					aActionCompleted: () =>
 					{
 						if (iSelectionManager.IsSelected(this))
 						{

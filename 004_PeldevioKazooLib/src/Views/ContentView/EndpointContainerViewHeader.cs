@@ -277,7 +277,7 @@ namespace Peldevio.KazooLib.Views.ContentView
         {
             iAlbumActions = new TrackActionsWidget(iAppTab, iParentScroller, iProxyMediaEndpoint, iWatchableCurrentRoom,
                iPlaylists, aFavouritesManager, false, "view-album-details-track-actions", null,
-               iShowMetadata);
+               iShowMetadata, null, null);
             // The actions act on this header's item as a single item list.
             iAlbumActions.SetMediaDatums(new List<IMediaDatum> { iMediaDatum }, true);
             iAlbumActions.Container.AddClass("album-actions-widget");
@@ -705,7 +705,7 @@ namespace Peldevio.KazooLib.Views.ContentView
                         {
                             iAlbumActions = TrackActionsWidgetFactory.CreateProgamtWidget(iAppTab, iParentScroller, aProxyMediaEndpoint, iWatchableCurrentRoom,
                                  iPlaylists, aFavouritesManager, false, "view-album-details-track-actions", null,
-                                 iShowMetadata);
+                                 iShowMetadata, null, null);
                         }
                         // SetPlayState relies on this field, so it must be called only after a
                         // TuneIn item has created its widget here.

@@ -60,15 +60,6 @@ namespace Peldevio.KazooLib.Views.ContentView
 
             IView view = null;
 
-            // Chunk size passed to the tile providers. The list layout for tracks does not receive
-            // it.
-            int count = 50;
-            if (aParentTag == iAppTab.Network.TagManager.Audio.Artist)
-            {
-                // get smaller chunk of albums to quickly display instead of waiting for all albums to populate
-                count = 20;
-            }
-
             // Throws or fails if the datum has no container title.
             string header = aMediaDatum[iAppTab.Network.TagManager.Container.Title].Value;
 
@@ -83,14 +74,14 @@ namespace Peldevio.KazooLib.Views.ContentView
                                                                   iPersistence.WatchableSettings.Value.
                                                                       GetScrollPosition(
                                                                           aSettingsKey),
-                                                                  aPos => { }, null, count, cellsPerRow:50, aNoDataText: aNoDataText);
+                                                                  aPos => { }, null, 0, aWidthOffset: 50, aNoDataText: aNoDataText);
 
-                view = new BrowseInfoView(iAppTab, provider, iWatchableCurrentRoom, iProxyMediaEndpoint, aMediaDatum, header, cellSmallWidth: 140, cellSmallHeight: 100, aPlaylists: iPlaylists, aFavouritesManager: iFavouritesManager, aScroller: scroller, showMetadata: aShowMetadata);
+                view = new BrowseInfoView(iAppTab, provider, iWatchableCurrentRoom, iProxyMediaEndpoint, aMediaDatum, header, aImageSize: 140, aNoImageSize: 100, aPlaylists: iPlaylists, aForceHeader: false, aFavouritesManager: iFavouritesManager, aParentScroller: scroller, aShowMetadata: aShowMetadata);
                 provider.Bind();
             }
             else if (iProxyMediaEndpoint == iPlaylists.Endpoint && aMediaDatum.Type.Contains(iAppTab.Network.TagManager.Playlist.Playlist))
             {
-                var v = new EditablePlaylistView(iAppTab, iWatchableCurrentRoom, iProxyMediaEndpoint, aMediaDatum, header, cellSmallWidth: 160, cellSmallHeight:120, aPlaylists: iPlaylists, aSnapshotProvider: snapshotProvider, aScroller: scroller, aShowMetadata: aShowMetadata, aToastContainer: iToastContainer, aFavouritesManager: iFavouritesManager);
+                var v = new EditablePlaylistView(iAppTab, iWatchableCurrentRoom, iProxyMediaEndpoint, aMediaDatum, header, aImageSize: 160, aNoImageSize: 120, aPlaylists: iPlaylists, aSnapshotProvider: snapshotProvider, aScroller: scroller, aShowMetadata: aShowMetadata, aToastContainer: iToastContainer, aFavouritesManager: iFavouritesManager);
                 // No provider Bind call in this branch. The view comes from the
                 // EditablePlaylistView wrapper.
                 view = v.View;
@@ -98,16 +89,16 @@ namespace Peldevio.KazooLib.Views.ContentView
             else if (aParentTag == iAppTab.Network.TagManager.Audio.Track)
             {
                 var decorator = new DatumListItemControlProvider(iAppTab, iWatchableCurrentRoom, true, false, true,
-                    aBrowser, iSearcher, iProxyMediaEndpoint, aShowMetadata, new SingleItemListSelectionManager(), iPlaylists, iFavouritesManager: iFavouritesManager, aScroller: scroller, aParentTag: aParentTag);
+                    aBrowser, iSearcher, iProxyMediaEndpoint, aShowMetadata, new SingleItemListSelectionManager(), iPlaylists, aFavouritesManager: iFavouritesManager, aParentScroller: scroller, aParentTag: aParentTag);
 
                 var provider = new ViewListLayoutDatum<DatumListWidget>(iAppTab, scroller, snapshotProvider, decorator,
                                                                           false, false,
                                                                           iPersistence.WatchableSettings.Value.
                                                                               GetScrollPosition(
                                                                                   aSettingsKey),
-                                                                          aPos => { }, null, aNoDataText: aNoDataText);
+                                                                          aPos => { }, null, aContentOffset: 0, aNoDataText: aNoDataText);
 
-                view = new BrowseInfoView(iAppTab, provider, iWatchableCurrentRoom, iProxyMediaEndpoint, aMediaDatum, header, cellSmallWidth: 140, cellSmallHeight: 100, aPlaylists: iPlaylists, aFavouritesManager: iFavouritesManager, aScroller: scroller, showMetadata: aShowMetadata);
+                view = new BrowseInfoView(iAppTab, provider, iWatchableCurrentRoom, iProxyMediaEndpoint, aMediaDatum, header, aImageSize: 140, aNoImageSize: 100, aPlaylists: iPlaylists, aForceHeader: false, aFavouritesManager: iFavouritesManager, aParentScroller: scroller, aShowMetadata: aShowMetadata);
                 provider.Bind();
             }
             else
@@ -117,7 +108,6 @@ namespace Peldevio.KazooLib.Views.ContentView
                     new MediaDatumControlProvider<AlbumTileViewWithAlbumDialog>(
                         aIdx => new AlbumTileViewWithAlbumDialog(iAppTab, aBrowser, iWatchableCurrentRoom, aParentTag));
                 // Artist and composer parents get ArtistView and their own empty-data message.
-                // Only the artist parent also gets the smaller chunk size above.
                 bool isArtistOrComposer = aParentTag == iAppTab.Network.TagManager.Audio.Artist ||
                                           aParentTag == iAppTab.Network.TagManager.Audio.Composer;
 
@@ -125,14 +115,14 @@ namespace Peldevio.KazooLib.Views.ContentView
                                                                    iPersistence.WatchableSettings.Value.
                                                                        GetScrollPosition(
                                                                            aSettingsKey),
-                                                                   aPos => { }, null, count, cellsPerRow: 50,
+                                                                   aPos => { }, null, 0, aWidthOffset: 50,
                                                                    aNoDataText: isArtistOrComposer ? "No albums found for this artist" : aNoDataText);
 
                 if (isArtistOrComposer)
                 {
                     var artistView = new ArtistView(iAppTab, provider, iWatchableCurrentRoom,
-                        iProxyMediaEndpoint, aMediaDatum, header, iPlaylists: iPlaylists,
-                        iFavouritesManager: iFavouritesManager, aScroller: scroller, showMetadata: aShowMetadata);
+                        iProxyMediaEndpoint, aMediaDatum, header, aPlaylists: iPlaylists,
+                        aFavouritesManager: iFavouritesManager, aParentScroller: scroller, aShowMetadata: aShowMetadata);
                     // The text section can change height, so the scroller is refreshed to
                     // recalculate its extent.
                     artistView.TextStateChanged += (s, e) => scroller.Refresh();
@@ -141,9 +131,9 @@ namespace Peldevio.KazooLib.Views.ContentView
                 else
                 {
                     view = new BrowseInfoView(iAppTab, provider, iWatchableCurrentRoom,
-                        iProxyMediaEndpoint, aMediaDatum, header, cellSmallWidth: 140, cellSmallHeight: 100,
-                        aPlaylists: iPlaylists, aFavouritesManager: iFavouritesManager, aScroller: scroller,
-                        showMetadata: aShowMetadata);
+                        iProxyMediaEndpoint, aMediaDatum, header, aImageSize: 140, aNoImageSize: 100,
+                        aPlaylists: iPlaylists, aForceHeader: false, aFavouritesManager: iFavouritesManager, aParentScroller: scroller,
+                        aShowMetadata: aShowMetadata);
                 }
 
                 // Bind is called after the view is built around the provider, in every tile and

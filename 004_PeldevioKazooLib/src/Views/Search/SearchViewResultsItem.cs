@@ -20,7 +20,7 @@ namespace Peldevio.KazooLib.Views.Search
         private IMediaEndpointSession iSession;
         private IViewControl iTile;
 
-        private readonly ContentData.SnapshotProviderAdapter iSnapshotProviderAdapter;
+        private readonly Lib.ContentData.SnapshotProviderAdapter iSnapshotProviderAdapter;
         private ISnapshotProvider<IMediaDatum> iData;
 
         bool iDisposed = false;
@@ -50,7 +50,7 @@ namespace Peldevio.KazooLib.Views.Search
             iActionResultsReturned = aSearchResultsReturned;
             iTabSelected = aTabSelected;
 
-            iSnapshotProviderAdapter = new ContentData.SnapshotProviderAdapter(aThread);
+            iSnapshotProviderAdapter = new Lib.ContentData.SnapshotProviderAdapter(aThread);
 
             iDisposed = false;
 

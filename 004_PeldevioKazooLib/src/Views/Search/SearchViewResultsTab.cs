@@ -22,7 +22,7 @@ namespace Peldevio.KazooLib.Views.Search
         private TabWidget iTabWidget;
         private CyreTro.Org.JHtmlButton iButton;
 
-        private readonly ContentData.SnapshotProviderAdapter iSnapshotProviderAdapter;
+        private readonly Lib.ContentData.SnapshotProviderAdapter iSnapshotProviderAdapter;
         private ISnapshotProvider<IMediaDatum> iData;
 
         bool iDisposed = false;
@@ -51,7 +51,7 @@ namespace Peldevio.KazooLib.Views.Search
             iActionResultsReturned = aSearchResultsReturned;
             iTabSelected = aTabSelected;
 
-            iSnapshotProviderAdapter = new ContentData.SnapshotProviderAdapter(aThread);
+            iSnapshotProviderAdapter = new Lib.ContentData.SnapshotProviderAdapter(aThread);
 
             iDisposed = false;
             iOpen = false;

@@ -33,7 +33,7 @@ namespace Peldevio.KazooLib.Views.Search
         /// </summary>
         protected override ISnapshotProvider<IMediaDatum> OnCreateData(IWatchableThread aThread, IMediaEndpointSession aSession, ITag aTag, string aSearch)
         {
-            return new ContentData.SnapshotProviderMatch(aSession, aTag, aSearch);
+            return new Lib.ContentData.SnapshotProviderMatch(aSession, aTag, aSearch);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Peldevio.KazooLib.Views.Search
         /// </summary>
         protected override ISnapshotProvider<IMediaDatum> OnCreateData(IWatchableThread aThread, IMediaEndpointSession aSession, ITag aTag, string aSearch)
         {
-            return new ContentData.SnapshotProviderSearch(aSession, aSearch);
+            return new Lib.ContentData.SnapshotProviderSearch(aSession, aSearch);
         }
     }
 }

@@ -9,9 +9,10 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView {
 
     /// <summary>
     /// Plain holder tying one list row's track widget, navigation item and root control together,
-    /// plus the row index, which the caller can reassign.
+    /// plus the row index, which the caller can reassign. As a list control it stands for its
+    /// navigation item.
     /// </summary>
-    public class DatumListWidget {
+    public class DatumListWidget : IViewControl {
         private ITrackWidget iTrackWidget;
         private ListItemMediaView iNavItem;
         private IControl iRootContainer;
@@ -42,6 +43,44 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView {
 
         public IControl RootContainer {
             get { return iRootContainer; }
+        }
+
+        public string Id {
+            get { return iRootContainer.Id; }
+        }
+
+        public IContainerControl Container {
+            get { return iNavItem.Container; }
+        }
+
+        public string Title {
+            get { return iNavItem.Title; }
+            set { iNavItem.Title = value; }
+        }
+
+        public event EventHandler<IndexedMediaDatumEventArgs> Clicked {
+            add { iNavItem.Clicked += value; }
+            remove { iNavItem.Clicked -= value; }
+        }
+
+        public string SelectionId {
+            get { return iNavItem.SelectionId; }
+        }
+
+        public void Select() {
+            iNavItem.Select();
+        }
+
+        public void Deselect() {
+            iNavItem.Deselect();
+        }
+
+        /// <summary>
+        /// Disposes the row's root container only; the provider's DestroyItem disposes the two
+        /// widgets.
+        /// </summary>
+        public void Dispose() {
+            iRootContainer.Dispose();
         }
     }
 }

@@ -226,7 +226,7 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView {
             // The old list is removed from the container before a replacement is made, so only one
             // list is ever shown.
             if (iList != null) {
-                Helper.FindAndRemoveChild(iContainer, iList);
+                Lib.Helper.FindAndRemoveChild(iContainer, iList);
                 iList = null;
             }
 
@@ -284,7 +284,7 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView {
                 iContainer.Add(iNoDataWidget);
             }
             else if (!aEnable && iNoDataWidget != null) {
-                Helper.FindAndRemoveChild(iContainer, iNoDataWidget);
+                Lib.Helper.FindAndRemoveChild(iContainer, iNoDataWidget);
                 iNoDataWidget = null;
             }
         }

@@ -1,6 +1,0 @@
-namespace CyreTro.Os.App
-{
-    public interface IAppDimensions
-    {
-    }
-}
