@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+using Newtonsoft.Json.Linq;
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the program as start.sh does, without the build: stubs/Services first, then 002 with the
+    /// proxy settings and a data folder of its own (kept across a restart when given). Tabs talk to it
+    /// over HTTP as the browser's runtime does.
+    /// </summary>
+    public sealed class KazooProgram : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+        private static readonly string kConfig = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+
+        private readonly Process iServices;
+        private readonly Process iProgram;
+
+        public KazooProgram(string aDataFolder = null, params string[] aArguments)
+        {
+            DataFolder = aDataFolder ?? Directory.CreateTempSubdirectory("kazoo-").FullName;
+            iServices = Start(Dll("stubs/Services", "Services"), null, "--port", "0", "--ca", Path.Combine(DataFolder, "ca.pem"));
+            string proxy = "http://" + ReadLine(iServices, "listening ").Substring("listening ".Length);
+            var env = new Dictionary<string, string>
+            {
+                { "HTTPS_PROXY", proxy }, { "HTTP_PROXY", proxy }, { "https_proxy", proxy }, { "http_proxy", proxy },
+                { "NO_PROXY", "127.0.0.1,localhost" }, { "no_proxy", "127.0.0.1,localhost" },
+                { "SSL_CERT_FILE", Path.Combine(DataFolder, "ca.pem") }, { "XDG_DATA_HOME", DataFolder },
+            };
+            iProgram = Start(Dll("002_Peldevio", "Peldevio"), env, aArguments);
+            Url = ReadLine(iProgram, "http://");
+            Base = new Uri(Url).GetLeftPart(UriPartial.Authority);
+        }
+
+        public string DataFolder { get; private set; }
+        public string Url { get; private set; }
+        public string Base { get; private set; }
+
+        public KazooTab OpenTab(string aQuery = "browser=desktop&frame=false")
+        {
+            return new KazooTab(Base, aQuery);
+        }
+
+        /// <summary>
+        /// SIGTERM, as Ctrl-C would: the program disposes everything and saves its options.
+        /// </summary>
+        public void Dispose()
+        {
+            Process.Start("kill", "-TERM " + iProgram.Id).WaitForExit();
+            if (!iProgram.WaitForExit(20000))
+            {
+                iProgram.Kill();
+            }
+            iServices.Kill();
+            iServices.WaitForExit();
+        }
+
+        private static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Kazoo.sln")))
+            {
+                dir = dir.Parent;
+            }
+            return dir.FullName;
+        }
+
+        private static string Dll(string aFolder, string aName)
+        {
+            return Path.Combine(Root, aFolder, "bin", kConfig, "net10.0", aName + ".dll");
+        }
+
+        private static Process Start(string aDll, IDictionary<string, string> aEnvironment, params string[] aArguments)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = Root };
+            start.ArgumentList.Add(aDll);
+            foreach (var arg in aArguments)
+            {
+                start.ArgumentList.Add(arg);
+            }
+            foreach (var e in aEnvironment ?? new Dictionary<string, string>())
+            {
+                start.Environment[e.Key] = e.Value;
+            }
+            return Process.Start(start);
+        }
+
+        private static string ReadLine(Process aProcess, string aPrefix)
+        {
+            string line;
+            while ((line = aProcess.StandardOutput.ReadLine()) != null && !line.StartsWith(aPrefix))
+            {
+            }
+            return line ?? throw new InvalidOperationException("no line starting with " + aPrefix);
+        }
+    }
+
+    /// <summary>
+    /// One browser tab: created at /create, its statements gathered by /poll, events sent to /send.
+    /// </summary>
+    public sealed class KazooTab : IDisposable
+    {
+        private const int kTimeout = 15000;
+        private readonly HttpClient iClient;
+        private readonly string iBase;
+        private readonly StringBuilder iStatements = new StringBuilder();
+        private int iLast = -1;
+
+        public KazooTab(string aBase, string aQuery)
+        {
+            iClient = new HttpClient(new HttpClientHandler { UseProxy = false });
+            iBase = aBase;
+            Id = (uint)JObject.Parse(iClient.GetStringAsync(aBase + "/create/peldevio.co.uk.kazoo?" + aQuery).Result)["id"];
+        }
+
+        public uint Id { get; private set; }
+
+        /// <summary>
+        /// Every statement received so far, in order.
+        /// </summary>
+        public string Statements
+        {
+            get { return iStatements.ToString(); }
+        }
+
+        /// <summary>
+        /// Polls until the statements received after this call satisfy aCondition; returns them.
+        /// </summary>
+        public string PollUntil(Func<string, bool> aCondition)
+        {
+            int start = iStatements.Length;
+            var deadline = DateTime.UtcNow.AddMilliseconds(kTimeout);
+            while (!aCondition(iStatements.ToString(start, iStatements.Length - start)))
+            {
+                if (DateTime.UtcNow > deadline)
+                {
+                    throw new TimeoutException("statements never matched: " + iStatements.ToString(start, Math.Min(2000, iStatements.Length - start)));
+                }
+                Poll();
+            }
+            return iStatements.ToString(start, iStatements.Length - start);
+        }
+
+        public string PollUntil(string aText)
+        {
+            return PollUntil(s => s.Contains(aText));
+        }
+
+        /// <summary>
+        /// The id of the last control whose text was set to aText, or whose child with that text it holds
+        /// when aAncestor is given.
+        /// </summary>
+        public string IdOfText(string aText)
+        {
+            var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(""" + Regex.Escape(aText) + @"""\)");
+            if (matches.Count == 0)
+            {
+                throw new InvalidOperationException("no control shows " + aText);
+            }
+            return matches[matches.Count - 1].Groups[1].Value;
+        }
+
+        public void Send(string aId, string aEvent, params string[] aProperties)
+        {
+            var props = new JArray();
+            for (int i = 0; i + 1 < aProperties.Length; i += 2)
+            {
+                props.Add(new JArray(aProperties[i], aProperties[i + 1]));
+            }
+            var body = new JObject { { "id", aId }, { "event", aEvent }, { "props", aProperties.Length > 0 ? props : null } };
+            iClient.PostAsync(iBase + "/send/" + Id, new StringContent(body.ToString(), Encoding.UTF8, "text/plain")).Result.EnsureSuccessStatusCode();
+        }
+
+        public void Poll()
+        {
+            var reply = JObject.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result);
+            int c = (int)reply["c"];
+            if (c > iLast)
+            {
+                iLast = c;
+                iStatements.Append((string)reply["d"]);
+            }
+        }
+
+        public void Dispose()
+        {
+            iClient.PostAsync(iBase + "/destroy/" + Id, new StringContent(string.Empty)).Wait();
+            iClient.Dispose();
+        }
+    }
+}
