@@ -11,6 +11,7 @@ namespace CyreTro.Runner.Platform
     public class FrameworkRunnerConsole : FrameworkRunnerBase
     {
         private readonly ManualResetEvent iClosed = new ManualResetEvent(false);
+        private Dimensions iWindowDimensions;
 
         public FrameworkRunnerConsole(IHelper aHelper, IAppFactoryStandalone aAppFactory)
         {
@@ -29,11 +30,16 @@ namespace CyreTro.Runner.Platform
 
         protected override Dimensions WindowDimensions
         {
-            get { return null; }
+            get { return iWindowDimensions; }
         }
 
+        /// <summary>
+        /// No window: the app is told the saved (or default) window size, which sizes its lists.
+        /// </summary>
         protected override void CreateControls(Dimensions aDimensions)
         {
+            iWindowDimensions = aDimensions;
+            DimensionsChanged();
         }
 
         protected override IEventManager CreateEventManager()

@@ -1,6 +1,6 @@
 /* ohjcheckbox: a box that is ticked or not. data: toggled, checkedcssclass, uncheckedcssclass,
    tabindex. setToggle(bool), disable(), enable(). Event ohjcheckboxchanged(e, toggled) when
-   clicked. */
+   clicked; the click also reaches the row around it (queue rows select on it). */
 (function ($) {
     'use strict';
     $.ohj.plugin('ohjcheckbox', {
@@ -13,7 +13,6 @@
                     self.setToggle(!self.toggled);
                     self.fire('ohjcheckboxchanged', [self.toggled]);
                 }
-                return $.fn.stopEvent(e);
             });
             this.setToggle(this.o.toggled === true);
         },

@@ -45,7 +45,7 @@ namespace CyreTro.Os.App
         private void TracksChanged(IList<ITopologyTrack> aTracks)
         {
             var thread = iRoom.Network;
-            var presets = aTracks.Select((t, i) => (IMediaPreset)new StandardPreset<uint>(thread, (uint)i, t.Metadata, iPlaylist.Id, id => id == t.Id, iPlaylist.TransportState, () =>
+            var presets = aTracks.Select((t, i) => (IMediaPreset)new StandardPreset<uint>(thread, (uint)i + 1, t.Metadata, iPlaylist.Id, id => id == t.Id, iPlaylist.TransportState, () =>
             {
                 iRoom.SelectSource("Playlist");
                 iPlaylist.SeekId(t.Id);
