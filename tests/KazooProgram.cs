@@ -39,6 +39,8 @@ namespace Tests
             iProgram = Start(Dll("002_Peldevio", "Peldevio"), env, aArguments);
             Url = ReadLine(iProgram, "http://");
             Base = new Uri(Url).GetLeftPart(UriPartial.Authority);
+            // The log keeps coming; read it so a full pipe never blocks the program.
+            new Thread(() => iProgram.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
         }
 
         public string DataFolder { get; private set; }
@@ -169,6 +171,37 @@ namespace Tests
             return matches[matches.Count - 1].Groups[1].Value;
         }
 
+        /// <summary>
+        /// Clicks as the browser would: the nearest control at or above the one showing aText that
+        /// sends a click ("vclick" or "click").
+        /// </summary>
+        public void Click(string aText)
+        {
+            // Texts set inside a control's own script arrive escaped (\"...\").
+            var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(\\?""" + Regex.Escape(aText) + @"\\?""\)");
+            ClickId(matches.Count > 0 ? matches[matches.Count - 1].Groups[1].Value : IdOfText(aText));
+        }
+
+        public void ClickId(string aId)
+        {
+            string id = aId;
+            while (true)
+            {
+                var click = Regex.Match(Statements, @"xappforms\.tx\('" + id + @"', '(v?click)'");
+                if (click.Success)
+                {
+                    Send(id, click.Groups[1].Value);
+                    return;
+                }
+                var parents = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.append\(\$\('#" + id + @"'\)\)");
+                if (parents.Count == 0)
+                {
+                    throw new InvalidOperationException("nothing clickable holds " + aId);
+                }
+                id = parents[parents.Count - 1].Groups[1].Value;
+            }
+        }
+
         public void Send(string aId, string aEvent, params string[] aProperties)
         {
             var props = new JArray();
@@ -182,7 +215,11 @@ namespace Tests
 
         public void Poll()
         {
-            var reply = JObject.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result);
+            // A quiet long poll answers null.
+            if (!(JToken.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result) is JObject reply))
+            {
+                return;
+            }
             int c = (int)reply["c"];
             if (c > iLast)
             {
