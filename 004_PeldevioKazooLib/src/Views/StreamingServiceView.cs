@@ -36,6 +36,7 @@ namespace Peldevio.KazooLib.Views
 		IDisposable						iWatcherCredentials;
 
 		IDisposable						iWatcherEnabled;
+		object							iEnabledRequest;
 
 		NoDataWidget					iNoDataWidget;			
 		
@@ -162,13 +163,14 @@ namespace Peldevio.KazooLib.Views
 			else
 			{
 				// The watcher fires on every change of Enabled. Each true value starts a new
-				// subscription request, tagged with the current watcher so that stale replies can
-				// be recognised.
+				// subscription request, tagged with this SetRoom call (the watcher fires before it is
+				// assigned) so that stale replies can be recognised.
+				var request = iEnabledRequest = new object();
 				iWatcherEnabled = aRoom.Music.Enabled.CreateWatcher(aEnabled =>
                 {
                 	if (aEnabled)
                 	{
-                        CreateSubscription(aRoom, iWatcherEnabled);
+                        CreateSubscription(aRoom, request);
                		}
 					else
 					{	
@@ -351,15 +353,15 @@ namespace Peldevio.KazooLib.Views
 			}
 		}
 
-		void CreateSubscription(IRoomController aRoom, IDisposable aWatcherEnabled)
+		void CreateSubscription(IRoomController aRoom, object aRequest)
 		{
 			ShowSpinner();
 
 			aRoom.Music.Create(iStreamingService.ServiceId, aSubscription =>
 			{
-				// A room change replaces iWatcherEnabled, so a subscription that arrives for an
+				// A room change replaces iEnabledRequest, so a subscription that arrives for an
 				// earlier room's watcher is disposed and dropped instead of being adopted.
-				if (aWatcherEnabled != iWatcherEnabled)
+				if (aRequest != iEnabledRequest)
 				{
 					aSubscription.Dispose();
 					return;
