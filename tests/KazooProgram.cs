@@ -182,7 +182,11 @@ namespace Tests
 
         public void Poll()
         {
-            var reply = JObject.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result);
+            var reply = JToken.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result);
+            if (reply.Type == JTokenType.Null)
+            {
+                return; // a quiet poll
+            }
             int c = (int)reply["c"];
             if (c > iLast)
             {

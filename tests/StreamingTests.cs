@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program in the Kitchen (a room whose player offers Tidal, Qobuz and TuneIn).
+    /// </summary>
+    public sealed class KitchenProgram : IDisposable
+    {
+        public KitchenProgram()
+        {
+            string data = Directory.CreateTempSubdirectory("kazoo-").FullName;
+            Directory.CreateDirectory(Path.Combine(data, "Kazoo"));
+            File.WriteAllText(Path.Combine(data, "Kazoo", "Options.json"), "{\"kazoo.room\":\"Kitchen\"}");
+            Program = new KazooProgram(data);
+        }
+
+        public KazooProgram Program { get; private set; }
+
+        public void Dispose()
+        {
+            Program.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Jobs 25-31: streaming services through the views, as the browser drives them.
+    /// </summary>
+    public class StreamingTests : IClassFixture<KitchenProgram>
+    {
+        private readonly KazooProgram iProgram;
+
+        public StreamingTests(KitchenProgram aFixture)
+        {
+            iProgram = aFixture.Program;
+        }
+
+        [Fact]
+        public void LoginShowsTheServiceAndSavesTheUsername()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                Login(tab, "Tidal", "alice@example.com");
+                tab.PollUntil("Staff Picks");
+                tab.PollUntil(s => File.ReadAllText(Path.Combine(iProgram.DataFolder, "Kazoo", "Options.json")).Contains("alice@example.com"));
+            }
+        }
+
+        [Fact]
+        public void SearchTidalFindsArtistsTracksAndAlbums()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                Login(tab, "Tidal", "alice@example.com");
+                tab.PollUntil("Staff Picks");
+                int from = tab.Statements.Length;
+                tab.Send(Created(tab, 0, "ohjtextbox\").attr(\"data-placeholder\",\"Find Music on Tidal"), "ohjtextboxthrottledchange", "value", "mara");
+                tab.PollUntil(s => s.Contains(".html(\"Artists\")") && s.Contains(".html(\"Tracks\")") && s.Contains(".html(\"Albums\")"));
+                ScrollLists(tab, from);
+                tab.PollUntil("Mara Quell");
+            }
+        }
+
+        /// <summary>
+        /// Opens the service from its Home tile and logs in through the tab's credentials panel.
+        /// </summary>
+        private static int Login(KazooTab aTab, string aService, string aUser)
+        {
+            aTab.PollUntil("Got a " + aService + " account?");
+            aTab.PollUntil(s => Regex.IsMatch(aTab.Statements, @"\.text\(""" + aService + @"""\)"));
+            aTab.Send(Clickable(aTab, aService), "vclick");
+            int panel = aTab.Statements.IndexOf("Got a " + aService + " account?");
+            aTab.Send(Created(aTab, panel, "ohjtextbox"), "ohjtextboxchange", "value", aUser);
+            aTab.Send(Created(aTab, panel, "ohjtextbox\").attr(\"data-placeholder\",\"\").attr(\"data-okbutton", 1), "ohjtextboxchange", "value", "secret");
+            int from = aTab.Statements.Length;
+            aTab.Send(Created(aTab, panel, "ohjbutton"), "vclick");
+            return from;
+        }
+
+        /// <summary>
+        /// The id of the aSkip'th control of the given data-ohj kind created after aFrom.
+        /// </summary>
+        private static string Created(KazooTab aTab, int aFrom, string aKind, int aSkip = 0)
+        {
+            var match = new Regex(@"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""" + Regex.Escape(aKind)).Matches(aTab.Statements.Substring(aFrom)).Cast<Match>().Skip(aSkip).First();
+            return match.Groups[1].Value;
+        }
+
+        /// <summary>
+        /// The nearest control holding the text aText that takes clicks.
+        /// </summary>
+        private static string Clickable(KazooTab aTab, string aText)
+        {
+            string statements = aTab.Statements;
+            string id = aTab.IdOfText(aText);
+            while (!statements.Contains("$('#" + id + "').on('vclick'"))
+            {
+                var parents = Regex.Matches(statements, @"\$\('#(c\d+)'\)\.append\(\$\('#" + id + @"'\)\)");
+                id = parents[parents.Count - 1].Groups[1].Value;
+            }
+            return id;
+        }
+
+        /// <summary>
+        /// Tells every list refreshed after aFrom that all its items are in view, as the browser
+        /// does when it shows them.
+        /// </summary>
+        private static void ScrollLists(KazooTab aTab, int aFrom)
+        {
+            var list = new Regex(@"\$\('#(c\d+)'\)\.data\('ohj'\)\.refresh\(([1-9]\d*),");
+            aTab.PollUntil(s => list.IsMatch(aTab.Statements.Substring(aFrom)));
+            foreach (Match m in list.Matches(aTab.Statements.Substring(aFrom)))
+            {
+                aTab.Send(m.Groups[1].Value, "listscroll", "start", "0", "end", m.Groups[2].Value, "velocity", "0", "width", "1000");
+            }
+        }
+    }
+}
