@@ -11,6 +11,7 @@ namespace CyreTro.Runner.Platform
     public class FrameworkRunnerConsole : FrameworkRunnerBase
     {
         private readonly ManualResetEvent iClosed = new ManualResetEvent(false);
+        private Dimensions iWindowDimensions;
 
         public FrameworkRunnerConsole(IHelper aHelper, IAppFactoryStandalone aAppFactory)
         {
@@ -27,13 +28,18 @@ namespace CyreTro.Runner.Platform
             get { return null; }
         }
 
+        /// <summary>
+        /// The saved or default size stands for a window, so views size their lists by it.
+        /// </summary>
         protected override Dimensions WindowDimensions
         {
-            get { return null; }
+            get { return iWindowDimensions; }
         }
 
         protected override void CreateControls(Dimensions aDimensions)
         {
+            iWindowDimensions = aDimensions;
+            DimensionsChanged();
         }
 
         protected override IEventManager CreateEventManager()
