@@ -137,14 +137,15 @@ namespace CyreTro.Os.Support
         }
 
         /// <summary>
-        /// A value ending in '*' matches the start of any word, else the whole field; case is ignored.
+        /// A value ending in '*' matches from the start of any word on (so "mira holt*" matches
+        /// "Mira Holt"), else the whole field; case is ignored.
         /// </summary>
         private static bool Matches(string aField, string aValue)
         {
             if (aValue.EndsWith("*"))
             {
                 var prefix = aValue.TrimEnd('*');
-                return aField.Split(' ').Any(w => w.StartsWith(prefix, StringComparison.OrdinalIgnoreCase));
+                return (" " + aField).IndexOf(" " + prefix, StringComparison.OrdinalIgnoreCase) >= 0;
             }
             return string.Equals(aField, aValue, StringComparison.OrdinalIgnoreCase);
         }
