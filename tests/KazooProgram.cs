@@ -182,7 +182,11 @@ namespace Tests
 
         public void Poll()
         {
-            var reply = JObject.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result);
+            // A long poll that ends with nothing new answers null.
+            if (!(JToken.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result) is JObject reply))
+            {
+                return;
+            }
             int c = (int)reply["c"];
             if (c > iLast)
             {

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// My Music on the simulated media server (jobs 23, 24, 32-34): browse, search, artist info,
+    /// item details and its report, each through a tab as the browser drives it.
+    /// </summary>
+    public class MusicTests : IClassFixture<MusicTests.Program>
+    {
+        public class Program : IDisposable
+        {
+            public readonly KazooProgram Kazoo = new KazooProgram(null, "kazoo://open?room=Kitchen&select=music");
+
+            public void Dispose()
+            {
+                Kazoo.Dispose();
+            }
+        }
+
+        private readonly KazooProgram iProgram;
+
+        public MusicTests(Program aProgram)
+        {
+            iProgram = aProgram.Kazoo;
+        }
+
+        [Fact]
+        public void BrowseAlbumsOpensAnAlbumWithItsTracks()
+        {
+            using (var tab = OpenMusic())
+            {
+                Click(tab, "Lanterns");
+                ShowLists(tab, "Harbour Lights");
+                Assert.Contains("Night Tide", tab.Statements);
+                Assert.DoesNotContain("Rain Study", tab.Statements);
+            }
+        }
+
+        [Fact]
+        public void SearchFindsAnAlbumAndItsArtistLinkSearchesTheArtist()
+        {
+            using (var tab = OpenMusic())
+            {
+                string box = Regex.Match(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Find Music""\)").Groups[1].Value;
+                tab.Send(box, "ohjtextboxthrottledchange", "value", "paper");
+                tab.PollUntil("Albums <small>(1)</small>");
+                Click(tab, "Albums <small>(1)</small>");
+                ShowLists(tab, "Paper Kites");
+                Click(tab, "Paper Kites");
+                ShowLists(tab, "Glass Harbour");
+                Click(tab, "The Longhand", "search-link");
+                tab.PollUntil("Artists <small>(1)</small>");
+                ShowLists(tab, "Copper Roads");
+            }
+        }
+
+        [Fact]
+        public void ArtistShowsTheLastFmBiographyAndImage()
+        {
+            using (var tab = OpenMusic())
+            {
+                Click(tab, "Artists");
+                ShowLists(tab, "Mira Holt");
+                Click(tab, "Mira Holt");
+                ShowLists(tab, "guitarist and composer", "http://lastfm-img2.akamaized.net/i/u/");
+            }
+        }
+
+        [Fact]
+        public void ItemDetailsShowTheAlbumsMetadataAndReportItToTheVendor()
+        {
+            using (var tab = OpenMusic())
+            {
+                Click(tab, "Open Fields");
+                ShowLists(tab, "Blue Hills");
+                string s = tab.Statements;
+                string dialog = s.Substring(s.LastIndexOf("\"data-ohj\",\"ohjdialog\""));
+                tab.Send(Regex.Match(dialog, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*\bdisclosure\b").Groups[1].Value, "vclick");
+                tab.PollUntil("Track Info");
+                Click(tab, "Track Info");
+                string details = tab.PollUntil("Report Track Info to Peldevio");
+                Assert.Contains("\"Folk\"", details);
+                Assert.Contains("\"2015\"", details);
+                Click(tab, "Report Track Info to Peldevio");
+                tab.PollUntil("Problem report");
+                Click(tab, "Problem report");
+                tab.PollUntil("ohjtextareachange");
+                tab.Send(LastId(tab, @"xappforms\.tx\('(c\d+)', 'ohjtextareachange'"), "ohjtextareachange", "value", "The year is wrong");
+                string thanks = Parents(tab)[LastId(tab, @"\$\('#(c\d+)'\)\.text\(""Thank you""\)")];
+                Click(tab, "Report to Peldevio");
+                tab.PollUntil("$('#" + thanks + "').stop(true,true).fadeIn(0);");
+            }
+        }
+
+        private KazooTab OpenMusic()
+        {
+            var tab = iProgram.OpenTab();
+            tab.PollUntil("Classical");
+            Click(tab, "Albums");
+            ShowLists(tab, "Winter Suites");
+            return tab;
+        }
+
+        /// <summary>
+        /// Reports every dialog open, image loaded and list scrolled to its top, as the browser does, until
+        /// all of aTexts appear.
+        /// </summary>
+        private static void ShowLists(KazooTab aTab, params string[] aTexts)
+        {
+            var shown = new HashSet<string>();
+            aTab.PollUntil(s =>
+            {
+                foreach (Match m in Regex.Matches(aTab.Statements, @"xappforms\.tx\('(c\d+)', '(listscroll|open|load)'"))
+                {
+                    if (shown.Add(m.Groups[1].Value))
+                    {
+                        aTab.Send(m.Groups[1].Value, m.Groups[2].Value, "start", "0", "end", "30", "velocity", "0", "width", "1000");
+                    }
+                }
+                return aTexts.All(s.Contains);
+            });
+        }
+
+        /// <summary>
+        /// A vclick on the nearest control around the last one showing aText that listens for it.
+        /// </summary>
+        private static void Click(KazooTab aTab, string aText, string aClass = null)
+        {
+            string s = aTab.Statements;
+            var parents = Parents(aTab);
+            string id = Regex.Matches(s, @"\$\('#(c\d+)'\)\.(?:text|html)\(\\?""" + Regex.Escape(aText) + @"\\?""\)").Select(m => m.Groups[1].Value)
+                .Last(i => aClass == null || Regex.IsMatch(s, @"\$\('#" + parents[i] + @"'\)\.addClass\(""[^""]*\b" + aClass));
+            while (!s.Contains("xappforms.tx('" + id + "', 'vclick'"))
+            {
+                id = parents[id];
+            }
+            aTab.Send(id, "vclick");
+        }
+
+        /// <summary>
+        /// The container each control was put in, by id.
+        /// </summary>
+        private static Dictionary<string, string> Parents(KazooTab aTab)
+        {
+            var parents = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.(?:append\(\$\('#|data\('ohj'\)\.setItem\(\d+,'#)(c\d+)'"))
+            {
+                parents[m.Groups[2].Value] = m.Groups[1].Value;
+            }
+            return parents;
+        }
+
+        private static string LastId(KazooTab aTab, string aPattern)
+        {
+            return Regex.Matches(aTab.Statements, aPattern).Last().Groups[1].Value;
+        }
+    }
+}
