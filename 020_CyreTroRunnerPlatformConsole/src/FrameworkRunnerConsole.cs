@@ -28,6 +28,9 @@ namespace CyreTro.Runner.Platform
             get { return null; }
         }
 
+        /// <summary>
+        /// The saved or default size stands for a window, so views size their lists by it.
+        /// </summary>
         protected override Dimensions WindowDimensions
         {
             get { return iWindowDimensions; }
