@@ -43,6 +43,8 @@
             this.$el.toggleClass('ohjdialog-fixed', parent.is('body')).css('z-index', ++layer).addClass('ohjdialog-open').show();
             if (o.blurselector) { $(o.blurselector).addClass('ohjdialog-blur'); }
             this.refresh();
+            // A server statement later in the same batch may append the open dialog elsewhere.
+            setTimeout(function () { if (self.isopen && !self.$el.parent().is(parent)) { parent.append(self.$el); } }, 0);
             this.fire('open');
         },
         close: function () {
