@@ -182,8 +182,9 @@ namespace Tests
 
         public void Poll()
         {
-            var reply = JObject.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result);
-            int c = (int)reply["c"];
+            // A long poll that times out with nothing new answers null.
+            var reply = JToken.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result) as JObject;
+            int c = reply != null ? (int)reply["c"] : iLast;
             if (c > iLast)
             {
                 iLast = c;

@@ -1,0 +1,191 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+using Newtonsoft.Json.Linq;
+
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Settings, options kept across a restart, opening at a place, reports and registration, through
+    /// the program as it runs (S2-S4, 22, 38-40).
+    /// </summary>
+    public class SettingsTests : IClassFixture<SettingsTests.Program>
+    {
+        public class Program : IDisposable
+        {
+            public readonly KazooProgram Kazoo = new KazooProgram();
+
+            public void Dispose()
+            {
+                Kazoo.Dispose();
+            }
+        }
+
+        private readonly KazooProgram iProgram;
+
+        public SettingsTests(Program aProgram)
+        {
+            iProgram = aProgram.Kazoo;
+        }
+
+        [Fact]
+        public void SettingsDialogShowsWhatTheRunnerOffersAndTheVersion()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                string s = tab.PollUntil("\"Report to Peldevio\"");
+                Assert.Contains("\"(Version: 1.0.0)\"", s);
+                Assert.Contains("\"Rescan Network\"", s);
+                Assert.Contains("\"Register your Peldevio Products\"", s);
+                Assert.DoesNotContain("\"Check For Updates\"", s);
+            }
+        }
+
+        [Fact]
+        public void ChoosingTheOtherMediaServerSavesIt()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                tab.PollUntil(s => s.Contains("Study Server") && s.Contains(".setValue('0',true)"));
+                Assert.Equal("server-library", (string)JArray.Parse(Option(iProgram.DataFolder, "kazoo.server"))[0]);
+                string dropdown = Regex.Match(tab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(.*Study Server").Groups[1].Value;
+                tab.Send(dropdown, "change", "value", "1", "name", "Study Server");
+                tab.PollUntil("$('#" + dropdown + "').data('ohj').setValue('1',true)");
+                Assert.Equal("server-study", (string)JArray.Parse(Option(iProgram.DataFolder, "kazoo.server"))[0]);
+            }
+        }
+
+        [Fact]
+        public void AProblemReportReachesTheReportHandler()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                tab.PollUntil("\"Report to Peldevio\"");
+                tab.Send(tab.IdOfText("Report to Peldevio"), "vclick");
+                tab.PollUntil("\"Problem report\"");
+                tab.Send(tab.IdOfText("Problem report"), "vclick");
+                string form = tab.PollUntil("<textarea id=");
+                tab.Send(Regex.Match(form, @"<textarea id='(c\d+)'").Groups[1].Value, "ohjtextareachange", "value", "The queue forgets its order");
+                tab.Send(tab.IdOfText("Report to Peldevio"), "vclick");
+                string thanks = Ancestors(tab, tab.IdOfText("Your feedback has been sent to Peldevio")).First(id => tab.Statements.Contains("$('#" + id + "').stop(true,true).fadeOut(0)"));
+                tab.PollUntil("$('#" + thanks + "').stop(true,true).fadeIn(0)");
+            }
+        }
+
+        internal static DateTime NextContact(string aFolder)
+        {
+            return DateTime.ParseExact(Option(aFolder, "kazoo.nextRegistrationContact"), "r", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
+        }
+
+        internal static string Option(string aFolder, string aId)
+        {
+            return (string)JObject.Parse(File.ReadAllText(Path.Combine(aFolder, "Kazoo", "Options.json")))[aId];
+        }
+
+        internal static void WaitFor(Func<bool> aCondition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(40);
+            while (!aCondition())
+            {
+                Assert.True(DateTime.UtcNow < deadline, "condition never met");
+                Thread.Sleep(200);
+            }
+        }
+
+        internal static string IdOfClass(KazooTab aTab, string aClass)
+        {
+            return Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*\b" + aClass + @"\b").Last().Groups[1].Value;
+        }
+
+        /// <summary>
+        /// aId and the controls it was added into, innermost first.
+        /// </summary>
+        internal static string[] Ancestors(KazooTab aTab, string aId)
+        {
+            var ids = new System.Collections.Generic.List<string> { aId };
+            Match parent;
+            while ((parent = Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.append\(\$\('#" + ids.Last() + @"'\)\)").LastOrDefault()) != null)
+            {
+                ids.Add(parent.Groups[1].Value);
+            }
+            return ids.ToArray();
+        }
+
+        /// <summary>
+        /// The nearest of aId and its ancestors that sends vclick.
+        /// </summary>
+        internal static string Clickable(KazooTab aTab, string aId)
+        {
+            return Ancestors(aTab, aId).First(id => aTab.Statements.Contains("xappforms.tx('" + id + "', 'vclick'"));
+        }
+    }
+
+    /// <summary>
+    /// The tests that need a program of their own: a restart, a start argument, saved options.
+    /// </summary>
+    public class SettingsStartTests
+    {
+        [Fact]
+        public void OptionsAndTheViewComeBackAfterARestart()
+        {
+            string folder;
+            using (var first = new KazooProgram())
+            using (var tab = first.OpenTab())
+            {
+                folder = first.DataFolder;
+                tab.PollUntil(s => s.Contains("Study Server") && s.Contains(".setValue('0',true)"));
+                string dropdown = Regex.Match(tab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(.*Study Server").Groups[1].Value;
+                tab.Send(dropdown, "change", "value", "1", "name", "Study Server");
+                tab.Send(SettingsTests.IdOfClass(tab, "header-widget-room-text"), "vclick");
+                tab.PollUntil("widget-roomselect-dialog");
+                tab.Send(SettingsTests.IdOfClass(tab, "widget-roomselect-dialog"), "open");
+                tab.PollUntil("\"Lounge\"");
+                tab.Send(SettingsTests.Clickable(tab, tab.IdOfText("Lounge")), "vclick");
+                tab.PollUntil("\"My Music\"");
+                tab.Send(SettingsTests.Clickable(tab, tab.IdOfText("My Music")), "vclick");
+                tab.Send(SettingsTests.Clickable(tab, tab.IdOfText("Genres")), "vclick");
+                SettingsTests.WaitFor(() => SettingsTests.Option(folder, "kazoo.viewstate").Contains("\"BrowseTabName\":\"Genres\""));
+            }
+            using (var second = new KazooProgram(folder))
+            using (var tab = second.OpenTab())
+            {
+                tab.PollUntil(s => s.Contains(".text(\"Lounge\")") && s.Contains(".setValue('1',true)"));
+                tab.PollUntil(s => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.html\(""Genres""\)").Any(m => tab.Statements.Contains("$('#" + m.Groups[1].Value + "').addClass(\"common-text-active\")")));
+            }
+        }
+
+        [Fact]
+        public void AKazooUrlOpensTheRoomSourceAndPlaceItNames()
+        {
+            using (var program = new KazooProgram(null, "kazoo://open?room=Kitchen&select=music&location=Artists&view=fullscreenheaderinfo"))
+            using (var tab = program.OpenTab())
+            {
+                tab.PollUntil(s => s.Contains(".text(\"Kitchen\")") && s.Contains("nowplaying-dialog"));
+                tab.PollUntil(s => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.html\(""Artists""\)").Any(m => tab.Statements.Contains("$('#" + m.Groups[1].Value + "').addClass(\"common-text-active\")")));
+                Assert.Equal("Kitchen", SettingsTests.Option(program.DataFolder, "kazoo.room"));
+            }
+        }
+
+        [Fact]
+        public void AnOverdueRegistrationPromptsAndRemindMeLaterPutsItOff()
+        {
+            string folder = Directory.CreateTempSubdirectory("kazoo-").FullName;
+            Directory.CreateDirectory(Path.Combine(folder, "Kazoo"));
+            File.WriteAllText(Path.Combine(folder, "Kazoo", "Options.json"), new JObject { { "kazoo.nextRegistrationContact", DateTime.UtcNow.AddDays(-1).ToString("r") } }.ToString());
+            using (var program = new KazooProgram(folder))
+            using (var tab = program.OpenTab())
+            {
+                SettingsTests.WaitFor(() => { tab.Poll(); return tab.Statements.Contains("[0].src = \"http://www.registrations.example/register?"); });
+                Assert.Contains("sn=100-0001", tab.Statements);
+                tab.Send(SettingsTests.IdOfClass(tab, "view-registration"), "close");
+                SettingsTests.WaitFor(() => SettingsTests.NextContact(folder) > DateTime.UtcNow.AddDays(6));
+            }
+        }
+    }
+}
