@@ -126,7 +126,7 @@ namespace Tests
 
         private IProxyMediaEndpoint Endpoint()
         {
-            return On(() => iMedia.MusicEndpoints.Values.Single());
+            return On(() => iMedia.MusicEndpoints.Values.Single(e => e.Name == "Home Library"));
         }
 
         private IMediaEndpointSession Session()
