@@ -169,6 +169,85 @@ namespace Tests
             return matches[matches.Count - 1].Groups[1].Value;
         }
 
+        /// <summary>
+        /// The id of the last control given aClass.
+        /// </summary>
+        public string IdOfClass(string aClass)
+        {
+            var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]");
+            if (matches.Count == 0)
+            {
+                throw new InvalidOperationException("no control has class " + aClass);
+            }
+            return matches[matches.Count - 1].Groups[1].Value;
+        }
+
+        /// <summary>
+        /// Clicks the control showing aText (or with the id aText) as the browser would: the event goes to the
+        /// nearest control, itself or an ancestor, that listens for a click.
+        /// </summary>
+        public void Click(string aText)
+        {
+            string id = Regex.IsMatch(aText, @"^c\d+$") ? aText : IdOfText(aText);
+            while (id != null)
+            {
+                var bound = Regex.Match(Statements, @"xappforms\.tx\('" + id + @"',\s*'(v?click)'");
+                if (bound.Success)
+                {
+                    Send(id, bound.Groups[1].Value);
+                    return;
+                }
+                id = ParentOf(id);
+            }
+            throw new InvalidOperationException("nothing clickable shows " + aText);
+        }
+
+        /// <summary>
+        /// Clicks and, as the browser's dialog widget does, answers each dialog the click opens with 'open'.
+        /// </summary>
+        public void ClickOpen(string aText)
+        {
+            Click(aText);
+            foreach (Match dialog in Regex.Matches(PollUntil(".data('ohj').open()"), @"\$\('#(c\d+)'\)\.data\('ohj'\)\.open\(\)"))
+            {
+                Send(dialog.Groups[1].Value, "open");
+            }
+        }
+
+        /// <summary>
+        /// The last control with aClass that aAncestor holds, at any depth.
+        /// </summary>
+        public string FindIn(string aAncestor, string aClass)
+        {
+            var ids = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]").Select(m => m.Groups[1].Value);
+            return ids.Last(id => Ancestor(id, aAncestor) != null);
+        }
+
+        /// <summary>
+        /// aId itself or its nearest ancestor that is aTarget (an id) or has the class aTarget; null if none.
+        /// </summary>
+        public string Ancestor(string aId, string aTarget)
+        {
+            for (string id = aId; id != null; id = ParentOf(id))
+            {
+                if (id == aTarget || Regex.IsMatch(Statements, @"\$\('#" + id + @"'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aTarget) + @"[ ""]"))
+                {
+                    return id;
+                }
+            }
+            return null;
+        }
+
+        public string ParentOf(string aId)
+        {
+            var parent = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.append\(\$\('#" + aId + @"'\)\)|\$\('#" + aId + @"'\)\.insertBefore\(\$\('#(c\d+)'\)\)").LastOrDefault();
+            if (parent == null)
+            {
+                return null;
+            }
+            return parent.Groups[1].Success ? parent.Groups[1].Value : ParentOf(parent.Groups[2].Value);
+        }
+
         public void Send(string aId, string aEvent, params string[] aProperties)
         {
             var props = new JArray();
@@ -182,8 +261,9 @@ namespace Tests
 
         public void Poll()
         {
-            var reply = JObject.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result);
-            int c = (int)reply["c"];
+            // A long poll that times out with nothing new answers null.
+            var reply = JToken.Parse(iClient.GetStringAsync(iBase + "/poll/" + Id).Result) as JObject;
+            int c = reply != null ? (int)reply["c"] : iLast;
             if (c > iLast)
             {
                 iLast = c;

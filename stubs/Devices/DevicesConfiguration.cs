@@ -34,6 +34,7 @@ namespace CyreTro.Os.Support
             public List<Source> Sources { get; set; }
             public List<Preset> Presets { get; set; }
             public List<Account> Credentials { get; set; }
+            public List<Dictionary<string, string>> Queue { get; set; }
         }
 
         internal class Source

@@ -50,8 +50,8 @@ namespace CyreTro.Os.Support
             iSources = aConfig.Sources.Select(s => new DeviceSource(s.Name, s.Type, s.Visible)).ToList();
             iRandom = new Random();
             iVolume = aConfig.Volume;
-            iTracks = new List<DeviceTrack>();
-            iNextId = 1;
+            iTracks = (aConfig.Queue ?? new List<Dictionary<string, string>>()).Select((m, i) => new DeviceTrack((uint)i + 1, m)).ToList();
+            iNextId = (uint)iTracks.Count + 1;
             iPlaylistState = kStopped;
             iPresets = aConfig.Presets.Select((p, i) => new DeviceTrack((uint)i + 1, new Dictionary<string, string>
             {
