@@ -172,34 +172,84 @@ namespace Tests
         }
 
         /// <summary>
-        /// Clicks as the browser would: the nearest control at or above the one showing aText that
-        /// sends a click ("vclick" or "click").
+        /// The id of the last control given aClass.
+        /// </summary>
+        public string IdOfClass(string aClass)
+        {
+            var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]");
+            if (matches.Count == 0)
+            {
+                throw new InvalidOperationException("no control has class " + aClass);
+            }
+            return matches[matches.Count - 1].Groups[1].Value;
+        }
+
+        /// <summary>
+        /// Clicks the control showing aText (or with the id aText) as the browser would: the event goes to the
+        /// nearest control, itself or an ancestor, that listens for a click.
         /// </summary>
         public void Click(string aText)
         {
             // Texts set inside a control's own script arrive escaped (\"...\").
-            var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(\\?""" + Regex.Escape(aText) + @"\\?""\)");
-            ClickId(matches.Count > 0 ? matches[matches.Count - 1].Groups[1].Value : IdOfText(aText));
-        }
-
-        public void ClickId(string aId)
-        {
-            string id = aId;
-            while (true)
+            var shown = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(\\?""" + Regex.Escape(aText) + @"\\?""\)");
+            string id = Regex.IsMatch(aText, @"^c\d+$") ? aText : shown.Count > 0 ? shown[shown.Count - 1].Groups[1].Value : IdOfText(aText);
+            while (id != null)
             {
-                var click = Regex.Match(Statements, @"xappforms\.tx\('" + id + @"', '(v?click)'");
-                if (click.Success)
+                var bound = Regex.Match(Statements, @"xappforms\.tx\('" + id + @"',\s*'(v?click)'");
+                if (bound.Success)
                 {
-                    Send(id, click.Groups[1].Value);
+                    Send(id, bound.Groups[1].Value);
                     return;
                 }
-                var parents = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.append\(\$\('#" + id + @"'\)\)");
-                if (parents.Count == 0)
-                {
-                    throw new InvalidOperationException("nothing clickable holds " + aId);
-                }
-                id = parents[parents.Count - 1].Groups[1].Value;
+                id = ParentOf(id);
             }
+            throw new InvalidOperationException("nothing clickable shows " + aText);
+        }
+
+        /// <summary>
+        /// Clicks and, as the browser's dialog widget does, answers each dialog the click opens with 'open'.
+        /// </summary>
+        public void ClickOpen(string aText)
+        {
+            Click(aText);
+            foreach (Match dialog in Regex.Matches(PollUntil(".data('ohj').open()"), @"\$\('#(c\d+)'\)\.data\('ohj'\)\.open\(\)"))
+            {
+                Send(dialog.Groups[1].Value, "open");
+            }
+        }
+
+        /// <summary>
+        /// The last control with aClass that aAncestor holds, at any depth.
+        /// </summary>
+        public string FindIn(string aAncestor, string aClass)
+        {
+            var ids = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]").Select(m => m.Groups[1].Value);
+            return ids.Last(id => Ancestor(id, aAncestor) != null);
+        }
+
+        /// <summary>
+        /// aId itself or its nearest ancestor that is aTarget (an id) or has the class aTarget; null if none.
+        /// </summary>
+        public string Ancestor(string aId, string aTarget)
+        {
+            for (string id = aId; id != null; id = ParentOf(id))
+            {
+                if (id == aTarget || Regex.IsMatch(Statements, @"\$\('#" + id + @"'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aTarget) + @"[ ""]"))
+                {
+                    return id;
+                }
+            }
+            return null;
+        }
+
+        public string ParentOf(string aId)
+        {
+            var parent = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.append\(\$\('#" + aId + @"'\)\)|\$\('#" + aId + @"'\)\.insertBefore\(\$\('#(c\d+)'\)\)").LastOrDefault();
+            if (parent == null)
+            {
+                return null;
+            }
+            return parent.Groups[1].Success ? parent.Groups[1].Value : ParentOf(parent.Groups[2].Value);
         }
 
         public void Send(string aId, string aEvent, params string[] aProperties)
