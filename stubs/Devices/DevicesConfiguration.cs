@@ -62,6 +62,8 @@ namespace CyreTro.Os.Support
             public string Udn { get; set; }
             public string Name { get; set; }
             public string Manufacturer { get; set; }
+            public bool List { get; set; } = true;
+            public bool Search { get; set; } = true;
             public List<Album> Albums { get; set; }
         }
 

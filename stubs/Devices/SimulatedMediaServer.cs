@@ -50,6 +50,8 @@ namespace CyreTro.Os.Support
         public string Udn { get { return iConfig.Udn; } }
         public string Name { get { return iConfig.Name; } }
         public string ManufacturerName { get { return iConfig.Manufacturer; } }
+        public bool CanList { get { return iConfig.List; } }
+        public bool CanSearch { get { return iConfig.Search; } }
 
         public T Service<T>() where T : class
         {

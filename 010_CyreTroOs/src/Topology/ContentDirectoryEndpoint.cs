@@ -34,12 +34,12 @@ namespace CyreTro.Os
 
         public bool SupportsList()
         {
-            return true;
+            return iService.CanList;
         }
 
         public bool SupportsSearch()
         {
-            return true;
+            return iService.CanSearch;
         }
 
         public void CreateSession(string aId, Action<IMediaEndpointSession> aCallback)
@@ -79,9 +79,12 @@ namespace CyreTro.Os
             set { iError = value; }
         }
 
+        /// <summary>
+        /// A null datum is the root of the folder tree.
+        /// </summary>
         public void Browse(IMediaDatum aDatum, Action aCallback)
         {
-            Run(iService.Browse(aDatum.Id), aCallback);
+            Run(iService.Browse((aDatum == null) ? "0" : aDatum.Id), aCallback);
         }
 
         public void List(ITag aTag, Action aCallback)

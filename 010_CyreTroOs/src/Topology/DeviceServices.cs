@@ -210,6 +210,12 @@ namespace CyreTro.Os
     {
         string Name { get; }
         string ManufacturerName { get; }
+        /// <summary>
+        /// Whether the library can be listed by field (else only its folder tree is browsed) and
+        /// searched.
+        /// </summary>
+        bool CanList { get; }
+        bool CanSearch { get; }
         Task<IDeviceContent> Browse(string aId);
         Task<IDeviceContent> List(string aKey);
         Task<IDeviceContent> Match(string aKey, string aValue);
