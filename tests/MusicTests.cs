@@ -111,7 +111,7 @@ namespace Tests
         /// Reports every dialog open, image loaded and list scrolled to its top, as the browser does, until
         /// all of aTexts appear.
         /// </summary>
-        private static void ShowLists(KazooTab aTab, params string[] aTexts)
+        internal static void ShowLists(KazooTab aTab, params string[] aTexts)
         {
             var shown = new HashSet<string>();
             aTab.PollUntil(s =>
@@ -130,7 +130,7 @@ namespace Tests
         /// <summary>
         /// A vclick on the nearest control around the last one showing aText that listens for it.
         /// </summary>
-        private static void Click(KazooTab aTab, string aText, string aClass = null)
+        internal static void Click(KazooTab aTab, string aText, string aClass = null)
         {
             string s = aTab.Statements;
             var parents = Parents(aTab);
@@ -156,9 +156,39 @@ namespace Tests
             return parents;
         }
 
-        private static string LastId(KazooTab aTab, string aPattern)
+        internal static string LastId(KazooTab aTab, string aPattern)
         {
             return Regex.Matches(aTab.Statements, aPattern).Last().Groups[1].Value;
+        }
+    }
+
+    /// <summary>
+    /// My Music on a server that can neither list nor search (job 23's folder tree, job 24).
+    /// </summary>
+    public class MusicFolderTests
+    {
+        /// <summary>
+        /// A server that can neither list nor search: its folder tree, back to the folder above,
+        /// and a search box that says so.
+        /// </summary>
+        [Fact]
+        public void AServerWithoutListOrSearchIsBrowsedAsAFolderTree()
+        {
+            using (var program = new KazooProgram(null, "kazoo://open?room=Kitchen&select=music"))
+            using (var tab = program.OpenTab())
+            {
+                tab.PollUntil("Workshop NAS");
+                tab.Send(MusicTests.LastId(tab, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(""[^;]*Workshop NAS"), "change", "value", "1", "name", "Workshop NAS");
+                MusicTests.ShowLists(tab, "Composers");
+                string box = Regex.Match(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Find Music""\)").Groups[1].Value;
+                Assert.EndsWith("\"Search unavailable\"", MusicTests.LastId(tab, @"\$\('#" + box + @"'\)\.data\('ohj'\)\.setPlaceholder\((""[^""]*"")"));
+                MusicTests.Click(tab, "Artists");
+                MusicTests.ShowLists(tab, "Nell Ashby");
+                MusicTests.Click(tab, "Nell Ashby");
+                MusicTests.ShowLists(tab, "Tin Lanterns");
+                tab.Send(Regex.Matches(tab.Statements, @"\$\('#c(\d+)'\)\.addClass\(""[^""]*icon-Folder-Back").Select(m => int.Parse(m.Groups[1].Value)).Last(i => i < int.Parse(box.Substring(1))).ToString().Insert(0, "c"), "vclick");
+                MusicTests.ShowLists(tab, "Nell Ashby");
+            }
         }
     }
 }
