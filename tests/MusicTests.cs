@@ -92,6 +92,7 @@ namespace Tests
                 Click(tab, "Problem report");
                 tab.PollUntil("ohjtextareachange");
                 tab.Send(LastId(tab, @"xappforms\.tx\('(c\d+)', 'ohjtextareachange'"), "ohjtextareachange", "value", "The year is wrong");
+                tab.PollUntil(".data('ohj').enable();");
                 string thanks = Parents(tab)[LastId(tab, @"\$\('#(c\d+)'\)\.text\(""Thank you""\)")];
                 Click(tab, "Report to Peldevio");
                 tab.PollUntil("$('#" + thanks + "').stop(true,true).fadeIn(0);");
@@ -156,6 +157,16 @@ namespace Tests
             return parents;
         }
 
+        /// <summary>
+        /// Picks the media server in the Settings dropdown.
+        /// </summary>
+        internal static void ChooseServer(KazooTab aTab, string aName)
+        {
+            var items = Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(""(.*)""\);").Last(m => m.Value.Contains(aName));
+            string value = Regex.Match(items.Groups[2].Value, @"\{\\""value\\"":(\d+),\\""name\\"":\\""" + aName).Groups[1].Value;
+            aTab.Send(items.Groups[1].Value, "change", "value", value, "name", aName);
+        }
+
         internal static string LastId(KazooTab aTab, string aPattern)
         {
             return Regex.Matches(aTab.Statements, aPattern).Last().Groups[1].Value;
@@ -178,7 +189,7 @@ namespace Tests
             using (var tab = program.OpenTab())
             {
                 tab.PollUntil("Workshop NAS");
-                tab.Send(MusicTests.LastId(tab, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(""[^;]*Workshop NAS"), "change", "value", "1", "name", "Workshop NAS");
+                MusicTests.ChooseServer(tab, "Workshop NAS");
                 MusicTests.ShowLists(tab, "Composers");
                 string box = Regex.Match(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Find Music""\)").Groups[1].Value;
                 Assert.EndsWith("\"Search unavailable\"", MusicTests.LastId(tab, @"\$\('#" + box + @"'\)\.data\('ohj'\)\.setPlaceholder\((""[^""]*"")"));
@@ -190,5 +201,24 @@ namespace Tests
                 MusicTests.ShowLists(tab, "Nell Ashby");
             }
         }
-    }
+
+        /// <summary>
+        /// A long album list gets the A-Z index, and a letter scrolls the list to its first album.
+        /// </summary>
+        [Fact]
+        public void ALongAlbumListHasAnIndexThatScrollsToALetter()
+        {
+            using (var program = new KazooProgram(null, "kazoo://open?room=Kitchen&select=music"))
+            using (var tab = program.OpenTab())
+            {
+                tab.PollUntil("Jukebox Archive");
+                MusicTests.ChooseServer(tab, "Jukebox Archive");
+                MusicTests.ShowLists(tab, "Amber Hours", "ohjindexmap");
+                var map = Regex.Matches(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjindexmap""\).*?attr\(""data-index"",""\[([\d, ]*)\]""\)").Last();
+                Assert.Equal("0, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 23, 24, 24", map.Groups[2].Value);
+                tab.Send(map.Groups[1].Value, "ohjindexchange", "index", "22");
+                tab.PollUntil(".data('ohj').scrollToIndex(22);");
+            }
+        }
+}
 }

@@ -126,7 +126,7 @@ namespace Tests
 
         private IProxyMediaEndpoint Endpoint()
         {
-            return On(() => iMedia.MusicEndpoints.Values.Single());
+            return On(() => iMedia.MusicEndpoints.Values.Single(e => e.Name == "Home Library"));
         }
 
         private IMediaEndpointSession Session()
@@ -162,7 +162,7 @@ namespace Tests
             var writer = On(() => new StandardPlaylistWriter(iTopology5.Network, iTags, music));
             var session = Session();
             var albums = Request(session, done => session.List(iTags.Audio.Album, done));
-            var album = Call<IWatchableFragment<IMediaDatum>>(done => albums.Read(0, 1, done)).Data.Single();
+            var album = Call<IWatchableFragment<IMediaDatum>>(done => albums.Read(1, 1, done)).Data.Single();
             Assert.Equal(4, Call<int>(done => writer.PlayLater(Endpoint(), new[] { album }, d => true, done, e => { })));
             WaitFor(() => music.Snapshot.Value.Total == 4);
             Assert.Equal(new[] { "Harbour Lights", "Blue Ferry", "Lanterns", "Night Tide" }, Queue(music));
@@ -249,7 +249,7 @@ namespace Tests
             Assert.Equal(new[] { "Albums", "Artists", "Genres", "Composers", "Tracks" }, Titles(Request(session, done => session.Browse(new MediaDatum("0"), done)), 0, 10));
             var albums = Request(session, done => session.List(iTags.Audio.Album, done));
             Assert.Equal(7u, albums.Total);
-            Assert.Equal(new[] { "Copper Roads", "Paper Kites" }, Titles(albums, 2, 2));
+            Assert.Equal(new[] { "Open Fields", "Paper Kites" }, Titles(albums, 2, 2));
             var artists = Request(session, done => session.List(iTags.Audio.Artist, done));
             Assert.Equal(new[] { "Aster Quartet", "June Calder", "Mira Holt", "The Longhand" }, Titles(artists, 0, 10));
             var artist = Call<IWatchableFragment<IMediaDatum>>(done => artists.Read(3, 1, done)).Data.Single();

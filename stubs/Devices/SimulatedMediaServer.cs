@@ -101,9 +101,16 @@ namespace CyreTro.Os.Support
             return Content(result);
         }
 
+        /// <summary>
+        /// Lists come in title order with their letter index.
+        /// </summary>
         public Task<IDeviceContent> List(string aKey)
         {
-            return Content(List(aKey, null));
+            var objects = List(aKey, null).OrderBy(o => o.Metadata[DeviceMetadata.kTitle], StringComparer.OrdinalIgnoreCase).ToList();
+            var firsts = objects.Select(o => char.ToUpperInvariant(o.Metadata[DeviceMetadata.kTitle].FirstOrDefault())).ToList();
+            var alpha = "#ABCDEFGHIJKLMNOPQRSTUVWXYZ+".Select(c => (uint)((c == '#') ? 0 : (c == '+') ? objects.Count
+                : firsts.TakeWhile(f => !char.IsLetter(f) || f < c).Count())).ToList();
+            return Task.FromResult<IDeviceContent>(new SimulatedContent(objects, alpha));
         }
 
         /// <summary>
@@ -161,10 +168,13 @@ namespace CyreTro.Os.Support
         {
             private readonly List<DeviceObject> iObjects;
 
-            public SimulatedContent(List<DeviceObject> aObjects)
+            public SimulatedContent(List<DeviceObject> aObjects, IEnumerable<uint> aAlpha = null)
             {
                 iObjects = aObjects;
+                Alpha = aAlpha;
             }
+
+            public IEnumerable<uint> Alpha { get; private set; }
 
             public uint Total
             {

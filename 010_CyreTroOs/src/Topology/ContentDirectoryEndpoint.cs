@@ -161,7 +161,7 @@ namespace CyreTro.Os
 
         public IEnumerable<uint> Alpha
         {
-            get { return null; }
+            get { return (iContent == null) ? null : iContent.Alpha; }
         }
 
         public void Read(uint aIndex, uint aCount, CancellationToken aCancellationToken, Action<IWatchableFragment<IMediaDatum>> aCallback)

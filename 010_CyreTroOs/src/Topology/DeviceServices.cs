@@ -198,6 +198,10 @@ namespace CyreTro.Os
     public interface IDeviceContent
     {
         uint Total { get; }
+        /// <summary>
+        /// For a list in title order, where each of "#A..Z+" starts (28 indices), else null.
+        /// </summary>
+        IEnumerable<uint> Alpha { get; }
         Task<IList<DeviceObject>> Read(uint aIndex, uint aCount);
     }
 
