@@ -198,6 +198,10 @@ namespace CyreTro.Os
     public interface IDeviceContent
     {
         uint Total { get; }
+        /// <summary>
+        /// For a list in title order, where each of "#A..Z+" starts (28 indices), else null.
+        /// </summary>
+        IEnumerable<uint> Alpha { get; }
         Task<IList<DeviceObject>> Read(uint aIndex, uint aCount);
     }
 
@@ -210,6 +214,12 @@ namespace CyreTro.Os
     {
         string Name { get; }
         string ManufacturerName { get; }
+        /// <summary>
+        /// Whether the library can be listed by field (else only its folder tree is browsed) and
+        /// searched.
+        /// </summary>
+        bool CanList { get; }
+        bool CanSearch { get; }
         Task<IDeviceContent> Browse(string aId);
         Task<IDeviceContent> List(string aKey);
         Task<IDeviceContent> Match(string aKey, string aValue);
