@@ -40,6 +40,8 @@ namespace telreRen
 
             var datum = Support.CreatePlaylist(null, playlist.Id);
             datum.Add(iTagManager.Playlist.Title, aTitle);
+            // Browsing loads a playlist's tracks only for a datum with a container title.
+            datum.Add(iTagManager.Container.Title, aTitle);
             playlist.MediaDatum = datum;
 
             var tracks = new List<ITrack>();

@@ -108,17 +108,6 @@ namespace Peldevio.KazooLib.Views
 
             this.CreatePlaylistControl();
 
-            // Edits made in other tabs reach this view through the playlists watcher. Only the
-            // notice is refreshed here; the list itself is refreshed through the snapshot binding.
-            this.iWatcherPlaylists = this.iPlaylists.WatchablePlaylists.CreateWatcher((aUpdatedPlaylists) => 
-                {
-                    this.UpdateModifiedOverlay(); // follows changes from edits made in other tabs
-                } );
-
-            // The snapshot can arrive during Bind, so the playlist widget must already exist
-            // before this line.
-            this.iSnapshotProvider.Bind(aSnapshot => this.UpdateSnapshot(aSnapshot));
-
             Do.Assert(aProxyMediaEndpoint is PlaylistsMediaEndpoint);
 
             this.iView.Header.ShowEditControls(
@@ -143,6 +132,17 @@ namespace Peldevio.KazooLib.Views
             this.iErrorOverlay.Add(this.iErrorLabel);
             this.iErrorOverlay.Visible = false;
             this.iView.HeaderContainer.Add(this.iErrorOverlay);
+
+            // Edits made in other tabs reach this view through the playlists watcher. Only the
+            // notice is refreshed here; the list itself is refreshed through the snapshot binding.
+            this.iWatcherPlaylists = this.iPlaylists.WatchablePlaylists.CreateWatcher((aUpdatedPlaylists) => 
+                {
+                    this.UpdateModifiedOverlay(); // follows changes from edits made in other tabs
+                } );
+
+            // The snapshot can arrive during Bind, so the playlist widget must already exist
+            // before this line.
+            this.iSnapshotProvider.Bind(aSnapshot => this.UpdateSnapshot(aSnapshot));
 
             // A new view starts outside edit mode, so it drops any claim left by an earlier view.
             this.iPlaylists.CurrentEditingView = null;
