@@ -37,7 +37,7 @@ namespace Tests
 
         private static void GoHome(KazooTab aTab)
         {
-            aTab.ClickId(Regex.Match(aTab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*icon-Home").Groups[1].Value);
+            aTab.Click(Regex.Match(aTab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*icon-Home").Groups[1].Value);
         }
 
         /// <summary>
@@ -65,13 +65,13 @@ namespace Tests
                 int id = int.Parse(m.Groups[1].Value);
                 more = id > row && id < more ? id : more;
             }
-            aTab.ClickId("c" + more);
+            aTab.Click("c" + more);
             aTab.PollUntil("Add to...");
             aTab.Click("Add to...");
             string dialog = aTab.PollUntil("New Playlist");
             if (aExisting != null)
             {
-                aTab.ClickId(Regex.Match(dialog, @"\$\('#(c\d+)'\)\.text\(""" + aExisting + @"""\)").Groups[1].Value);
+                aTab.Click(Regex.Match(dialog, @"\$\('#(c\d+)'\)\.text\(""" + aExisting + @"""\)").Groups[1].Value);
             }
             else
             {
