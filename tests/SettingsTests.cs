@@ -55,8 +55,8 @@ namespace Tests
                 tab.PollUntil(s => s.Contains("Study Server") && s.Contains(".setValue('0',true)"));
                 Assert.Equal("server-library", (string)JArray.Parse(Option(iProgram.DataFolder, "kazoo.server"))[0]);
                 string dropdown = Regex.Match(tab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(.*Study Server").Groups[1].Value;
-                tab.Send(dropdown, "change", "value", "1", "name", "Study Server");
-                tab.PollUntil("$('#" + dropdown + "').data('ohj').setValue('1',true)");
+                tab.Send(dropdown, "change", "value", "2", "name", "Study Server");
+                tab.PollUntil("$('#" + dropdown + "').data('ohj').setValue('2',true)");
                 Assert.Equal("server-study", (string)JArray.Parse(Option(iProgram.DataFolder, "kazoo.server"))[0]);
             }
         }
@@ -141,7 +141,7 @@ namespace Tests
                 folder = first.DataFolder;
                 tab.PollUntil(s => s.Contains("Study Server") && s.Contains(".setValue('0',true)"));
                 string dropdown = Regex.Match(tab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(.*Study Server").Groups[1].Value;
-                tab.Send(dropdown, "change", "value", "1", "name", "Study Server");
+                tab.Send(dropdown, "change", "value", "2", "name", "Study Server");
                 tab.Send(SettingsTests.IdOfClass(tab, "header-widget-room-text"), "vclick");
                 tab.PollUntil("widget-roomselect-dialog");
                 tab.Send(SettingsTests.IdOfClass(tab, "widget-roomselect-dialog"), "open");
@@ -155,7 +155,7 @@ namespace Tests
             using (var second = new KazooProgram(folder))
             using (var tab = second.OpenTab())
             {
-                tab.PollUntil(s => s.Contains(".text(\"Lounge\")") && s.Contains(".setValue('1',true)"));
+                tab.PollUntil(s => s.Contains(".text(\"Lounge\")") && s.Contains(".setValue('2',true)"));
                 tab.PollUntil(s => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.html\(""Genres""\)").Any(m => tab.Statements.Contains("$('#" + m.Groups[1].Value + "').addClass(\"common-text-active\")")));
             }
         }
