@@ -587,7 +587,7 @@ namespace Peldevio.KazooLib
 
                 // Built with the Tidal music view settings object, so the two views share those
                 // settings.
-                iQobuzView = new StreamingServiceView(iAppTab, iAppTab.Settings.TidalMusicViewSettings, iPlatformRunnerOptions, iPlaylists, qobuzService, null, iFavouritesManager);
+                iQobuzView = new StreamingServiceView(iAppTab, iAppTab.Settings.QobuzMusicViewSettings, iPlatformRunnerOptions, iPlaylists, qobuzService, null, iFavouritesManager);
                 iLayoutMain.Middle.Add(iQobuzView);
             }
         }
