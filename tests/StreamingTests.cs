@@ -66,6 +66,20 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void TidalBannerOpensTheSignUpFrame()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                tab.PollUntil(s => Regex.IsMatch(s, @"\.text\(""Tidal""\)"));
+                tab.Send(Clickable(tab, "Tidal"), "vclick");
+                var banner = new Regex(@"\$\('#(c\d+)'\)\.attr\(""src"",""http://www\.registrations\.example/img/tidal-banner\.png""\)");
+                tab.PollUntil(s => banner.IsMatch(s));
+                tab.Send(banner.Match(tab.Statements).Groups[1].Value, "click");
+                tab.PollUntil("http://www.registrations.example/tidal?installId=");
+            }
+        }
+
         /// <summary>
         /// Opens the service from its Home tile and logs in through the tab's credentials panel.
         /// </summary>
