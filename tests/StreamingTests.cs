@@ -83,7 +83,7 @@ namespace Tests
         /// <summary>
         /// Opens the service from its Home tile and logs in through the tab's credentials panel.
         /// </summary>
-        private static int Login(KazooTab aTab, string aService, string aUser)
+        internal static int Login(KazooTab aTab, string aService, string aUser)
         {
             aTab.PollUntil("Got a " + aService + " account?");
             aTab.PollUntil(s => Regex.IsMatch(aTab.Statements, @"\.text\(""" + aService + @"""\)"));
@@ -99,7 +99,7 @@ namespace Tests
         /// <summary>
         /// The id of the aSkip'th control of the given data-ohj kind created after aFrom.
         /// </summary>
-        private static string Created(KazooTab aTab, int aFrom, string aKind, int aSkip = 0)
+        internal static string Created(KazooTab aTab, int aFrom, string aKind, int aSkip = 0)
         {
             var match = new Regex(@"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""" + Regex.Escape(aKind)).Matches(aTab.Statements.Substring(aFrom)).Cast<Match>().Skip(aSkip).First();
             return match.Groups[1].Value;
@@ -108,7 +108,7 @@ namespace Tests
         /// <summary>
         /// The nearest control holding the text aText that takes clicks.
         /// </summary>
-        private static string Clickable(KazooTab aTab, string aText)
+        internal static string Clickable(KazooTab aTab, string aText)
         {
             string statements = aTab.Statements;
             string id = aTab.IdOfText(aText);
@@ -131,6 +131,38 @@ namespace Tests
             foreach (Match m in list.Matches(aTab.Statements.Substring(aFrom)))
             {
                 aTab.Send(m.Groups[1].Value, "listscroll", "start", "0", "end", m.Groups[2].Value, "velocity", "0", "width", "1000");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Job 26 in the Lounge, whose player has Qobuz switched off (its own program: it enables it).
+    /// </summary>
+    public class StreamingEnableTests
+    {
+        [Fact]
+        public void EnableQobuzThenLogInAndOut()
+        {
+            // Its Home tile is hidden while Qobuz is off, so the view is opened by argument.
+            using (var program = new KazooProgram(null, "kazoo://open?room=Lounge&select=qobuz"))
+            using (var tab = program.OpenTab())
+            {
+                tab.PollUntil(s => tab.Statements.Contains("Qobuz is not enabled"));
+                tab.Send(StreamingTests.Created(tab, tab.Statements.IndexOf("Qobuz is not enabled"), "ohjbutton"), "vclick");
+                int panel = tab.Statements.IndexOf("Got a Qobuz account?");
+                tab.Send(StreamingTests.Created(tab, panel, "ohjtextbox"), "ohjtextboxchange", "value", "bob@example.com");
+                tab.Send(StreamingTests.Created(tab, panel, "ohjtextbox\").attr(\"data-placeholder\",\"\").attr(\"data-okbutton", 1), "ohjtextboxchange", "value", "secret");
+                int from = tab.Statements.Length;
+                tab.Send(StreamingTests.Created(tab, panel, "ohjbutton"), "vclick");
+                tab.PollUntil(s => tab.Statements.IndexOf("My Qobuz", from) > 0);
+                var button = Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""common-link right btn-credentials""\)");
+                from = tab.Statements.Length;
+                tab.Send(button[1].Groups[1].Value, "click");
+                tab.PollUntil(s => tab.Statements.IndexOf("\"Logout\"", from) > 0);
+                from = tab.Statements.Length;
+                tab.Send(tab.IdOfText("Logout"), "vclick");
+                string login = Regex.Matches(tab.Statements.Substring(0, panel), @"\$\('#(c\d+)'\)\.addClass\(""full-height credentials-container""\)").Cast<Match>().Last().Groups[1].Value;
+                tab.PollUntil(s => tab.Statements.IndexOf("$('#" + login + "').stop(true,true).fadeIn(0)", from) > 0);
             }
         }
     }

@@ -55,6 +55,7 @@ namespace CyreTro.Os.Support
             public string Id { get; set; }
             public string Data { get; set; }
             public bool PasswordRequired { get; set; } = true;
+            public bool Enabled { get; set; } = true;
         }
 
         internal class Server

@@ -61,7 +61,7 @@ namespace CyreTro.Os.Support
             iRadioState = kStopped;
             iReceiverUri = string.Empty;
             iReceiverState = kStopped;
-            iAccounts = aConfig.Credentials.ToDictionary(c => c.Id, c => new Account(c.Data, c.PasswordRequired));
+            iAccounts = aConfig.Credentials.ToDictionary(c => c.Id, c => new Account(c.Data, c.PasswordRequired) { Enabled = c.Enabled });
             iServices = new List<PlayerService> { new ProductService(this), new VolumeService(this), new InfoService(this), new TimeService(this) };
             if (HasSource("Playlist"))
             {
