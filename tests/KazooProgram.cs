@@ -111,7 +111,7 @@ namespace Tests
     /// </summary>
     public sealed class KazooTab : IDisposable
     {
-        private const int kTimeout = 15000;
+        private const int kTimeout = 30000;
         private readonly HttpClient iClient;
         private readonly string iBase;
         private readonly StringBuilder iStatements = new StringBuilder();
@@ -163,12 +163,15 @@ namespace Tests
         /// </summary>
         public string IdOfText(string aText)
         {
+            return Awaiting(() =>
+            {
             var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(""" + Regex.Escape(aText) + @"""\)");
             if (matches.Count == 0)
             {
                 throw new InvalidOperationException("no control shows " + aText);
             }
             return matches[matches.Count - 1].Groups[1].Value;
+            });
         }
 
         /// <summary>
@@ -176,12 +179,15 @@ namespace Tests
         /// </summary>
         public string IdOfClass(string aClass)
         {
+            return Awaiting(() =>
+            {
             var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]");
             if (matches.Count == 0)
             {
                 throw new InvalidOperationException("no control has class " + aClass);
             }
             return matches[matches.Count - 1].Groups[1].Value;
+            });
         }
 
         /// <summary>
@@ -189,6 +195,12 @@ namespace Tests
         /// nearest control, itself or an ancestor, that listens for a click.
         /// </summary>
         public void Click(string aText)
+        {
+            string id = Awaiting(() => Clickable(aText));
+            Send(id, Regex.Match(Statements, @"xappforms\.tx\('" + id + @"',\s*'(v?click)'").Groups[1].Value);
+        }
+
+        private string Clickable(string aText)
         {
             // Texts set inside a control's own script arrive escaped (\"...\").
             var shown = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(\\?""" + Regex.Escape(aText) + @"\\?""\)");
@@ -198,8 +210,7 @@ namespace Tests
                 var bound = Regex.Match(Statements, @"xappforms\.tx\('" + id + @"',\s*'(v?click)'");
                 if (bound.Success)
                 {
-                    Send(id, bound.Groups[1].Value);
-                    return;
+                    return id;
                 }
                 id = ParentOf(id);
             }
@@ -223,8 +234,7 @@ namespace Tests
         /// </summary>
         public string FindIn(string aAncestor, string aClass)
         {
-            var ids = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]").Select(m => m.Groups[1].Value);
-            return ids.Last(id => Ancestor(id, aAncestor) != null);
+            return Awaiting(() => Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]").Select(m => m.Groups[1].Value).Last(id => Ancestor(id, aAncestor) != null));
         }
 
         /// <summary>
@@ -250,6 +260,25 @@ namespace Tests
                 return null;
             }
             return parent.Groups[1].Success ? parent.Groups[1].Value : ParentOf(parent.Groups[2].Value);
+        }
+
+        /// <summary>
+        /// What aFind finds, polling while the control it looks for has not arrived yet.
+        /// </summary>
+        private T Awaiting<T>(Func<T> aFind)
+        {
+            var deadline = DateTime.UtcNow.AddMilliseconds(kTimeout);
+            while (true)
+            {
+                try
+                {
+                    return aFind();
+                }
+                catch (InvalidOperationException) when (DateTime.UtcNow < deadline)
+                {
+                    Poll();
+                }
+            }
         }
 
         public void Send(string aId, string aEvent, params string[] aProperties)

@@ -47,8 +47,17 @@ namespace Tests
         {
             GoHome(aTab);
             aTab.Click("My Music");
-            aTab.ReportLists();
-            aTab.PollUntil("Copper Roads");
+            // The lists report their size once the browser has them.
+            bool reported = false;
+            aTab.PollUntil(s =>
+            {
+                if (!reported && s.Contains("ohjdynamiclist"))
+                {
+                    reported = true;
+                    aTab.ReportLists();
+                }
+                return s.Contains("Copper Roads");
+            });
             aTab.Click("Copper Roads");
             // The browser's dialog reports that it opened.
             var dialogs = Regex.Matches(aTab.PollUntil("'open'"), @"xappforms\.tx\('(c\d+)', 'open'");

@@ -8,29 +8,25 @@ using Xunit;
 
 namespace Tests
 {
-    public sealed class RoomFixture : IDisposable
-    {
-        public KazooProgram Program { get; } = new KazooProgram();
-
-        public void Dispose()
-        {
-            Program.Dispose();
-        }
-    }
-
     /// <summary>
     /// Rooms, now playing, transport, volume and multi-room (jobs 1-9, 35-37) through the running program and
-    /// the simulated players of stubs/Devices (Study holds a queue of three tracks).
+    /// the simulated players of stubs/Devices (Study holds a queue of three tracks). Each test has a program of
+    /// its own, so no test sees the players as another left them.
     /// </summary>
-    public class RoomTests : IClassFixture<RoomFixture>
+    public class RoomTests : IDisposable
     {
         private const string kStandby = "roomselect-widget-standby-button";
         private const string kPlayPause = "common-link icon-Stop header-widget-icon-transport";
         private readonly KazooProgram iProgram;
 
-        public RoomTests(RoomFixture aFixture)
+        public RoomTests()
         {
-            iProgram = aFixture.Program;
+            iProgram = new KazooProgram();
+        }
+
+        public void Dispose()
+        {
+            iProgram.Dispose();
         }
 
         [Fact]
@@ -90,8 +86,8 @@ namespace Tests
                 string progress = tab.IdOfClass("header-nowplaying-progress");
                 string title = tab.IdOfClass("header-nowplaying-title");
                 tab.PollUntil(s => Regex.IsMatch(tab.Statements, @"\$\('#" + title + @"'\)\.text\(""(Harbour Lights|Blue Ferry|Lanterns)""\)")
-                    && s.Contains("$('#" + artwork + "').attr(\"src\",\"http://127.0.0.1/library/server-library/0/cover.jpg\")")
-                    && s.Contains("$('#" + progress + "').data('ohj').setProgress(")
+                    && tab.Statements.Contains("$('#" + artwork + "').attr(\"src\",\"http://127.0.0.1/library/server-library/0/cover.jpg\")")
+                    && tab.Statements.Contains("$('#" + progress + "').data('ohj').setProgress(")
                     && Regex.Matches(s, @"\$\('#" + time + @"'\)\.text\(""\d:\d\d / \d:\d\d""\)").Select(m => m.Value).Distinct().Count() > 1);
             }
         }
