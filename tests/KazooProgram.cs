@@ -43,6 +43,23 @@ namespace Tests
             new Thread(() => iProgram.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// A fresh data folder whose saved options name the Home Library as the media server, so a test does
+        /// not depend on which server the network finds first; aRoom, when given, is the saved room.
+        /// </summary>
+        public static string DataWithHomeLibrary(string aRoom = null)
+        {
+            string data = Directory.CreateTempSubdirectory("kazoo-").FullName;
+            Directory.CreateDirectory(Path.Combine(data, "Kazoo"));
+            var options = new JObject { { "kazoo.server", new JArray("server-library", "Home Library").ToString(Newtonsoft.Json.Formatting.None) } };
+            if (aRoom != null)
+            {
+                options["kazoo.room"] = aRoom;
+            }
+            File.WriteAllText(Path.Combine(data, "Kazoo", "Options.json"), options.ToString());
+            return data;
+        }
+
         public string DataFolder { get; private set; }
         public string Url { get; private set; }
         public string Base { get; private set; }

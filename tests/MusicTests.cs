@@ -15,7 +15,7 @@ namespace Tests
     {
         public class Program : IDisposable
         {
-            public readonly KazooProgram Kazoo = new KazooProgram(null, "kazoo://open?room=Kitchen&select=music");
+            public readonly KazooProgram Kazoo = new KazooProgram(KazooProgram.DataWithHomeLibrary(), "kazoo://open?room=Kitchen&select=music");
 
             public void Dispose()
             {
@@ -185,7 +185,7 @@ namespace Tests
         [Fact]
         public void AServerWithoutListOrSearchIsBrowsedAsAFolderTree()
         {
-            using (var program = new KazooProgram(null, "kazoo://open?room=Kitchen&select=music"))
+            using (var program = new KazooProgram(KazooProgram.DataWithHomeLibrary(), "kazoo://open?room=Kitchen&select=music"))
             using (var tab = program.OpenTab())
             {
                 tab.PollUntil("Workshop NAS");
@@ -208,7 +208,7 @@ namespace Tests
         [Fact]
         public void ALongAlbumListHasAnIndexThatScrollsToALetter()
         {
-            using (var program = new KazooProgram(null, "kazoo://open?room=Kitchen&select=music"))
+            using (var program = new KazooProgram(KazooProgram.DataWithHomeLibrary(), "kazoo://open?room=Kitchen&select=music"))
             using (var tab = program.OpenTab())
             {
                 tab.PollUntil("Jukebox Archive");

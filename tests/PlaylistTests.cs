@@ -47,15 +47,10 @@ namespace Tests
         {
             GoHome(aTab);
             aTab.Click("My Music");
-            // The lists report their size once the browser has them.
-            bool reported = false;
+            // The lists report their size, as the browser's do, until the albums show.
             aTab.PollUntil(s =>
             {
-                if (!reported && s.Contains("ohjdynamiclist"))
-                {
-                    reported = true;
-                    aTab.ReportLists();
-                }
+                aTab.ReportLists();
                 return s.Contains("Copper Roads");
             });
             aTab.Click("Copper Roads");

@@ -11,7 +11,7 @@ namespace Tests
     {
         public sealed class Kitchen : System.IDisposable
         {
-            public readonly KazooProgram Program = new KazooProgram(null, "kazoo://?room=Kitchen");
+            public readonly KazooProgram Program = new KazooProgram(KazooProgram.DataWithHomeLibrary(), "kazoo://?room=Kitchen");
 
             public void Dispose()
             {

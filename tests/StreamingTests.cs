@@ -14,10 +14,7 @@ namespace Tests
     {
         public KitchenProgram()
         {
-            string data = Directory.CreateTempSubdirectory("kazoo-").FullName;
-            Directory.CreateDirectory(Path.Combine(data, "Kazoo"));
-            File.WriteAllText(Path.Combine(data, "Kazoo", "Options.json"), "{\"kazoo.room\":\"Kitchen\"}");
-            Program = new KazooProgram(data);
+            Program = new KazooProgram(KazooProgram.DataWithHomeLibrary("Kitchen"));
         }
 
         public KazooProgram Program { get; private set; }
