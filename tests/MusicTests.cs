@@ -37,7 +37,7 @@ namespace Tests
             {
                 Click(tab, "Lanterns");
                 ShowLists(tab, "Harbour Lights");
-                Assert.Contains("Night Tide", tab.Statements);
+                tab.PollUntil(s => tab.Statements.Contains("Night Tide"));
                 Assert.DoesNotContain("Rain Study", tab.Statements);
             }
         }
