@@ -55,7 +55,7 @@ namespace Tests
                 Click(tab, "Paper Kites");
                 ShowLists(tab, "Glass Harbour");
                 Click(tab, "The Longhand", "search-link");
-                tab.PollUntil("Artists <small>(1)</small>");
+                tab.PollUntil(s => tab.Statements.Contains("Artists <small>(1)</small>"));
                 ShowLists(tab, "Copper Roads");
             }
         }

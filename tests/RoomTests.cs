@@ -165,6 +165,7 @@ namespace Tests
             {
                 string dial = tab.IdOfClass("volumedial");
                 string number = tab.FindIn(dial, "volumedial-number");
+                tab.PollUntil(s => Regex.IsMatch(tab.Statements, @"\$\('#" + number + @"'\)\.text\(""\d+""\)"));
                 int volume = int.Parse(Regex.Matches(tab.Statements, @"\$\('#" + number + @"'\)\.text\(""(\d+)""\)").Last().Groups[1].Value);
                 tab.Send(tab.FindIn(dial, "volumedial-volumeup"), "change");
                 tab.PollUntil("$('#" + number + "').text(\"" + (volume + 1) + "\")");
@@ -201,6 +202,7 @@ namespace Tests
                 string master = tab.IdOfClass("volumedial-master");
                 string room = tab.IdOfClass("volumedial-room");
                 string number = tab.FindIn(room, "volumedial-number");
+                tab.PollUntil(s => Regex.IsMatch(tab.Statements, @"\$\('#" + number + @"'\)\.text\(""\d+""\)"));
                 int volume = int.Parse(Regex.Matches(tab.Statements, @"\$\('#" + number + @"'\)\.text\(""(\d+)""\)").Last().Groups[1].Value);
                 tab.Send(tab.FindIn(master, "volumedial-volumeup"), "change");
                 tab.PollUntil("$('#" + number + "').text(\"" + (volume + 1) + "\")");
