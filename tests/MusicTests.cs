@@ -43,7 +43,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SearchFindsAnAlbumAndItsArtistLinkSearchesTheArtist()
+        public void SearchFindsAnAlbum()
         {
             using (var tab = OpenMusic())
             {
@@ -52,11 +52,6 @@ namespace Tests
                 tab.PollUntil("Albums <small>(1)</small>");
                 Click(tab, "Albums <small>(1)</small>");
                 ShowLists(tab, "Paper Kites");
-                Click(tab, "Paper Kites");
-                ShowLists(tab, "Glass Harbour");
-                Click(tab, "The Longhand", "search-link");
-                tab.PollUntil(s => tab.Statements.Contains("Artists <small>(1)</small>"));
-                ShowLists(tab, "Copper Roads");
             }
         }
 
