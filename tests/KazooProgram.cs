@@ -309,33 +309,6 @@ namespace Tests
             iClient.PostAsync(iBase + "/send/" + Id, new StringContent(body.ToString(), Encoding.UTF8, "text/plain")).Result.EnsureSuccessStatusCode();
         }
 
-        /// <summary>
-        /// What the browser's scripts report of lists and scrollers (007 http scroller, dynamiclist,
-        /// dynamiclistgroup): each scroller's size, and every item of each list in view.
-        /// </summary>
-        public void ReportLists()
-        {
-            string all = Statements;
-            foreach (Match m in Regex.Matches(all, @"data-scrollerid"",""(c\d+)"))
-            {
-                Send(m.Groups[1].Value, "resize", "height", "700", "width", "1000", "pos", "0");
-            }
-            foreach (Match m in Regex.Matches(all, @"xappforms\.tx\('(c\d+)', 'listscroll',\[\['(start|scroll)'"))
-            {
-                string id = m.Groups[1].Value;
-                if (m.Groups[2].Value == "scroll")
-                {
-                    Send(id, "sizechanged", "viewportHeight", "700");
-                    Send(id, "listscroll", "scroll", "0");
-                    continue;
-                }
-                var counts = Regex.Matches(all, @"\$\('#" + id + @"'\)\.data\('ohj'\)\.refresh\((\d+)|id',""" + id + @"""\)[^;]*data-itemcount"",""(\d+)");
-                var last = counts.Count > 0 ? counts[counts.Count - 1] : null;
-                string count = last == null ? "0" : last.Groups[1].Success ? last.Groups[1].Value : last.Groups[2].Value;
-                Send(id, "listscroll", "start", "0", "end", count, "velocity", "0", "width", "1000");
-            }
-        }
-
         public void Poll()
         {
             // A quiet long poll answers null.
