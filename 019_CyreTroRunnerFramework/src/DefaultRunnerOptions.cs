@@ -9,6 +9,7 @@ namespace CyreTro.Runner.Framework
         public string CrashReportSubmissionHandler { get; set; }
         public string CrashReportSupportEmail { get; set; }
         public string AutoUpdateFeedLocation { get; set; }
+        public TimeSpan AutoUpdateCheckInterval { get; set; } = TimeSpan.FromHours(4);
         public string HelpUri { get; set; }
         public Action ShowPreferences { get; set; }
 

@@ -18,6 +18,7 @@ namespace CyreTro.Runner.Framework
     public abstract class FrameworkRunnerBase : IPlatformRunner, ISupportHandler, IDisposable
     {
         private const string kOptionsFile = "Options.json";
+        private const string kIconFile = "Icon.png";
 
         protected IRunnerOptions iOptions;
         protected IAppFactoryStandalone iAppFactory;
@@ -45,6 +46,9 @@ namespace CyreTro.Runner.Framework
         private IFramework iFramework;
         private IEnumerable<Injector> iInjectors;
         private string iUri;
+        private IAppIcons iAppIcons;
+        private IStartAtLoginOption iStartAtLogin;
+        private HelperAutoUpdate iAutoUpdate;
 
         /// <summary>
         /// The start sequence. The app gets the runner before the support and the framework
@@ -77,9 +81,25 @@ namespace CyreTro.Runner.Framework
             iQueryOptions = new Watchable<IQueryOptions>(iWatchableThread, "query", new QueryOptions(string.Empty));
             iAppDimensions = new Watchable<IAppDimensions>(iWatchableThread, "dimensions", new AppDimensions(null, null));
             iDimensions = AddRunnerOption("runner.dimensions", string.Empty);
+            // The app's icon is the one its pages use: http/ in the app's folder, named by its id.
+            iAppIcons = new AppIcons(aHelper.PlatformPaths.AppPath, Path.Combine(aAppFactory.GetType().FullName.ToLowerInvariant(), "http", kIconFile));
+            iStartAtLogin = CreateStartAtLoginOption();
+            if (iStartAtLogin != null)
+            {
+                // The saved choice is applied at each start, so the entry follows the program.
+                Option startAtLogin = AddRunnerOption("runner.startatlogin", iStartAtLogin.Enabled.ToString());
+                iStartAtLogin.Enabled = bool.Parse(startAtLogin.Value);
+                startAtLogin.EventValueChanged += (s, e) => iStartAtLogin.Enabled = bool.Parse(startAtLogin.Value);
+            }
 
             CreateControls(SavedDimensions());
             iEventManager = CreateEventManager();
+            iAutoUpdate = CreateHelperAutoUpdate(iWatchableThread, aHelper, aAppFactory.BuildQuality, aHelper.PlatformPaths);
+            if (iAutoUpdate != null)
+            {
+                iAutoUpdate.BetaUpdates = bool.Parse(iBetaUpdatesOption.Value);
+                iBetaUpdatesOption.EventValueChanged += (s, e) => iAutoUpdate.BetaUpdates = bool.Parse(iBetaUpdatesOption.Value);
+            }
 
             aAppFactory.Runner = this;
             iSupport = aAppFactory.CreateSupport(iWatchableThread, aHelper, this);
@@ -88,6 +108,10 @@ namespace CyreTro.Runner.Framework
             iFramework.Start();
             iUri = iFramework.Install(aAppFactory);
             Open(iUri);
+            if (iAutoUpdate != null)
+            {
+                iAutoUpdate.Start();
+            }
         }
 
         private Option AddRunnerOption(string aId, string aDefault)
@@ -120,6 +144,11 @@ namespace CyreTro.Runner.Framework
         protected IInvoker Invoker
         {
             get { return iInvoker; }
+        }
+
+        protected IAppIcons AppIcons
+        {
+            get { return iAppIcons; }
         }
 
         /// <summary>
@@ -193,6 +222,41 @@ namespace CyreTro.Runner.Framework
             return new EnvironmentConfigurationManager();
         }
 
+        /// <summary>
+        /// Null where the platform cannot start the app at login.
+        /// </summary>
+        public virtual IStartAtLoginOption CreateStartAtLoginOption()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Null where the platform takes no updates: then there is no check and no beta option.
+        /// </summary>
+        public virtual HelperAutoUpdate CreateHelperAutoUpdate(IWatchableThread aWatchableThread, IHelper aHelper, EReleaseQuality aBuildQuality, IPlatformPaths aPlatformPaths)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The platform whose releases the update feed is searched for.
+        /// </summary>
+        protected virtual EUpdatePlatform UpdatePlatform
+        {
+            get
+            {
+                switch (iHelper.SystemInfo.Platform)
+                {
+                    case EPlatformId.EWindows:
+                        return EUpdatePlatform.Windows;
+                    case EPlatformId.EMacOs:
+                        return EUpdatePlatform.MacOs;
+                    default:
+                        return EUpdatePlatform.Linux;
+                }
+            }
+        }
+
         #region ISupportHandler
 
         public string AppRoot
@@ -231,12 +295,12 @@ namespace CyreTro.Runner.Framework
 
         public bool ShowBetaUpdatesOption
         {
-            get { return false; }
+            get { return iAutoUpdate != null; }
         }
 
         public bool ShowCheckForUpdatesButton
         {
-            get { return false; }
+            get { return iAutoUpdate != null; }
         }
 
         public IWatchable<bool> BetaUpdates
@@ -251,6 +315,10 @@ namespace CyreTro.Runner.Framework
 
         public void CheckForUpdates()
         {
+            if (iAutoUpdate != null)
+            {
+                iAutoUpdate.CheckForUpdates();
+            }
         }
 
         public IWatchable<IAppDimensions> AppDimensions
@@ -372,11 +440,15 @@ namespace CyreTro.Runner.Framework
         #endregion IPlatformRunner
 
         /// <summary>
-        /// Stops the devices, then the framework (on its thread), the app factory
+        /// Stops the update checks and the devices, then the framework (on its thread), the app factory
         /// and last the watchable thread.
         /// </summary>
         public virtual void Dispose()
         {
+            if (iAutoUpdate != null)
+            {
+                iAutoUpdate.Dispose();
+            }
             foreach (var injector in iInjectors.OfType<IDisposable>())
             {
                 injector.Dispose();

@@ -1,3 +1,5 @@
+using System;
+
 namespace CyreTro.Runner.Framework
 {
     /// <summary>
@@ -5,5 +7,10 @@ namespace CyreTro.Runner.Framework
     /// </summary>
     public interface IViewAutoUpdate
     {
+        /// <summary>
+        /// Called on the UI thread with the newest release newer than the running version.
+        /// aInstall (blocking, for any thread) downloads it and starts its installer; false when it failed.
+        /// </summary>
+        void UpdateAvailable(AutoUpdateRelease aRelease, Func<bool> aInstall);
     }
 }
