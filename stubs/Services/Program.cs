@@ -1,5 +1,5 @@
 // Stand-in for the outside web services the program calls by their real URLs: Qobuz, Tidal (and its
-// image hosts), TuneIn, Last.fm, Echo Nest, the product registration service and the report handler.
+// image hosts), TuneIn, Last.fm, Echo Nest, the product registration service, the report handler and the update feed.
 // It is an HTTP proxy on loopback: plain-http requests arrive in absolute form, https requests arrive
 // as CONNECT and are answered over TLS with a certificate for the requested host, signed by a CA made
 // at start. Nothing is forwarded: each known host is answered from the data files in data/.
@@ -64,6 +64,7 @@ namespace Services
             Vendor vendor = new Vendor();
             iHosts["www.registrations.example"] = vendor.HandleRegistration;
             iHosts["reports.vendor.example"] = vendor.HandleReport;
+            iHosts["updates.vendor.example"] = new Updates(Path.Combine(data, "updates.json")).Handle;
             foreach (string host in new[] { "images.tidalhifi.com", "resources.wimpmusic.com", "static.qobuz.com", "cdn-radiotime-logos.tunein.com", "lastfm-img2.akamaized.net" })
             {
                 iHosts[host] = aRequest => Reply.Image(aRequest.Host + aRequest.Target);
