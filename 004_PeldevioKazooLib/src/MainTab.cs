@@ -311,8 +311,8 @@ namespace Peldevio.KazooLib
             iFullscreenContainer.Add(hideButton);
             iMain.Add(iFullscreenContainer);
 
-            // A new now playing view is built on every show, and HideNowPlaying drops the
-            // reference; the Rooms callback reaches it only while it is shown.
+            // A new now playing view is built on every show, and HideNowPlaying disposes it;
+            // the Rooms callback reaches it only while it is shown.
             iPlayingView = new NowPlayingView(iAppTab, iFavouritesManager);
             iPlayingView.Hide += (s, e) =>
             {
@@ -337,6 +337,7 @@ namespace Peldevio.KazooLib
             {
                 Helper.FindAndRemoveChild(iMain, iFullscreenContainer);
                 iFullscreenContainer = null;
+                iPlayingView.Dispose();
                 iPlayingView = null;
             }
         }
@@ -713,6 +714,7 @@ namespace Peldevio.KazooLib
             if (iFullscreenContainer != null)
             {
                 Helper.FindAndRemoveChild(iMain, iFullscreenContainer);
+                iPlayingView.Dispose();
                 iPlayingView = null;
                 iFullscreenContainer = null;
             }

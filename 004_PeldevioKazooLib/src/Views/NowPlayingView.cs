@@ -234,6 +234,7 @@ namespace Peldevio.KazooLib.Views
         /// </summary>
         public void Dispose()
         {
+            SetRoom(null);
             iControls.FindAndRemoveChild(iVolumeButtonWidget);
             iInner.FindAndRemoveChild(iUpNextWidget);
 
