@@ -59,7 +59,7 @@ namespace CyreTro.Os.App
             iHasPlayMode.Set(playlist);
             iShuffle.Follow(playlist ? iPlaylist.Shuffle : null, false);
             iRepeat.Follow(playlist ? iPlaylist.Repeat : null, false);
-            iHasInfoNext.Set(playlist);
+            iHasInfoNext.Set(false);
             foreach (var binding in iNextBindings)
             {
                 binding.Dispose();
@@ -81,6 +81,7 @@ namespace CyreTro.Os.App
             {
                 iInfoNext.Update(new InfoMetadata(next));
             }
+            iHasInfoNext.Set(next != null);
         }
 
         public IWatchable<bool> HasSourceControl { get { return iHasSourceControl.Watchable; } }
