@@ -25,6 +25,7 @@
                 }).one('vmouseup', function (u) {
                     $(document).off('vmousemove.ohjslider');
                     self.dragging = false;
+                    self.$el.find('.ohjslider-label').text('');
                     self.fire('ohjdragend', [self.at(u)]);
                 });
                 return $.fn.stopEvent(e);
@@ -50,7 +51,8 @@
         setValue: function (aValue) { if (!this.dragging) { this.value = +aValue; this.render(); } },
         setMinValue: function (aValue) { this.o.minvalue = +aValue; this.render(); },
         setMaxValue: function (aValue) { this.o.maxvalue = +aValue; this.render(); },
-        setLabel: function (aText) { this.$el.find('.ohjslider-label').text(aText); },
+        // The label tells the time under the handle while it is dragged; it is cleared when let go.
+        setLabel: function (aText) { if (this.dragging) { this.$el.find('.ohjslider-label').text(aText); } },
         setReadonly: function (aReadonly) { this.readonly = !!aReadonly; this.$el.toggleClass('ohjslider-readonly', this.readonly); },
         setIndeterminate: function (aOn) { this.$el.toggleClass('ohjslider-indeterminate', !!aOn); }
     });
