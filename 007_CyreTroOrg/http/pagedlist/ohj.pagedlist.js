@@ -36,8 +36,8 @@
                 $(this).toggle(k >= 0 && k < per)
                     .css({ position: 'absolute', left: x + (k % cols) * iw, top: Math.floor(k / cols) * ih });
             });
-            if (o.prevbtnselector) { $(o.prevbtnselector).toggleClass('ohjpagedlist-nav-inactive', this.page <= 0); }
-            if (o.nextbtnselector) { $(o.nextbtnselector).toggleClass('ohjpagedlist-nav-inactive', this.page >= this.pages - 1); }
+            if (o.prevbtnselector) { $(o.prevbtnselector).toggleClass('ohjcarousel-nav-inactive', this.page <= 0); }
+            if (o.nextbtnselector) { $(o.nextbtnselector).toggleClass('ohjcarousel-nav-inactive', this.page >= this.pages - 1); }
             if (o.indicatorselector) {
                 dots = $(o.indicatorselector).empty();
                 for (i = 0; i < this.pages; i++) { dots.append($('<span class="ohjpagedlist-indicator"></span>').toggleClass('active', i === this.page)); }
