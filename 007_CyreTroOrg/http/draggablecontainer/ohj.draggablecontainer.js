@@ -50,7 +50,7 @@
                 $(document).off('vmousemove.ohjdrag');
                 if (!dragging) { return; }
                 if (pending !== null) { b.triggerHandler('ohjdraggablecontainer.dragmove', [pending]); }
-                self.$el.removeClass('ohjdragging');
+                self.$el.removeClass('ohjdragging').children('.ohjdraggablecontainer-badge').remove();
                 if (r && (e.clientX < r.left || e.clientX > r.right || e.clientY < r.top || e.clientY > r.bottom)) {
                     self.fire('ohjdraggablecontainer.dragcancel');
                     return;
@@ -60,7 +60,9 @@
                 self.fire('ohjdraggablecontainer.dragend');
             });
         },
+        // The badge shows only while the element is dragged; letting go removes it.
         setBadge: function (aText) {
+            if (!this.$el.hasClass('ohjdragging')) { return; }
             var badge = this.$el.children('.ohjdraggablecontainer-badge');
             if (!badge.length) { badge = $('<span class="ohjdraggablecontainer-badge"></span>').appendTo(this.$el); }
             badge.text(aText === undefined || aText === null ? '' : aText).toggle(aText !== undefined && aText !== null && aText !== '');
