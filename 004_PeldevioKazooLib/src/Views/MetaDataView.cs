@@ -128,7 +128,7 @@ namespace Peldevio.KazooLib.Views
             if(iEndpoint != null)
             {
                 iEndpoint.GetRadioSchedule(iMediaDatum[iAppTab.Network.TagManager.Image.Type].Value).ContinueWith(
-                    (aTask) => CreateRow("Schedule:", iAppTab.Network.TagManager.Image.Type, false /* isURL */, (aId) => aTask.Result));
+                    (aTask) => CreateRow("Schedule:", iAppTab.Network.TagManager.Image.Type, false /* isURL */, (aId) => aTask.Result, true /* isHtml */));
             }
 
             iReportData.Append("==============================\n");
@@ -147,7 +147,7 @@ namespace Peldevio.KazooLib.Views
             CreateRow(aLabel, aTag, false /* isURL */, null);
         }
 
-        void CreateRow(string aLabel, ITag aTag, bool aIsUrl, Func<String, String> aFormatFn)
+        void CreateRow(string aLabel, ITag aTag, bool aIsUrl, Func<String, String> aFormatFn, bool aIsHtml = false)
         {
             var val = iMediaDatum[aTag];
             // A missing or empty tag adds neither a row nor a report line.
@@ -168,7 +168,7 @@ namespace Peldevio.KazooLib.Views
                     valueText = aFormatFn(valueText);
                 }
 
-                var valueLabel = iAppTab.TabHandler.Handler.CreateLabel(valueText).
+                var valueLabel = (aIsHtml ? iAppTab.TabHandler.HandlerOhJ.CreateHtmlLabel(valueText) : iAppTab.TabHandler.Handler.CreateLabel(valueText)).
                     WithClass("view-metadata-value-label common-selecttext common-text");
                 
                 if (aIsUrl)

@@ -41,7 +41,7 @@ namespace Peldevio.KazooLib.Widgets
             // No label is made for null or empty text. NoDataText creates it later if needed.
             if (!string.IsNullOrEmpty(iNoDataText))
             {
-                iNoDataLabel = iHandlers.Handler.CreateLabel(iNoDataText);
+                iNoDataLabel = iHandlers.HandlerOhJ.CreateHtmlLabel(iNoDataText);
                 iContainer.Add(iNoDataLabel);
             }
         }
@@ -56,7 +56,7 @@ namespace Peldevio.KazooLib.Widgets
                 iNoDataText = value;
                 if (iNoDataLabel == null)
                 {
-                    iNoDataLabel = iHandlers.Handler.CreateLabel(iNoDataText);
+                    iNoDataLabel = iHandlers.HandlerOhJ.CreateHtmlLabel(iNoDataText);
                     iContainer.Add(iNoDataLabel);
                 }
                 else
