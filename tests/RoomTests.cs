@@ -103,6 +103,17 @@ namespace Tests
                 tab.PollUntil(s => Shown(tab, from, "\"flac 44.1 kHz/16 bits") && Shown(tab, from, " - Mira Holt\")") && Regex.IsMatch(tab.Statements.Substring(from), @"text\(""\d:\d\d""\)"));
                 tab.Click(tab.FindIn(full, "hide-button"));
                 tab.PollUntil("$('#xappforms-pool').append($('#" + full + "'))");
+                // The closed view's bindings go with it, so after a round trip to another room the
+                // header's time still follows the track.
+                Choose(tab, "Kitchen");
+                Choose(tab, "Study");
+                string time = tab.FindIn(tab.IdOfClass("header-nowplaying-content"), "header-nowplaying-subtitle");
+                string title = tab.IdOfClass("header-nowplaying-title");
+                tab.Click(tab.IdOfClass("common-link icon-Rewind header-widget-icon-transport"));
+                tab.Click(tab.IdOfClass("common-link icon-Rewind header-widget-icon-transport"));
+                tab.PollUntil(s => Text(tab, title) == "Harbour Lights");
+                tab.Click(tab.IdOfClass("common-link icon-Fast-Forward header-widget-icon-transport"));
+                tab.PollUntil(s => Regex.IsMatch(Text(tab, time) ?? string.Empty, @"^\d:\d\d / 3:18$"));
             }
         }
 
@@ -153,8 +164,13 @@ namespace Tests
                 tab.Click(tab.IdOfClass("common-link icon-Rewind header-widget-icon-transport"));
                 tab.Click(tab.IdOfClass("common-link icon-Rewind header-widget-icon-transport"));
                 tab.PollUntil(s => Text(tab, title) == "Harbour Lights");
-                tab.Click(tab.FindIn(full, "upnext-widget"));
+                string upNext = tab.FindIn(full, "upnext-widget");
+                tab.Click(upNext);
                 tab.PollUntil(s => Text(tab, title) == "Blue Ferry");
+                // On the last track there is nothing up next.
+                tab.Click(upNext);
+                tab.PollUntil(s => Text(tab, title) == "Lanterns");
+                tab.PollUntil(s => tab.Statements.LastIndexOf("$('#" + upNext + "').stop(true,true).fadeOut(") > tab.Statements.LastIndexOf("$('#" + upNext + "').stop(true,true).fadeIn("));
             }
         }
 
@@ -232,11 +248,22 @@ namespace Tests
         {
             var tab = iProgram.OpenTab();
             tab.PollUntil("\"Multiroom\"");
-            string label = tab.IdOfClass("header-widget-room-text");
-            tab.ClickOpen(label);
-            ClickWithin(tab, aRoom, "roomselect-widget-text");
-            tab.PollUntil("$('#" + label + "').text(\"" + aRoom + "\")");
+            Choose(tab, aRoom);
             return tab;
+        }
+
+        private static void Choose(KazooTab aTab, string aRoom)
+        {
+            string label = aTab.IdOfClass("header-widget-room-text");
+            int from = aTab.Statements.Length;
+            aTab.ClickOpen(label);
+            aTab.PollUntil(s => aTab.Statements.IndexOf("(\"" + aRoom + "\")", from) >= 0);
+            string dialog = Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.open\(\)").Last().Groups[1].Value;
+            ClickWithin(aTab, aRoom, "roomselect-widget-text");
+            aTab.PollUntil("$('#" + label + "').text(\"" + aRoom + "\")");
+            // The browser's dialog answers its closing, so the next click on the label opens the list again.
+            aTab.PollUntil(s => aTab.Statements.Contains("$('#" + dialog + "').data('ohj').close()"));
+            aTab.Send(dialog, "close");
         }
 
         private void Saved(string aOption)

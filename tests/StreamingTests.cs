@@ -64,6 +64,26 @@ namespace Tests
         }
 
         [Fact]
+        public void TuneInStationDetailsShowTheScheduleAsLines()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                Login(tab, "TuneIn", "bob@example.com");
+                MusicTests.ShowLists(tab, "Local Radio");
+                MusicTests.Click(tab, "Local Radio");
+                MusicTests.ShowLists(tab, "Stations");
+                MusicTests.Click(tab, "Stations");
+                MusicTests.ShowLists(tab, "Harbour Jazz FM");
+                MusicTests.Click(tab, "Harbour Jazz FM");
+                tab.Send(tab.IdOfClass("disclosure"), "vclick");
+                tab.PollUntil("Track Info");
+                MusicTests.Click(tab, "Track Info");
+                MusicTests.ShowLists(tab, "\"Schedule:\"");
+                Assert.Matches(@"\.html\(""\d\d:\d\d[AP]M - [^""]+<br>", tab.Statements);
+            }
+        }
+
+        [Fact]
         public void TidalBannerOpensTheSignUpFrame()
         {
             using (var tab = iProgram.OpenTab())
