@@ -77,12 +77,12 @@ namespace Tests
                 string s = tab.Statements;
                 string dialog = s.Substring(s.LastIndexOf("\"data-ohj\",\"ohjdialog\""));
                 tab.Send(Regex.Match(dialog, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*\bdisclosure\b").Groups[1].Value, "vclick");
-                tab.PollUntil("Track Info");
-                Click(tab, "Track Info");
-                string details = tab.PollUntil("Report Track Info to Peldevio");
+                tab.PollUntil("Album Info");
+                Click(tab, "Album Info");
+                string details = tab.PollUntil("Report Album Info to Peldevio");
                 Assert.Contains("\"Folk\"", details);
                 Assert.Contains("\"2015\"", details);
-                Click(tab, "Report Track Info to Peldevio");
+                Click(tab, "Report Album Info to Peldevio");
                 tab.PollUntil("Problem report");
                 Click(tab, "Problem report");
                 tab.PollUntil("ohjtextareachange");

@@ -121,6 +121,8 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 return show;
             }
             var station = CreateDatum(aId, new[] { "ID" }, null, aLink, aId);
+            // Its details are a station's, though it plays as a track does.
+            AddValue(station, iTagManager.System.Realm, "Station Info");
             AddValue(station, iTagManager.Audio.Title, aText);
             AddValue(station, iTagManager.Audio.Artwork, aImage);
             AddValue(station, iTagManager.Audio.Description, aDescription);

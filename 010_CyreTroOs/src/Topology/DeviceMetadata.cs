@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using CyreTro.Os.App;
 
@@ -72,7 +73,8 @@ namespace CyreTro.Os
         }
 
         /// <summary>
-        /// A container gets its title and artwork as container tags too, and a type tag for its kind.
+        /// A container gets its title and artwork as container tags, and a type tag for its kind; it is no track,
+        /// so it gets no track title, nor an artist unless it is one (an album's is its album artist).
         /// </summary>
         public static IMediaDatum ToDatum(ITagManager aTagManager, DeviceObject aObject)
         {
@@ -95,7 +97,7 @@ namespace CyreTro.Os
             {
                 datum.Add(aTagManager.Container.Artwork, value);
             }
-            Fill(aTagManager, aObject.Metadata, datum);
+            Fill(aTagManager, aObject.Metadata.Where(m => type == null || (m.Key != kTitle && (m.Key != kArtist || type == aTagManager.Audio.Artist))).ToDictionary(m => m.Key, m => m.Value), datum);
             return datum;
         }
 
