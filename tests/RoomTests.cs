@@ -212,7 +212,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SatelliteOfTheCurrentRoomShowsInTheHeaderAndStops()
+        public void SatelliteOfTheCurrentRoomShowsInTheHeaderStopsAndPlaysAgain()
         {
             using (var tab = Open("Kitchen"))
             {
@@ -220,8 +220,12 @@ namespace Tests
                 Group(tab, "Kitchen", "Bathroom");
                 tab.PollUntil("$('#" + satellites + "').stop(true,true).fadeIn(0)");
                 tab.ClickOpen(satellites);
+                string checkbox = tab.FindIn(Within(tab, "Bathroom", "popup-list-playinfo-item"), "widget-select-checkbox");
                 ClickWithin(tab, "Bathroom", "zone-widget-select-header");
-                tab.PollUntil("$('#" + satellites + "').stop(true,true).fadeOut(0)");
+                tab.PollUntil("$('#" + checkbox + "').removeClass(\"icon-Checkbox-selected\")");
+                ClickWithin(tab, "Bathroom", "zone-widget-select-header");
+                tab.PollUntil("$('#" + checkbox + "').addClass(\"icon-Checkbox-selected\")");
+                Assert.Equal("fadeIn", Regex.Matches(tab.Statements, @"\$\('#" + satellites + @"'\)\.stop\(true,true\)\.(fade\w+)").Last().Groups[1].Value);
             }
         }
 

@@ -238,8 +238,9 @@ namespace Tests
             var controller = On(() => bathroom.CreateController());
             WaitFor(() => controller.HasSourceControl.Value);
             On(() => controller.Stop());
-            WaitFor(() => !kitchen.ZoneSender.Value.HasListeners.Value && iHouse.Rooms.Values.Contains(bathroom));
+            WaitFor(() => !kitchen.ZoneSender.Value.HasListeners.Value);
             Assert.Null(On(() => bathroom.ZoneReceiver.Value.ZoneSender));
+            Assert.Contains(bathroom, On(() => kitchen.Satellites.Values.ToArray()));
         }
 
         [Fact]

@@ -138,6 +138,7 @@ namespace CyreTro.Os.App
 
     public interface ITopologyReceiver : ITopologyTransport
     {
+        IWatchable<string> Uri { get; }
         void SetSender(string aUri);
     }
 

@@ -49,11 +49,19 @@ namespace CyreTro.Os.App
         public IWatchable<IZoneReceiver> ZoneReceiver { get { return iZoneReceiver; } }
 
         /// <summary>
-        /// A satellite plays another room and has no source of its own to show but its receiver.
+        /// A satellite has no source of its own to show but its receiver, which is set to another room's
+        /// sender; it stays that room's satellite while stopped.
         /// </summary>
         public bool IsSatellite
         {
-            get { return Group.ListeningTo.Value != null && Group.Sources.Value.Where(s => s.Visible).All(s => s.Type == "Receiver"); }
+            get { return iHouse.RoomsAvailable.Values.Any(r => IsSatelliteOf((StandardRoom)r)); }
+        }
+
+        private bool IsSatelliteOf(StandardRoom aRoom)
+        {
+            var sender = aRoom.Group.Sender.Value;
+            return aRoom != this && sender != null && Group.Receiver != null && Group.Receiver.Uri.Value == sender.Uri
+                && Group.Sources.Value.Where(s => s.Visible).All(s => s.Type == "Receiver");
         }
 
         /// <summary>
@@ -82,7 +90,7 @@ namespace CyreTro.Os.App
             var listeners = Group.Listeners.Value.Select(g => iHouse.RoomOf(g)).Where(r => r != null).ToArray();
             StandardHouse.Sync(iListeners, listeners);
             iHasListeners.Set(listeners.Length > 0);
-            StandardHouse.Sync(iSatellites, listeners.Where(r => r.IsSatellite));
+            StandardHouse.Sync(iSatellites, iHouse.RoomsAvailable.Values.Cast<StandardRoom>().Where(r => r.IsSatelliteOf(this)));
             var sender = iHouse.RoomOf(Group.ListeningTo.Value);
             var zoneSender = (sender == null) ? null : sender.ZoneSender.Value;
             if (iZoneReceiver.Value.ZoneSender != zoneSender)
