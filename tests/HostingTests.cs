@@ -81,8 +81,10 @@ namespace Tests
 
         public IEnumerable<Injector> CreateDeviceInjectors(IFramework aFramework, ohLog.ILog aLog)
         {
-            return new Injector[0];
+            return new Injector[] { Injector };
         }
+
+        public HostingTestInjector Injector { get; } = new HostingTestInjector();
 
         public bool RequiresUser { get { return false; } }
 
@@ -115,6 +117,23 @@ namespace Tests
     }
 
     /// <summary>
+    /// Finds no devices; counts the times it is asked to look again.
+    /// </summary>
+    public class HostingTestInjector : Injector
+    {
+        public int Refreshes { get; private set; }
+
+        public override void Refresh()
+        {
+            Refreshes++;
+        }
+
+        public override void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
     /// The console runner, keeping the URL it prints.
     /// </summary>
     public class HostingTestRunner : FrameworkRunnerConsole
@@ -125,10 +144,12 @@ namespace Tests
         }
 
         public string Uri { get; private set; }
+        public int Opened { get; private set; }
 
         public override void Open(string aUri)
         {
             Uri = aUri;
+            Opened++;
         }
     }
 
@@ -220,6 +241,14 @@ namespace Tests
             var request = new HttpRequestMessage(HttpMethod.Get, "/res/tests.hostingtestapp/css/app.css");
             request.Headers.IfModifiedSince = first.Content.Headers.LastModified;
             Assert.Equal(HttpStatusCode.NotModified, iClient.SendAsync(request).Result.StatusCode);
+        }
+
+        [Fact]
+        public void RefreshRescansTheNetworkAndLeavesThePage()
+        {
+            iRunner.Refresh();
+            Assert.Equal(1, iApp.Injector.Refreshes);
+            Assert.Equal(1, iRunner.Opened);
         }
 
         [Fact]

@@ -364,9 +364,15 @@ namespace CyreTro.Runner.Framework
             iUserEmailOption.Set(aValue);
         }
 
+        /// <summary>
+        /// Rescans the network: every injector looks for its devices again; the page stays as it is.
+        /// </summary>
         public void Refresh()
         {
-            Open(iUri);
+            foreach (var injector in iInjectors)
+            {
+                injector.Refresh();
+            }
         }
 
         #endregion IPlatformRunner

@@ -1,5 +1,5 @@
 // Stand-in for the network stack's device discovery: the injectors add the simulated devices that
-// devices.json describes, at once, and remove them when disposed.
+// devices.json describes, at once and again on a refresh, and remove them when disposed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,32 +13,65 @@ namespace CyreTro.Os.Support
     /// </summary>
     public abstract class InjectorSimulated : Injector
     {
+        private readonly Action<IInjectorDevice> iAdd;
         private readonly Action<IInjectorDevice> iRemove;
+        private readonly ILog iLog;
+        private readonly Func<DevicesConfiguration, IEnumerable<IInjectorDevice>> iFind;
         private readonly List<IInjectorDevice> iDevices;
 
-        protected InjectorSimulated(Action<IInjectorDevice> aAdd, Action<IInjectorDevice> aRemove, ILog aLog, IEnumerable<IInjectorDevice> aDevices)
+        internal InjectorSimulated(Action<IInjectorDevice> aAdd, Action<IInjectorDevice> aRemove, ILog aLog, Func<DevicesConfiguration, IEnumerable<IInjectorDevice>> aFind)
         {
+            iAdd = aAdd;
             iRemove = aRemove;
-            iDevices = aDevices.ToList();
-            foreach (var device in iDevices)
+            iLog = aLog;
+            iFind = aFind;
+            iDevices = new List<IInjectorDevice>();
+            Refresh();
+        }
+
+        /// <summary>
+        /// Reads devices.json again: a device it no longer describes is gone, one it newly describes is found.
+        /// </summary>
+        public override void Refresh()
+        {
+            var found = iFind(DevicesConfiguration.Load()).ToList();
+            lock (iDevices)
             {
-                aLog.Write("{0}: {1}", GetType().Name, device.Udn);
-                aAdd(device);
+                foreach (var device in iDevices.Where(d => !found.Any(f => f.Udn == d.Udn)).ToList())
+                {
+                    iLog.Write("{0}: {1} gone", GetType().Name, device.Udn);
+                    Remove(device);
+                }
+                foreach (var device in found)
+                {
+                    if (iDevices.Any(d => d.Udn == device.Udn))
+                    {
+                        (device as IDisposable)?.Dispose();
+                        continue;
+                    }
+                    iLog.Write("{0}: {1}", GetType().Name, device.Udn);
+                    iDevices.Add(device);
+                    iAdd(device);
+                }
             }
         }
 
         public override void Dispose()
         {
-            foreach (var device in iDevices)
+            lock (iDevices)
             {
-                iRemove(device);
-                var disposable = device as IDisposable;
-                if (disposable != null)
+                foreach (var device in iDevices.ToList())
                 {
-                    disposable.Dispose();
+                    Remove(device);
                 }
             }
-            iDevices.Clear();
+        }
+
+        private void Remove(IInjectorDevice aDevice)
+        {
+            iDevices.Remove(aDevice);
+            iRemove(aDevice);
+            (aDevice as IDisposable)?.Dispose();
         }
     }
 
@@ -48,7 +81,7 @@ namespace CyreTro.Os.Support
     public class InjectorProduct : InjectorSimulated
     {
         public InjectorProduct(Action<IInjectorDevice> aAdd, Action<IInjectorDevice> aRemove, ILog aLog)
-            : base(aAdd, aRemove, aLog, DevicesConfiguration.Load().Players.Select(p => (IInjectorDevice)new SimulatedPlayer(p)))
+            : base(aAdd, aRemove, aLog, c => c.Players.Select(p => (IInjectorDevice)new SimulatedPlayer(p)))
         {
         }
     }
@@ -59,7 +92,7 @@ namespace CyreTro.Os.Support
     public class InjectorSender : InjectorSimulated
     {
         public InjectorSender(Action<IInjectorDevice> aAdd, Action<IInjectorDevice> aRemove, ILog aLog)
-            : base(aAdd, aRemove, aLog, DevicesConfiguration.Load().Players.Where(p => p.Sender).Select(p => (IInjectorDevice)new SimulatedSender(p)))
+            : base(aAdd, aRemove, aLog, c => c.Players.Where(p => p.Sender).Select(p => (IInjectorDevice)new SimulatedSender(p)))
         {
         }
     }
@@ -70,7 +103,7 @@ namespace CyreTro.Os.Support
     public class InjectorContentDirectory : InjectorSimulated
     {
         public InjectorContentDirectory(Action<IInjectorDevice> aAdd, Action<IInjectorDevice> aRemove, ILog aLog)
-            : base(aAdd, aRemove, aLog, DevicesConfiguration.Load().Servers.Select(s => (IInjectorDevice)new SimulatedMediaServer(s)))
+            : base(aAdd, aRemove, aLog, c => c.Servers.Select(s => (IInjectorDevice)new SimulatedMediaServer(s)))
         {
         }
     }

@@ -8,6 +8,11 @@ namespace CyreTro.Os.Support
     /// </summary>
     public abstract class Injector : IDisposable
     {
+        /// <summary>
+        /// Looks again: devices gone are removed, new ones added.
+        /// </summary>
+        public abstract void Refresh();
+
         public abstract void Dispose();
     }
 }
