@@ -29,7 +29,7 @@ namespace Tests
         {
             DataFolder = aDataFolder ?? Directory.CreateTempSubdirectory("kazoo-").FullName;
             iServices = Start(Dll("stubs/Services", "Services"), null, "--port", "0", "--ca", Path.Combine(DataFolder, "ca.pem"));
-            string proxy = "http://" + ReadLine(iServices, "listening ").Substring("listening ".Length);
+            string proxy = Proxy = "http://" + ReadLine(iServices, "listening ").Substring("listening ".Length);
             var env = new Dictionary<string, string>
             {
                 { "HTTPS_PROXY", proxy }, { "HTTP_PROXY", proxy }, { "https_proxy", proxy }, { "http_proxy", proxy },
@@ -63,6 +63,7 @@ namespace Tests
         public string DataFolder { get; private set; }
         public string Url { get; private set; }
         public string Base { get; private set; }
+        public string Proxy { get; private set; }
 
         public KazooTab OpenTab(string aQuery = "browser=desktop&frame=false")
         {

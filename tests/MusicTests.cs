@@ -91,6 +91,10 @@ namespace Tests
                 string thanks = Parents(tab)[LastId(tab, @"\$\('#(c\d+)'\)\.text\(""Thank you""\)")];
                 Click(tab, "Report to Peldevio");
                 tab.PollUntil("$('#" + thanks + "').stop(true,true).fadeIn(0);");
+                using (var vendor = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { Proxy = new System.Net.WebProxy(iProgram.Proxy) }))
+                {
+                    Assert.Contains("Album Title: : Open Fields", vendor.GetStringAsync("http://reports.vendor.example/api/report").Result);
+                }
             }
         }
 

@@ -311,7 +311,7 @@ namespace CyreTro.Runner.Framework
             report.Add("email", new JsonString(aEmail));
             report.Add("comment", new JsonString(aComment));
             report.Add("type", new JsonString(aIsEnhancement ? "suggestion" : "problem"));
-            report.Add("log", new JsonString(iAppFactory.AdditionalLogs));
+            report.Add("log", new JsonString(UserLog.Recent + iAppFactory.AdditionalLogs));
             try
             {
                 using (var client = new System.Net.Http.HttpClient())
