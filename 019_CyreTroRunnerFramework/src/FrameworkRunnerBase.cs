@@ -379,7 +379,7 @@ namespace CyreTro.Runner.Framework
             report.Add("email", new JsonString(aEmail));
             report.Add("comment", new JsonString(aComment));
             report.Add("type", new JsonString(aIsEnhancement ? "suggestion" : "problem"));
-            report.Add("log", new JsonString(iAppFactory.AdditionalLogs));
+            report.Add("log", new JsonString(UserLog.Recent + iAppFactory.AdditionalLogs));
             try
             {
                 using (var client = new System.Net.Http.HttpClient())
@@ -432,9 +432,15 @@ namespace CyreTro.Runner.Framework
             iUserEmailOption.Set(aValue);
         }
 
+        /// <summary>
+        /// Rescans the network: every injector looks for its devices again; the page stays as it is.
+        /// </summary>
         public void Refresh()
         {
-            Open(iUri);
+            foreach (var injector in iInjectors)
+            {
+                injector.Refresh();
+            }
         }
 
         #endregion IPlatformRunner
