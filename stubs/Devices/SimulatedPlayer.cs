@@ -133,7 +133,8 @@ namespace CyreTro.Os.Support
         }
 
         /// <summary>
-        /// Makes the source current, leaves standby and stops the sources that are not current.
+        /// Makes the source current, leaves standby and stops the sources that are not current; a
+        /// new source starts its time at zero.
         /// </summary>
         private void Select(uint aIndex)
         {
@@ -141,13 +142,16 @@ namespace CyreTro.Os.Support
             {
                 return;
             }
+            if (aIndex != iSourceIndex)
+            {
+                iSeconds = 0;
+            }
             iSourceIndex = aIndex;
             iStandby = false;
             var type = CurrentType;
-            if (type != "Playlist" && iPlaylistState != kStopped)
+            if (type != "Playlist")
             {
                 iPlaylistState = kStopped;
-                iSeconds = 0;
             }
             if (type != "Radio")
             {
@@ -706,7 +710,8 @@ namespace CyreTro.Os.Support
 
         /// <summary>
         /// Any non-empty user with a password (or without, for a service that needs none) signs
-        /// in; a login then gives a new token.
+        /// in, unless the password starts with "expired", which the service refuses as a wrong one;
+        /// a login then gives a new token.
         /// </summary>
         private class CredentialsService : PlayerService, IDeviceCredentials
         {
@@ -741,6 +746,7 @@ namespace CyreTro.Os.Support
                     var account = iPlayer.iAccounts[aId];
                     account.Username = aUsername ?? string.Empty;
                     account.Password = !string.IsNullOrEmpty(aPassword);
+                    account.Refused = account.Password && aPassword.StartsWith("expired", StringComparison.OrdinalIgnoreCase);
                     account.Status = account.SignedIn ? string.Empty : kInvalid;
                 });
             }
@@ -752,6 +758,7 @@ namespace CyreTro.Os.Support
                     var account = iPlayer.iAccounts[aId];
                     account.Username = string.Empty;
                     account.Password = false;
+                    account.Refused = false;
                     account.Status = string.Empty;
                 });
             }
@@ -795,12 +802,13 @@ namespace CyreTro.Os.Support
             public bool PasswordRequired { get; private set; }
             public string Username { get; set; }
             public bool Password { get; set; }
+            public bool Refused { get; set; }
             public bool Enabled { get; set; }
             public string Status { get; set; }
 
             public bool SignedIn
             {
-                get { return Username.Length > 0 && (Password || !PasswordRequired); }
+                get { return Username.Length > 0 && (Password || !PasswordRequired) && !Refused; }
             }
         }
 

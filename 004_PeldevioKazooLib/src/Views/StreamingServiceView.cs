@@ -432,9 +432,12 @@ namespace Peldevio.KazooLib.Views
 						return;
 					}
 
+					// A password the service refused: the panel comes back and says so.
 					if (iStreamingService.IsInvalidLogin(credentials))
 					{
 						ShowLoginDialog(credentials);
+						iLoginPanelWidget.IsValid = false;
+						iLoginPanelWidget.ShowErrorLabel = true;
 						return;
 					}
 
@@ -544,6 +547,7 @@ namespace Peldevio.KazooLib.Views
 				iEndpoint = aEndpoint;
 				iMusicView.SetServer(iEndpoint);
 				iFavouritesManager.Register(iEndpoint);
+				iLoginPanelWidget.ShowErrorLabel = false;
 
 			}, aMessage =>
 			{
