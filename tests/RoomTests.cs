@@ -86,7 +86,7 @@ namespace Tests
                 string progress = tab.IdOfClass("header-nowplaying-progress");
                 string title = tab.IdOfClass("header-nowplaying-title");
                 tab.PollUntil(s => Regex.IsMatch(tab.Statements, @"\$\('#" + title + @"'\)\.text\(""(Harbour Lights|Blue Ferry|Lanterns)""\)")
-                    && tab.Statements.Contains("$('#" + artwork + "').attr(\"src\",\"http://127.0.0.1/library/server-library/0/cover.jpg\")")
+                    && Regex.IsMatch(tab.Statements, @"\$\('#" + artwork + @"'\)\.attr\(""src"",""http://127\.0\.0\.1:\d+/library/server-library/0/cover\.jpg""\)")
                     && tab.Statements.Contains("$('#" + progress + "').data('ohj').setProgress(")
                     && Regex.Matches(s, @"\$\('#" + time + @"'\)\.text\(""\d:\d\d / \d:\d\d""\)").Select(m => m.Value).Distinct().Count() > 1);
             }

@@ -1,4 +1,4 @@
-// Stand-in for the devices on the LAN: the description of the simulated players and media server,
+// Stand-in for the devices on the LAN: the description of the simulated players and media servers,
 // read from devices.json beside this assembly.
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +8,11 @@ namespace CyreTro.Os.Support
 {
     internal class DevicesConfiguration
     {
+        /// <summary>
+        /// The address devices.json gives the devices' own files, which are served from DeviceImages.
+        /// </summary>
+        private const string kDeviceBase = "http://127.0.0.1/";
+
         public List<Player> Players { get; set; }
         public List<Server> Servers { get; set; }
 
@@ -15,7 +20,7 @@ namespace CyreTro.Os.Support
         {
             var path = Path.Combine(Path.GetDirectoryName(typeof(DevicesConfiguration).Assembly.Location), "devices.json");
             var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-            return JsonSerializer.Deserialize<DevicesConfiguration>(File.ReadAllText(path), options);
+            return JsonSerializer.Deserialize<DevicesConfiguration>(File.ReadAllText(path).Replace(kDeviceBase, DeviceImages.Base), options);
         }
 
         internal class Player
@@ -66,6 +71,7 @@ namespace CyreTro.Os.Support
             public string Manufacturer { get; set; }
             public bool List { get; set; } = true;
             public bool Search { get; set; } = true;
+            public int Failures { get; set; }
             public List<Album> Albums { get; set; }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for a media server on the LAN: a small music library that is browsed as a tree
 // (albums, artists, genres, composers, all tracks), listed by field, matched and searched, and
-// read a page at a time.
+// read a page at a time. A server marked with failures fails that many of its first requests, as
+// one that is slow to wake does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +15,7 @@ namespace CyreTro.Os.Support
         private readonly List<DeviceObject> iAlbums;
         private readonly List<DeviceObject> iTracks;
         private readonly Dictionary<DeviceObject, List<DeviceObject>> iAlbumTracks;
+        private int iFailures;
 
         public SimulatedMediaServer(DevicesConfiguration.Server aConfig)
         {
@@ -21,10 +23,11 @@ namespace CyreTro.Os.Support
             iAlbums = new List<DeviceObject>();
             iTracks = new List<DeviceObject>();
             iAlbumTracks = new Dictionary<DeviceObject, List<DeviceObject>>();
+            iFailures = aConfig.Failures;
             for (int a = 0; a < aConfig.Albums.Count; a++)
             {
                 var album = aConfig.Albums[a];
-                var artwork = string.Format("http://127.0.0.1/library/{0}/{1}/cover.jpg", aConfig.Udn, a);
+                var artwork = string.Format("{0}library/{1}/{2}/cover.jpg", DeviceImages.Base, aConfig.Udn, a);
                 var albumObject = new DeviceObject("album/" + a, "album", new Dictionary<string, string>
                 {
                     { DeviceMetadata.kTitle, album.Title }, { DeviceMetadata.kAlbum, album.Title }, { DeviceMetadata.kArtist, album.Artist },
@@ -39,7 +42,7 @@ namespace CyreTro.Os.Support
                     { DeviceMetadata.kArtwork, artwork }, { DeviceMetadata.kYear, album.Year }, { DeviceMetadata.kTrack, (i + 1).ToString() },
                     { DeviceMetadata.kDuration, t.Duration.ToString() }, { DeviceMetadata.kCodec, album.Codec },
                     { DeviceMetadata.kSampleRate, "44100" }, { DeviceMetadata.kBitDepth, lossless ? "16" : "0" }, { DeviceMetadata.kBitRate, lossless ? "1411" : "320" },
-                    { DeviceMetadata.kUri, string.Format("http://127.0.0.1/library/{0}/{1}/{2}.{3}", aConfig.Udn, a, i, album.Codec) }
+                    { DeviceMetadata.kUri, string.Format("{0}library/{1}/{2}/{3}.{4}", DeviceImages.Base, aConfig.Udn, a, i, album.Codec) }
                 })).ToList();
                 iAlbums.Add(albumObject);
                 iTracks.AddRange(tracks);
@@ -75,11 +78,15 @@ namespace CyreTro.Os.Support
         }
 
         /// <summary>
-        /// An artist or genre holds its albums, a composer the tracks written by them, an album its
-        /// tracks.
+        /// An artist or genre holds its albums, a composer the albums that hold tracks written by
+        /// them, an album its tracks.
         /// </summary>
         public Task<IDeviceContent> Browse(string aId)
         {
+            if (iFailures > 0)
+            {
+                return Failure();
+            }
             IEnumerable<DeviceObject> result;
             var slash = aId.IndexOf('/');
             var kind = (slash < 0) ? aId : aId.Substring(0, slash);
@@ -95,7 +102,7 @@ namespace CyreTro.Os.Support
                 case "album": result = iAlbumTracks.First(p => p.Key.Id == aId).Value; break;
                 case DeviceMetadata.kArtist: result = iAlbums.Where(a => a.Metadata[DeviceMetadata.kArtist] == value); break;
                 case DeviceMetadata.kGenre: result = iAlbums.Where(a => a.Metadata[DeviceMetadata.kGenre] == value); break;
-                case DeviceMetadata.kComposer: result = iTracks.Where(t => t.Metadata[DeviceMetadata.kComposer] == value); break;
+                case DeviceMetadata.kComposer: result = iAlbums.Where(a => iAlbumTracks[a].Any(t => t.Metadata[DeviceMetadata.kComposer] == value)); break;
                 default: return Task.FromException<IDeviceContent>(new KeyNotFoundException("No object " + aId));
             }
             return Content(result);
@@ -106,6 +113,10 @@ namespace CyreTro.Os.Support
         /// </summary>
         public Task<IDeviceContent> List(string aKey)
         {
+            if (iFailures > 0)
+            {
+                return Failure();
+            }
             var objects = List(aKey, null).OrderBy(o => o.Metadata[DeviceMetadata.kTitle], StringComparer.OrdinalIgnoreCase).ToList();
             var firsts = objects.Select(o => char.ToUpperInvariant(o.Metadata[DeviceMetadata.kTitle].FirstOrDefault())).ToList();
             var alpha = "#ABCDEFGHIJKLMNOPQRSTUVWXYZ+".Select(c => (uint)((c == '#') ? 0 : (c == '+') ? objects.Count
@@ -129,6 +140,15 @@ namespace CyreTro.Os.Support
             var text = aValue.TrimEnd('*');
             var keys = new[] { DeviceMetadata.kTitle, DeviceMetadata.kArtist, DeviceMetadata.kAlbum, DeviceMetadata.kComposer, DeviceMetadata.kGenre };
             return Content(iTracks.Where(t => keys.Any(k => t.Metadata[k].IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)));
+        }
+
+        /// <summary>
+        /// One of the failures the server still has to give.
+        /// </summary>
+        private Task<IDeviceContent> Failure()
+        {
+            iFailures--;
+            return Task.FromException<IDeviceContent>(new TimeoutException(iConfig.Name + " did not answer"));
         }
 
         private IEnumerable<DeviceObject> List(string aKey, Func<DeviceObject, bool> aFilter)
