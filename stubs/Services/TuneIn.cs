@@ -2,7 +2,9 @@
 // browse (home, categories, genres, schedules, topics, presets), describe, search, account check and
 // preset folders, from data/tunein.json, in the {head, body} shapes the 016 client deserializes.
 // partnerId follows the token rule of Program.cs (HTTP 401 otherwise); preset changes need the
-// username and a password that follows the same rule. Presets are kept per username while it runs.
+// username and a password that follows the same rule. Presets are kept per username while it runs:
+// each user starts with the folders of the data, the first the default; the home page of a user
+// leads to them.
 // Links start with the scheme and host the request came to, as the client cuts its BaseUri off them.
 using System;
 using System.Collections.Generic;
@@ -55,7 +57,8 @@ namespace Services
                 case null:
                     if (aRequest.Q("id") == null)
                     {
-                        return Body("Browse", iData.Categories.Where(x => x.Home).Select(x => Outline("link", x.Text, "/Browse.ashx?c=" + x.C, null, x.C)));
+                        IEnumerable<JsonNode> home = iData.Categories.Where(x => x.Home).Select(x => Outline("link", x.Text, "/Browse.ashx?c=" + x.C, null, x.C));
+                        return Body("Browse", string.IsNullOrEmpty(iUser) ? home : new[] { Outline("link", Folder(null).Name, "/Browse.ashx?c=presets", null, "presets") }.Concat(home));
                     }
                     GenreData genre = iData.Genres.FirstOrDefault(g => g.Id == id);
                     if (genre == null) return Fault(404, "Invalid id");
@@ -96,6 +99,10 @@ namespace Services
                     }));
                 case "presets":
                     if (string.IsNullOrEmpty(iUser)) return Fault(400, "Missing username");
+                    if (aRequest.Q("folderId") == null && Folders().Count > 1)
+                    {
+                        return Body("Presets", Folders().Select(f => Outline("link", f.Name, "/Browse.ashx?c=presets&folderId=" + f.Id, f.Id, null)));
+                    }
                     FolderState folder = Folder(aRequest.Q("folderId"));
                     if (folder == null) return Fault(404, "Invalid folder");
                     return Body(folder.Name, folder.Items.Select(Item));
@@ -279,7 +286,7 @@ namespace Services
             List<FolderState> folders;
             if (!iFolders.TryGetValue(iUser, out folders))
             {
-                folders = new List<FolderState> { new FolderState { Id = "f1", Name = "Favorites", Default = true, Items = new List<string>(iData.Presets) } };
+                folders = iData.Folders.Select((f, i) => new FolderState { Id = "f" + (i + 1), Name = f.Name, Default = i == 0, Items = new List<string>(f.Items) }).ToList();
                 iFolders[iUser] = folders;
             }
             return folders;
@@ -406,7 +413,7 @@ namespace Services
         {
             public List<CategoryData> Categories;
             public List<GenreData> Genres;
-            public List<string> Presets;
+            public List<FolderData> Folders;
             public List<StationData> Stations;
             public List<ShowData> Shows;
         }
@@ -452,6 +459,12 @@ namespace Services
         {
             public string Id, Title, Subtext;
             public int Duration;
+        }
+
+        public class FolderData
+        {
+            public string Name;
+            public List<string> Items;
         }
 
         public class FolderState
