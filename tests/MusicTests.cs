@@ -198,6 +198,23 @@ namespace Tests
         }
 
         /// <summary>
+        /// A server that fails its first request: My Music says so, and Retry brings its library.
+        /// </summary>
+        [Fact]
+        public void RetryAfterAServerFailureShowsItsLibrary()
+        {
+            using (var program = new KazooProgram(KazooProgram.DataWithHomeLibrary(), "kazoo://open?room=Kitchen&select=music"))
+            using (var tab = program.OpenTab())
+            {
+                tab.PollUntil("Study Server");
+                MusicTests.ChooseServer(tab, "Study Server");
+                tab.PollUntil("There was a problem retrieving your content");
+                MusicTests.Click(tab, "Retry");
+                MusicTests.ShowLists(tab, "Quiet Rooms");
+            }
+        }
+
+        /// <summary>
         /// A long album list gets the A-Z index, and a letter scrolls the list to its first album.
         /// </summary>
         [Fact]

@@ -77,17 +77,53 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void AWrongQobuzPasswordIsRefused()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                Login(tab, "Qobuz", "carol@example.com", "expired-1");
+                int panel = tab.Statements.IndexOf("Got a Qobuz account?");
+                string error = Regex.Match(tab.Statements.Substring(panel), @"\$\('#(c\d+)'\)\.text\(""Wrong Username or Password""\)").Groups[1].Value;
+                tab.PollUntil("$('#" + error + "').stop(true,true).fadeIn(0)");
+            }
+        }
+
+        /// <summary>
+        /// Job 31: a programme's Play All queues its topics, and its favourite, with the TuneIn password
+        /// given at login, goes into the folder chosen.
+        /// </summary>
+        [Fact]
+        public void TuneInPlaysAllOfAProgrammeAndFavouritesItIntoAFolder()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                Login(tab, "TuneIn", "dave");
+                MusicTests.ShowLists(tab, "Podcasts");
+                MusicTests.Click(tab, "Podcasts");
+                MusicTests.ShowLists(tab, "Harbour Sessions");
+                MusicTests.Click(tab, "Harbour Sessions");
+                MusicTests.ShowLists(tab, "Play All", "Favourite");
+                MusicTests.Click(tab, "Play All");
+                tab.PollUntil("Harbour Sessions: Summer Special");
+                MusicTests.Click(tab, "Favourite");
+                MusicTests.ShowLists(tab, "Evening");
+                tab.Click("Evening");
+                tab.PollUntil("Added to 'Evening'");
+            }
+        }
+
         /// <summary>
         /// Opens the service from its Home tile and logs in through the tab's credentials panel.
         /// </summary>
-        internal static int Login(KazooTab aTab, string aService, string aUser)
+        internal static int Login(KazooTab aTab, string aService, string aUser, string aPassword = "secret")
         {
             aTab.PollUntil("Got a " + aService + " account?");
             aTab.PollUntil(s => Regex.IsMatch(aTab.Statements, @"\.text\(""" + aService + @"""\)"));
             aTab.Send(Clickable(aTab, aService), "vclick");
             int panel = aTab.Statements.IndexOf("Got a " + aService + " account?");
             aTab.Send(Created(aTab, panel, "ohjtextbox"), "ohjtextboxchange", "value", aUser);
-            aTab.Send(Created(aTab, panel, "ohjtextbox\").attr(\"data-placeholder\",\"\").attr(\"data-okbutton", 1), "ohjtextboxchange", "value", "secret");
+            aTab.Send(Created(aTab, panel, "ohjtextbox\").attr(\"data-placeholder\",\"\").attr(\"data-okbutton", 1), "ohjtextboxchange", "value", aPassword);
             int from = aTab.Statements.Length;
             aTab.Send(Created(aTab, panel, "ohjbutton"), "vclick");
             return from;
