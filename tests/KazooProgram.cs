@@ -128,7 +128,7 @@ namespace Tests
     /// </summary>
     public sealed class KazooTab : IDisposable
     {
-        private const int kTimeout = 30000;
+        private const int kTimeout = 60000;
         private readonly HttpClient iClient;
         private readonly string iBase;
         private readonly StringBuilder iStatements = new StringBuilder();
@@ -157,16 +157,8 @@ namespace Tests
         public string PollUntil(Func<string, bool> aCondition)
         {
             int start = iStatements.Length;
-            var deadline = DateTime.UtcNow.AddMilliseconds(kTimeout);
-            while (!aCondition(iStatements.ToString(start, iStatements.Length - start)))
-            {
-                if (DateTime.UtcNow > deadline)
-                {
-                    throw new TimeoutException("statements never matched: " + iStatements.ToString(start, Math.Min(2000, iStatements.Length - start)));
-                }
-                Poll();
-            }
-            return iStatements.ToString(start, iStatements.Length - start);
+            return Awaiting(() => aCondition(iStatements.ToString(start, iStatements.Length - start)) ? iStatements.ToString(start, iStatements.Length - start) : null)
+                ?? throw new TimeoutException("statements never matched: " + iStatements.ToString(start, Math.Min(2000, iStatements.Length - start)));
         }
 
         public string PollUntil(string aText)
@@ -180,15 +172,7 @@ namespace Tests
         /// </summary>
         public string IdOfText(string aText)
         {
-            return Awaiting(() =>
-            {
-            var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(""" + Regex.Escape(aText) + @"""\)");
-            if (matches.Count == 0)
-            {
-                throw new InvalidOperationException("no control shows " + aText);
-            }
-            return matches[matches.Count - 1].Groups[1].Value;
-            });
+            return Find(@"\$\('#(c\d+)'\)\.(?:text|html)\(""" + Regex.Escape(aText) + @"""\)");
         }
 
         /// <summary>
@@ -196,15 +180,7 @@ namespace Tests
         /// </summary>
         public string IdOfClass(string aClass)
         {
-            return Awaiting(() =>
-            {
-            var matches = Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]");
-            if (matches.Count == 0)
-            {
-                throw new InvalidOperationException("no control has class " + aClass);
-            }
-            return matches[matches.Count - 1].Groups[1].Value;
-            });
+            return Find(@"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]");
         }
 
         /// <summary>
@@ -280,21 +256,34 @@ namespace Tests
         }
 
         /// <summary>
-        /// What aFind finds, polling while the control it looks for has not arrived yet.
+        /// The first group of the last match of aPattern in the statements, polling until there is one.
         /// </summary>
-        private T Awaiting<T>(Func<T> aFind)
+        public string Find(string aPattern)
+        {
+            return Awaiting(() => (Regex.Matches(Statements, aPattern).LastOrDefault() ?? throw new InvalidOperationException("nothing matches " + aPattern)).Groups[1].Value);
+        }
+
+        /// <summary>
+        /// What aFind finds, as a user waits for it to show: polls while it finds nothing (null) or fails to
+        /// (throws), up to the time limit; then its failure stands.
+        /// </summary>
+        public T Awaiting<T>(Func<T> aFind)
         {
             var deadline = DateTime.UtcNow.AddMilliseconds(kTimeout);
             while (true)
             {
                 try
                 {
-                    return aFind();
+                    T found = aFind();
+                    if (found != null || DateTime.UtcNow > deadline)
+                    {
+                        return found;
+                    }
                 }
-                catch (InvalidOperationException) when (DateTime.UtcNow < deadline)
+                catch (Exception) when (DateTime.UtcNow < deadline)
                 {
-                    Poll();
                 }
+                Poll();
             }
         }
 

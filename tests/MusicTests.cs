@@ -47,7 +47,7 @@ namespace Tests
         {
             using (var tab = OpenMusic())
             {
-                string box = Regex.Match(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Find Music""\)").Groups[1].Value;
+                string box = tab.Find(@"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Find Music""\)");
                 tab.Send(box, "ohjtextboxthrottledchange", "value", "paper");
                 tab.PollUntil("Albums <small>(1)</small>");
                 Click(tab, "Albums <small>(1)</small>");
@@ -74,21 +74,17 @@ namespace Tests
             {
                 Click(tab, "Open Fields");
                 ShowLists(tab, "Blue Hills");
-                string s = tab.Statements;
-                string dialog = s.Substring(s.LastIndexOf("\"data-ohj\",\"ohjdialog\""));
-                tab.Send(Regex.Match(dialog, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*\bdisclosure\b").Groups[1].Value, "vclick");
+                tab.Send(tab.Awaiting(() => Regex.Matches(tab.Statements.Substring(tab.Statements.LastIndexOf("\"data-ohj\",\"ohjdialog\"")), @"\$\('#(c\d+)'\)\.addClass\(""[^""]*\bdisclosure\b").First().Groups[1].Value), "vclick");
                 tab.PollUntil("Track Info");
                 Click(tab, "Track Info");
-                string details = tab.PollUntil("Report Track Info to Peldevio");
-                Assert.Contains("\"Folk\"", details);
-                Assert.Contains("\"2015\"", details);
+                tab.PollUntil(s => s.Contains("Report Track Info to Peldevio") && s.Contains("\"Folk\"") && s.Contains("\"2015\""));
                 Click(tab, "Report Track Info to Peldevio");
                 tab.PollUntil("Problem report");
                 Click(tab, "Problem report");
                 tab.PollUntil("ohjtextareachange");
                 tab.Send(LastId(tab, @"xappforms\.tx\('(c\d+)', 'ohjtextareachange'"), "ohjtextareachange", "value", "The year is wrong");
                 tab.PollUntil(".data('ohj').enable();");
-                string thanks = Parents(tab)[LastId(tab, @"\$\('#(c\d+)'\)\.text\(""Thank you""\)")];
+                string thanks = tab.Awaiting(() => Parents(tab)[LastId(tab, @"\$\('#(c\d+)'\)\.text\(""Thank you""\)")]);
                 Click(tab, "Report to Peldevio");
                 tab.PollUntil("$('#" + thanks + "').stop(true,true).fadeIn(0);");
             }
@@ -128,6 +124,11 @@ namespace Tests
         /// </summary>
         internal static void Click(KazooTab aTab, string aText, string aClass = null)
         {
+            aTab.Send(aTab.Awaiting(() => Clickable(aTab, aText, aClass)), "vclick");
+        }
+
+        private static string Clickable(KazooTab aTab, string aText, string aClass)
+        {
             string s = aTab.Statements;
             var parents = Parents(aTab);
             string id = Regex.Matches(s, @"\$\('#(c\d+)'\)\.(?:text|html)\(\\?""" + Regex.Escape(aText) + @"\\?""\)").Select(m => m.Groups[1].Value)
@@ -136,7 +137,7 @@ namespace Tests
             {
                 id = parents[id];
             }
-            aTab.Send(id, "vclick");
+            return id;
         }
 
         /// <summary>
@@ -157,14 +158,14 @@ namespace Tests
         /// </summary>
         internal static void ChooseServer(KazooTab aTab, string aName)
         {
-            var items = Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(""(.*)""\);").Last(m => m.Value.Contains(aName));
+            var items = aTab.Awaiting(() => Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(""(.*)""\);").Last(m => m.Value.Contains(aName)));
             string value = Regex.Match(items.Groups[2].Value, @"\{\\""value\\"":(\d+),\\""name\\"":\\""" + aName).Groups[1].Value;
             aTab.Send(items.Groups[1].Value, "change", "value", value, "name", aName);
         }
 
         internal static string LastId(KazooTab aTab, string aPattern)
         {
-            return Regex.Matches(aTab.Statements, aPattern).Last().Groups[1].Value;
+            return aTab.Find(aPattern);
         }
     }
 
@@ -186,13 +187,13 @@ namespace Tests
                 tab.PollUntil("Workshop NAS");
                 MusicTests.ChooseServer(tab, "Workshop NAS");
                 MusicTests.ShowLists(tab, "Composers");
-                string box = Regex.Match(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Find Music""\)").Groups[1].Value;
+                string box = tab.Find(@"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Find Music""\)");
                 Assert.EndsWith("\"Search unavailable\"", MusicTests.LastId(tab, @"\$\('#" + box + @"'\)\.data\('ohj'\)\.setPlaceholder\((""[^""]*"")"));
                 MusicTests.Click(tab, "Artists");
                 MusicTests.ShowLists(tab, "Nell Ashby");
                 MusicTests.Click(tab, "Nell Ashby");
                 MusicTests.ShowLists(tab, "Tin Lanterns");
-                tab.Send(Regex.Matches(tab.Statements, @"\$\('#c(\d+)'\)\.addClass\(""[^""]*icon-Folder-Back").Select(m => int.Parse(m.Groups[1].Value)).Last(i => i < int.Parse(box.Substring(1))).ToString().Insert(0, "c"), "vclick");
+                tab.Send(tab.Awaiting(() => Regex.Matches(tab.Statements, @"\$\('#c(\d+)'\)\.addClass\(""[^""]*icon-Folder-Back").Select(m => int.Parse(m.Groups[1].Value)).Last(i => i < int.Parse(box.Substring(1)))).ToString().Insert(0, "c"), "vclick");
                 MusicTests.ShowLists(tab, "Nell Ashby");
             }
         }
@@ -209,7 +210,7 @@ namespace Tests
                 tab.PollUntil("Jukebox Archive");
                 MusicTests.ChooseServer(tab, "Jukebox Archive");
                 MusicTests.ShowLists(tab, "Amber Hours", "ohjindexmap");
-                var map = Regex.Matches(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjindexmap""\).*?attr\(""data-index"",""\[([\d, ]*)\]""\)").Last();
+                var map = tab.Awaiting(() => Regex.Matches(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjindexmap""\).*?attr\(""data-index"",""\[([\d, ]*)\]""\)").Last());
                 Assert.Equal("0, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 23, 24, 24", map.Groups[2].Value);
                 tab.Send(map.Groups[1].Value, "ohjindexchange", "index", "22");
                 tab.PollUntil(".data('ohj').scrollToIndex(22);");

@@ -66,7 +66,7 @@ namespace Tests
         {
             var tab = iProgram.OpenTab();
             tab.PollUntil("icon-Home");
-            tab.Click(Regex.Match(tab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*icon-Home").Groups[1].Value);
+            tab.Click(tab.Find(@"\$\('#(c\d+)'\)\.addClass\(""[^""]*icon-Home"));
             tab.PollUntil("\"My Playlists\"");
             return tab;
         }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 using Xunit;
 
@@ -62,8 +61,8 @@ namespace Tests
         {
             using (var tab = Open("Study"))
             {
+                tab.PollUntil(s => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*" + kStandby).Select(m => m.Groups[1].Value).Distinct().Count() == 4);
                 var buttons = Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*" + kStandby).Select(m => m.Groups[1].Value).Distinct().ToList();
-                Assert.Equal(4, buttons.Count);
                 if (InStandby(tab, buttons[0]))
                 {
                     tab.Click(buttons[0]);
@@ -79,7 +78,7 @@ namespace Tests
         {
             using (var tab = Open("Study"))
             {
-                string artwork = Regex.Match(tab.Statements, @"\$\('#" + tab.IdOfClass("header-nowplaying-artwork") + @"'\)\.append\(\$\('#(c\d+)'\)\)").Groups[1].Value;
+                string artwork = tab.Find(@"\$\('#" + tab.IdOfClass("header-nowplaying-artwork") + @"'\)\.append\(\$\('#(c\d+)'\)\)");
                 tab.Send(artwork, "load");
                 Play(tab);
                 string time = tab.FindIn(tab.IdOfClass("header-nowplaying-content"), "header-nowplaying-subtitle");
@@ -241,12 +240,7 @@ namespace Tests
 
         private void Saved(string aOption)
         {
-            string file = Path.Combine(iProgram.DataFolder, "Kazoo", "Options.json");
-            for (int i = 0; i < 50 && !(File.Exists(file) && File.ReadAllText(file).Contains(aOption)); i++)
-            {
-                Thread.Sleep(200);
-            }
-            Assert.Contains(aOption, File.ReadAllText(file));
+            SettingsTests.WaitFor(() => File.ReadAllText(Path.Combine(iProgram.DataFolder, "Kazoo", "Options.json")).Contains(aOption));
         }
 
         private static bool Shown(KazooTab aTab, int aFrom, string aText)

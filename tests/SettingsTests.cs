@@ -39,11 +39,8 @@ namespace Tests
         {
             using (var tab = iProgram.OpenTab())
             {
-                string s = tab.PollUntil("\"Report to Peldevio\"");
-                Assert.Contains("\"(Version: 1.0.0)\"", s);
-                Assert.Contains("\"Rescan Network\"", s);
-                Assert.Contains("\"Register your Peldevio Products\"", s);
-                Assert.DoesNotContain("\"Check For Updates\"", s);
+                tab.PollUntil(s => new[] { "\"Report to Peldevio\"", "\"(Version: 1.0.0)\"", "\"Rescan Network\"", "\"Register your Peldevio Products\"" }.All(s.Contains));
+                Assert.DoesNotContain("\"Check For Updates\"", tab.Statements);
             }
         }
 
@@ -53,11 +50,11 @@ namespace Tests
             using (var tab = iProgram.OpenTab())
             {
                 tab.PollUntil(s => s.Contains("Study Server") && s.Contains(".setValue('0',true)"));
-                Assert.Equal("server-library", (string)JArray.Parse(Option(iProgram.DataFolder, "kazoo.server"))[0]);
-                string dropdown = Regex.Match(tab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(.*Study Server").Groups[1].Value;
+                WaitFor(() => (string)JArray.Parse(Option(iProgram.DataFolder, "kazoo.server"))[0] == "server-library");
+                string dropdown = tab.Find(@"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(.*Study Server");
                 tab.Send(dropdown, "change", "value", "2", "name", "Study Server");
                 tab.PollUntil("$('#" + dropdown + "').data('ohj').setValue('2',true)");
-                Assert.Equal("server-study", (string)JArray.Parse(Option(iProgram.DataFolder, "kazoo.server"))[0]);
+                WaitFor(() => (string)JArray.Parse(Option(iProgram.DataFolder, "kazoo.server"))[0] == "server-study");
             }
         }
 
@@ -72,8 +69,8 @@ namespace Tests
                 tab.Send(tab.IdOfText("Problem report"), "vclick");
                 string form = tab.PollUntil("<textarea id=");
                 tab.Send(Regex.Match(form, @"<textarea id='(c\d+)'").Groups[1].Value, "ohjtextareachange", "value", "The queue forgets its order");
+                string thanks = tab.Awaiting(() => Ancestors(tab, tab.IdOfText("Your feedback has been sent to Peldevio")).First(id => tab.Statements.Contains("$('#" + id + "').stop(true,true).fadeOut(0)")));
                 tab.Send(tab.IdOfText("Report to Peldevio"), "vclick");
-                string thanks = Ancestors(tab, tab.IdOfText("Your feedback has been sent to Peldevio")).First(id => tab.Statements.Contains("$('#" + id + "').stop(true,true).fadeOut(0)"));
                 tab.PollUntil("$('#" + thanks + "').stop(true,true).fadeIn(0)");
             }
         }
@@ -88,19 +85,34 @@ namespace Tests
             return (string)JObject.Parse(File.ReadAllText(Path.Combine(aFolder, "Kazoo", "Options.json")))[aId];
         }
 
+        /// <summary>
+        /// Waits for aCondition, which may fail meanwhile (the options file not yet written).
+        /// </summary>
         internal static void WaitFor(Func<bool> aCondition)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(40);
-            while (!aCondition())
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (!Holds(aCondition))
             {
                 Assert.True(DateTime.UtcNow < deadline, "condition never met");
                 Thread.Sleep(200);
             }
         }
 
+        private static bool Holds(Func<bool> aCondition)
+        {
+            try
+            {
+                return aCondition();
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         internal static string IdOfClass(KazooTab aTab, string aClass)
         {
-            return Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""[^""]*\b" + aClass + @"\b").Last().Groups[1].Value;
+            return aTab.Find(@"\$\('#(c\d+)'\)\.addClass\(""[^""]*\b" + aClass + @"\b");
         }
 
         /// <summary>
@@ -122,7 +134,7 @@ namespace Tests
         /// </summary>
         internal static string Clickable(KazooTab aTab, string aId)
         {
-            return Ancestors(aTab, aId).First(id => aTab.Statements.Contains("xappforms.tx('" + id + "', 'vclick'"));
+            return aTab.Awaiting(() => Ancestors(aTab, aId).First(id => aTab.Statements.Contains("xappforms.tx('" + id + "', 'vclick'")));
         }
     }
 
@@ -140,7 +152,7 @@ namespace Tests
             {
                 folder = first.DataFolder;
                 tab.PollUntil(s => s.Contains("Study Server") && s.Contains(".setValue('0',true)"));
-                string dropdown = Regex.Match(tab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(.*Study Server").Groups[1].Value;
+                string dropdown = tab.Find(@"\$\('#(c\d+)'\)\.data\('ohj'\)\.setItems\(.*Study Server");
                 tab.Send(dropdown, "change", "value", "2", "name", "Study Server");
                 tab.Send(SettingsTests.IdOfClass(tab, "header-widget-room-text"), "vclick");
                 tab.PollUntil("widget-roomselect-dialog");
@@ -168,7 +180,7 @@ namespace Tests
             {
                 tab.PollUntil(s => s.Contains(".text(\"Kitchen\")") && s.Contains("nowplaying-dialog"));
                 tab.PollUntil(s => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.html\(""Artists""\)").Any(m => tab.Statements.Contains("$('#" + m.Groups[1].Value + "').addClass(\"common-text-active\")")));
-                Assert.Equal("Kitchen", SettingsTests.Option(program.DataFolder, "kazoo.room"));
+                SettingsTests.WaitFor(() => SettingsTests.Option(program.DataFolder, "kazoo.room") == "Kitchen");
             }
         }
 

@@ -98,14 +98,18 @@ namespace Tests
         /// </summary>
         internal static string Created(KazooTab aTab, int aFrom, string aKind, int aSkip = 0)
         {
-            var match = new Regex(@"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""" + Regex.Escape(aKind)).Matches(aTab.Statements.Substring(aFrom)).Cast<Match>().Skip(aSkip).First();
-            return match.Groups[1].Value;
+            return aTab.Awaiting(() => new Regex(@"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""" + Regex.Escape(aKind)).Matches(aTab.Statements.Substring(aFrom)).Cast<Match>().Skip(aSkip).First().Groups[1].Value);
         }
 
         /// <summary>
         /// The nearest control holding the text aText that takes clicks.
         /// </summary>
         internal static string Clickable(KazooTab aTab, string aText)
+        {
+            return aTab.Awaiting(() => ClickableNow(aTab, aText));
+        }
+
+        private static string ClickableNow(KazooTab aTab, string aText)
         {
             string statements = aTab.Statements;
             string id = aTab.IdOfText(aText);
@@ -146,15 +150,16 @@ namespace Tests
             {
                 tab.PollUntil(s => tab.Statements.Contains("Qobuz is not enabled"));
                 tab.Send(StreamingTests.Created(tab, tab.Statements.IndexOf("Qobuz is not enabled"), "ohjbutton"), "vclick");
+                tab.PollUntil(s => tab.Statements.Contains("Got a Qobuz account?"));
                 int panel = tab.Statements.IndexOf("Got a Qobuz account?");
                 tab.Send(StreamingTests.Created(tab, panel, "ohjtextbox"), "ohjtextboxchange", "value", "bob@example.com");
                 tab.Send(StreamingTests.Created(tab, panel, "ohjtextbox\").attr(\"data-placeholder\",\"\").attr(\"data-okbutton", 1), "ohjtextboxchange", "value", "secret");
                 int from = tab.Statements.Length;
                 tab.Send(StreamingTests.Created(tab, panel, "ohjbutton"), "vclick");
                 tab.PollUntil(s => tab.Statements.IndexOf("My Qobuz", from) > 0);
-                var button = Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""common-link right btn-credentials""\)");
+                string button = tab.Awaiting(() => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""common-link right btn-credentials""\)")[1].Groups[1].Value);
                 from = tab.Statements.Length;
-                tab.Send(button[1].Groups[1].Value, "click");
+                tab.Send(button, "click");
                 tab.PollUntil(s => tab.Statements.IndexOf("\"Logout\"", from) > 0);
                 from = tab.Statements.Length;
                 tab.Send(tab.IdOfText("Logout"), "vclick");
