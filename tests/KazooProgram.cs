@@ -287,6 +287,18 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Shows the first dynamic list created after aFrom (a length of the statements) as the browser does:
+        /// tells it the height of its viewport, then that it is scrolled to its top. Returns the list.
+        /// </summary>
+        public string ShowList(int aFrom)
+        {
+            string list = Awaiting(() => Regex.Matches(Statements.Substring(aFrom), @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjdynamiclistgroup""").First().Groups[1].Value);
+            Send(list, "sizechanged", "viewportHeight", "600");
+            Send(list, "listscroll", "scroll", "0");
+            return list;
+        }
+
         public void Send(string aId, string aEvent, params string[] aProperties)
         {
             var props = new JArray();

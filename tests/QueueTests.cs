@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 
 using Xunit;
@@ -70,5 +71,67 @@ namespace Tests
             tab.PollUntil("\"My Playlists\"");
             return tab;
         }
+    }
+
+    /// <summary>
+    /// The queue (jobs 13-18) in the Study, whose player holds three tracks: a program for each test, as each
+    /// changes the queue.
+    /// </summary>
+    public class StudyQueueTests : System.IDisposable
+    {
+        private readonly KazooProgram iProgram = new KazooProgram(KazooProgram.DataWithHomeLibrary("Study"));
+        private string iList;
+        private int iRefreshed;
+
+        public void Dispose()
+        {
+            iProgram.Dispose();
+        }
+
+        [Fact]
+        public void TheQueueOpensWithItsTracksAndPlaysOne()
+        {
+            using (var tab = OpenQueue())
+            {
+                string title = tab.IdOfClass("header-nowplaying-title");
+                tab.Click("3. Lanterns");
+                tab.PollUntil("$('#" + title + "').text(\"Lanterns\")");
+            }
+        }
+
+
+
+
+
+        /// <summary>
+        /// A tab whose queue is open from the header button, once its badge counts the Study's three tracks,
+        /// with its list shown.
+        /// </summary>
+        private KazooTab OpenQueue()
+        {
+            var tab = iProgram.OpenTab();
+            OpenQueue(tab);
+            tab.IdOfText("3. Lanterns");
+            return tab;
+        }
+
+        /// <summary>
+        /// Opens the queue from the header button once its badge counts the tracks, and shows its list.
+        /// </summary>
+        private void OpenQueue(KazooTab aTab)
+        {
+            aTab.Find(@"\$\('#" + aTab.FindIn(aTab.IdOfClass("action-queue"), "badge") + @"'\)\.text\(""(\d+)""\)");
+            int from = aTab.Statements.Length;
+            aTab.ClickOpen(aTab.IdOfClass("action-queue"));
+            iList = aTab.ShowList(from);
+            iRefreshed = Refreshes(aTab);
+        }
+
+
+        private int Refreshes(KazooTab aTab)
+        {
+            return Regex.Matches(aTab.Statements, Regex.Escape("$('#" + iList + "').data('ohj').refresh(")).Count;
+        }
+
     }
 }
