@@ -99,6 +99,21 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ShuffleAndRepeatAreSetOnThePlayer()
+        {
+            using (var tab = OpenQueue())
+            {
+                string shuffle = tab.FindIn(tab.IdOfClass("widget-queue-dialog"), "icon-Shuffle");
+                string repeat = tab.FindIn(tab.IdOfClass("widget-queue-dialog"), "icon-Repeat");
+                tab.Click(shuffle);
+                tab.PollUntil("$('#" + tab.ParentOf(shuffle) + "').addClass(\"common-text-active\")");
+                tab.Click(repeat);
+                tab.PollUntil("$('#" + tab.ParentOf(repeat) + "').addClass(\"common-text-active\")");
+                tab.Click(shuffle);
+                tab.PollUntil("$('#" + tab.ParentOf(shuffle) + "').removeClass(\"common-text-active\")");
+            }
+        }
 
 
 
