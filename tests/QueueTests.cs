@@ -115,6 +115,28 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void EditReordersRemovesTheSelectedTrackAndRemovesAll()
+        {
+            using (var tab = OpenQueue())
+            {
+                string badge = tab.FindIn(tab.IdOfClass("action-queue"), "badge");
+                tab.Click("Edit");
+                string row = Draggable(tab, "1. Harbour Lights");
+                tab.Send(row, "dragstart", "posY", "0");
+                foreach (string y in new[] { "0", "30", "60", "80" })
+                {
+                    tab.Send(row, "dragmove", "posY", y);
+                }
+                tab.Send(row, "dragend");
+                ShowQueue(tab, "1. Blue Ferry", "2. Lanterns", "3. Harbour Lights");
+                tab.Click("2. Lanterns");
+                tab.Click("Remove");
+                ShowQueue(tab, "$('#" + badge + "').text(\"2\")", "2. Harbour Lights");
+                tab.Click("Remove All");
+                ShowQueue(tab, ".text(\"Playlist is empty\")", "$('#" + badge + "').text(\"0\")");
+            }
+        }
 
 
 
@@ -142,11 +164,41 @@ namespace Tests
             iRefreshed = Refreshes(aTab);
         }
 
+        /// <summary>
+        /// Waits for all of aTexts, scrolling the queue's list to its top each time it is refreshed, as the
+        /// browser does.
+        /// </summary>
+        private void ShowQueue(KazooTab aTab, params string[] aTexts)
+        {
+            aTab.PollUntil(s =>
+            {
+                for (int refreshes = Refreshes(aTab); iRefreshed < refreshes; iRefreshed++)
+                {
+                    aTab.Send(iList, "listscroll", "scroll", "0");
+                }
+                return aTexts.All(s.Contains);
+            });
+        }
 
         private int Refreshes(KazooTab aTab)
         {
             return Regex.Matches(aTab.Statements, Regex.Escape("$('#" + iList + "').data('ohj').refresh(")).Count;
         }
 
+        /// <summary>
+        /// The row showing aText, which the browser lets the user drag.
+        /// </summary>
+        private static string Draggable(KazooTab aTab, string aText)
+        {
+            return aTab.Awaiting(() =>
+            {
+                string id = aTab.IdOfText(aText);
+                while (!aTab.Statements.Contains("xappforms.tx('" + id + "', 'dragstart'"))
+                {
+                    id = aTab.ParentOf(id);
+                }
+                return id;
+            });
+        }
     }
 }
