@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -138,6 +139,22 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void SaveTheQueueAsAPlaylist()
+        {
+            using (var tab = OpenQueue())
+            {
+                tab.Click(tab.FindIn(tab.IdOfClass("widget-queue-dialog"), "icon-Save"));
+                string name = tab.Find(@"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Playlist name""\)");
+                string save = tab.IdOfText("Save");
+                tab.Send(name, "ohjtextboxthrottledchange", "value", "Evening Queue");
+                tab.PollUntil("$('#" + save + "').data('ohj').enable()");
+                tab.Click(save);
+                tab.PollUntil("3 tracks added to Evening Queue");
+                SettingsTests.WaitFor(() => Directory.GetFiles(iProgram.DataFolder, "*.dpl2", SearchOption.AllDirectories).Select(File.ReadAllText)
+                    .Any(p => p.Contains("\"Evening Queue\"") && p.IndexOf("\"Harbour Lights\"") < p.IndexOf("\"Blue Ferry\"") && p.IndexOf("\"Blue Ferry\"") < p.LastIndexOf("\"Lanterns\"")));
+            }
+        }
 
 
         /// <summary>
