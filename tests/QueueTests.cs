@@ -156,6 +156,33 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void PlayNowNextAndLaterFromTheTrackActionsQueueTheAlbum()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                string title = tab.IdOfClass("header-nowplaying-title");
+                string badge = tab.FindIn(tab.IdOfClass("action-queue"), "badge");
+                tab.Click("My Music");
+                MusicTests.Click(tab, "Albums");
+                MusicTests.ShowLists(tab, "Second Weather");
+                MusicTests.Click(tab, "Second Weather");
+                MusicTests.ShowLists(tab, "Fog Line");
+                string actions = tab.Awaiting(() => Regex.Matches(tab.Statements.Substring(tab.Statements.LastIndexOf("\"data-ohj\",\"ohjdialog\"")), @"\$\('#(c\d+)'\)\.addClass\(""[^""]*\bdisclosure\b").First().Groups[1].Value);
+                foreach (var action in new[] { "Play Now", "Play Next", "Play Later" })
+                {
+                    int queued = int.Parse(tab.Find(@"\$\('#" + badge + @"'\)\.text\(""(\d+)""\)"));
+                    tab.Send(actions, "vclick");
+                    tab.PollUntil(action);
+                    MusicTests.Click(tab, action);
+                    tab.PollUntil(s => s.Contains(".text(\"3 tracks added to DS\")") && s.Contains("$('#" + badge + "').text(\"" + (queued + 3) + "\")"));
+                }
+                tab.PollUntil(s => Regex.Matches(tab.Statements, @"\$\('#" + title + @"'\)\.text\(""([^""]*)""\)").Last().Groups[1].Value == "Rain Study");
+                OpenQueue(tab);
+                tab.IdOfText("2. Rain Study");
+                tab.IdOfText("10. Rain Study");
+            }
+        }
 
         /// <summary>
         /// A tab whose queue is open from the header button, once its badge counts the Study's three tracks,
