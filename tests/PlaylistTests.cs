@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+using Newtonsoft.Json.Linq;
+
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Saved playlists (jobs 19-21) in the Kitchen, through the running program. Its data folder starts
+    /// with two saved playlists of Copper Roads tracks.
+    /// </summary>
+    public class SavedPlaylistTests : IClassFixture<SavedPlaylistTests.Kitchen>
+    {
+        public sealed class Kitchen : IDisposable
+        {
+            public readonly KazooProgram Program = new KazooProgram(WithPlaylists(KazooProgram.DataWithHomeLibrary("Kitchen")));
+
+            public void Dispose()
+            {
+                Program.Dispose();
+            }
+        }
+
+        private readonly KazooProgram iProgram;
+
+        public SavedPlaylistTests(Kitchen aKitchen)
+        {
+            iProgram = aKitchen.Program;
+        }
+
+        [Fact]
+        public void SavedPlaylistPlaysFromItsFirstTrack()
+        {
+            using (var tab = OpenPlaylist("Evening"))
+            {
+                string playNow = tab.FindIn(tab.IdOfClass("album-actions-widget"), "play-now");
+                tab.PollUntil(s => Regex.Matches(tab.Statements, @"\$\('#" + playNow + @"'\)\.toggleClass\('disabled',(\w+)\)").Last().Groups[1].Value == "false");
+                tab.Click(playNow);
+                string title = tab.IdOfClass("header-nowplaying-title");
+                tab.PollUntil("$('#" + title + "').text(\"Hollow Town\")");
+            }
+        }
+
+        /// <summary>
+        /// A tab on My Playlists with aTitle open beside the list.
+        /// </summary>
+        private KazooTab OpenPlaylist(string aTitle)
+        {
+            var tab = iProgram.OpenTab();
+            tab.Click(tab.IdOfClass("header-home-icon"));
+            tab.Click("My Playlists");
+            MusicTests.ShowLists(tab, aTitle);
+            tab.Click(aTitle);
+            tab.PollUntil(".text(\"" + aTitle + "\")");
+            return tab;
+        }
+
+        private static string Folder(string aDataFolder)
+        {
+            return Path.Combine(aDataFolder, "Kazoo", "Data", "peldevio.co.uk.kazoo", "Playlists");
+        }
+
+        /// <summary>
+        /// Writes two saved playlists of Copper Roads tracks into aDataFolder, in the playlists' file format.
+        /// </summary>
+        private static string WithPlaylists(string aDataFolder)
+        {
+            Directory.CreateDirectory(Folder(aDataFolder));
+            WritePlaylist(aDataFolder, 0, "Evening", "Hollow Town", "Last Bus Home");
+            WritePlaylist(aDataFolder, 1, "Road Trip", "Copper Roads", "Station Wire", "Static Hymn");
+            return aDataFolder;
+        }
+
+        private static void WritePlaylist(string aDataFolder, int aPosition, string aTitle, params string[] aTracks)
+        {
+            string id = Guid.NewGuid().ToString();
+            var tracks = aTracks.Select((t, i) => Item(Guid.NewGuid().ToString(), i, "", new JArray(),
+                Tag(25, t), Tag(2, "The Longhand"), Tag(7, "Copper Roads"), Tag(29, "http://127.0.0.1/library/server-library/2/" + i + ".mp3")));
+            var playlist = Item(id, aPosition, "endpoint://playlists/ePlaylistId/" + id + "?type=ePlaylist", new JArray(38), Tag(41, aTitle), Tag(33, aTitle));
+            playlist["Tracks"] = new JArray(tracks);
+            File.WriteAllText(Path.Combine(Folder(aDataFolder), id + ".dpl2"), playlist.ToString());
+        }
+
+        private static JObject Item(string aId, int aPosition, string aDatumId, JArray aTypes, params JObject[] aTags)
+        {
+            string now = DateTime.UtcNow.ToString("o");
+            return new JObject
+            {
+                { "Id", aId }, { "UpdateId", Guid.NewGuid().ToString() }, { "Created", now }, { "LastModified", now }, { "Version", "2.0" },
+                { "Position", aPosition }, { "MediaDatum", new JObject { { "Id", aDatumId }, { "Types", aTypes }, { "Metadata", new JArray(aTags) } } },
+            };
+        }
+
+        private static JObject Tag(int aTag, string aValue)
+        {
+            return new JObject { { "Tag", aTag }, { "Values", new JArray(aValue) } };
+        }
+    }
+}
