@@ -45,6 +45,24 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void TrackGoesToANewPlaylistThenAnotherToThatPlaylist()
+        {
+            using (var tab = iProgram.OpenTab())
+            {
+                OpenAlbum(tab, "Copper Roads", "Station Wire", "Hollow Town");
+                AddTo(tab, "Station Wire");
+                tab.Send(TextBox(tab, "New Playlist"), "ohjtextboxenter", "value", "Commute");
+                tab.PollUntil("1 track added to Commute");
+                string dialog = AddTo(tab, "Hollow Town");
+                string row = null;
+                tab.PollUntil(s => (row = Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.text\(""Commute""\)").Select(m => m.Groups[1].Value).LastOrDefault(id => tab.Ancestor(id, dialog) != null)) != null);
+                tab.Click(row);
+                tab.PollUntil("1 track added to Commute");
+                tab.PollUntil(s => Saved(iProgram).Any(p => Regex.IsMatch(p, "Commute.*Station Wire.*Hollow Town", RegexOptions.Singleline)));
+            }
+        }
+
         /// <summary>
         /// A tab on My Playlists with aTitle open beside the list.
         /// </summary>
@@ -57,6 +75,43 @@ namespace Tests
             tab.Click(aTitle);
             tab.PollUntil(".text(\"" + aTitle + "\")");
             return tab;
+        }
+
+        /// <summary>
+        /// From Home, My Music's dialog of aAlbum, until it shows aTracks.
+        /// </summary>
+        private static void OpenAlbum(KazooTab aTab, string aAlbum, params string[] aTracks)
+        {
+            aTab.Click(aTab.IdOfClass("header-home-icon"));
+            aTab.Click("My Music");
+            MusicTests.ShowLists(aTab, aAlbum);
+            MusicTests.Click(aTab, aAlbum);
+            MusicTests.ShowLists(aTab, aTracks);
+        }
+
+        /// <summary>
+        /// Opens aTrack's actions in the album dialog, then Add to...; returns the Add to dialog.
+        /// </summary>
+        private static string AddTo(KazooTab aTab, string aTrack)
+        {
+            aTab.Click(aTab.FindIn(aTab.Ancestor(aTab.IdOfText(aTrack), "widget-track"), "disclosure"));
+            aTab.PollUntil("\"Add to...\"");
+            aTab.Click("Add to...");
+            aTab.PollUntil("\"New Playlist\"");
+            return aTab.IdOfClass("widget-addto-dialog");
+        }
+
+        private static string TextBox(KazooTab aTab, string aPlaceholder)
+        {
+            return Regex.Matches(aTab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""" + aPlaceholder + @"""").Last().Groups[1].Value;
+        }
+
+        /// <summary>
+        /// The saved playlist files of aProgram, as text.
+        /// </summary>
+        private static string[] Saved(KazooProgram aProgram)
+        {
+            return Directory.GetFiles(Folder(aProgram.DataFolder), "*.dpl2").Select(File.ReadAllText).ToArray();
         }
 
         private static string Folder(string aDataFolder)
