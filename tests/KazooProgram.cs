@@ -324,6 +324,14 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The last control showing aText that aAncestor (an id or a class) holds, polling until one arrives.
+        /// </summary>
+        public string TextIn(string aText, string aAncestor)
+        {
+            return Awaiting(() => Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(""" + Regex.Escape(aText) + @"""\)").Select(m => m.Groups[1].Value).Last(id => Ancestor(id, aAncestor) != null));
+        }
+
         public void Dispose()
         {
             iClient.PostAsync(iBase + "/destroy/" + Id, new StringContent(string.Empty)).Wait();

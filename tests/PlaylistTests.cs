@@ -55,9 +55,7 @@ namespace Tests
                 tab.Send(TextBox(tab, "New Playlist"), "ohjtextboxenter", "value", "Commute");
                 tab.PollUntil("1 track added to Commute");
                 string dialog = AddTo(tab, "Hollow Town");
-                string row = null;
-                tab.PollUntil(s => (row = Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.text\(""Commute""\)").Select(m => m.Groups[1].Value).LastOrDefault(id => tab.Ancestor(id, dialog) != null)) != null);
-                tab.Click(row);
+                tab.Click(tab.TextIn("Commute", dialog));
                 tab.PollUntil("1 track added to Commute");
                 tab.PollUntil(s => Saved(iProgram).Any(p => Regex.IsMatch(p, "Commute.*Station Wire.*Hollow Town", RegexOptions.Singleline)));
             }
