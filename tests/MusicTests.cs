@@ -43,7 +43,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SearchFindsAnAlbum()
+        public void SearchFindsAnAlbumAndItsArtistLinkSearchesTheArtist()
         {
             using (var tab = OpenMusic())
             {
@@ -52,6 +52,11 @@ namespace Tests
                 tab.PollUntil("Albums <small>(1)</small>");
                 Click(tab, "Albums <small>(1)</small>");
                 ShowLists(tab, "Paper Kites");
+                Click(tab, "Paper Kites");
+                ShowLists(tab, "Glass Harbour");
+                tab.Click(tab.TextIn("The Longhand", "search-link"));
+                tab.PollUntil("Artists <small>(1)</small>");
+                ShowLists(tab, "Copper Roads");
             }
         }
 
