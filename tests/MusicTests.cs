@@ -114,6 +114,14 @@ namespace Tests
         /// </summary>
         internal static void ShowLists(KazooTab aTab, params string[] aTexts)
         {
+            ShowLists(aTab, s => aTexts.All(s.Contains));
+        }
+
+        /// <summary>
+        /// As above, until aShown holds for the statements that arrived meanwhile.
+        /// </summary>
+        internal static void ShowLists(KazooTab aTab, Func<string, bool> aShown)
+        {
             var shown = new HashSet<string>();
             aTab.PollUntil(s =>
             {
@@ -124,7 +132,7 @@ namespace Tests
                         aTab.Send(m.Groups[1].Value, m.Groups[2].Value, "start", "0", "end", "30", "velocity", "0", "width", "1000");
                     }
                 }
-                return aTexts.All(s.Contains);
+                return aShown(s);
             });
         }
 

@@ -133,6 +133,53 @@ namespace Tests
     }
 
     /// <summary>
+    /// Job 30 with a program of its own: it leaves the Tidal view on My Tidal.
+    /// </summary>
+    public class StreamingFavouriteTests
+    {
+        [Fact]
+        public void FavouriteATidalAlbumShowsItInMyTidalAndUnfavouriteTakesItOut()
+        {
+            using (var program = new KitchenProgram())
+            using (var tab = program.Program.OpenTab())
+            {
+                StreamingTests.Login(tab, "Tidal", "alice@example.com");
+                AlbumAction(tab, Tile(tab, 0, "Hollow Ridge").Groups[1].Value, "Favourite");
+                tab.PollUntil("\"Unfavourite\"");
+                int from = tab.Statements.Length;
+                tab.Click("My Tidal");
+                var favourite = Tile(tab, from, "Hollow Ridge");
+                AlbumAction(tab, favourite.Groups[1].Value, "Unfavourite");
+                tab.PollUntil("$('#" + favourite.Groups[2].Value + "').data('ohj').refresh(1,");
+            }
+        }
+
+        /// <summary>
+        /// The tile showing aText in a list made after aFrom (group 1) and that list (group 2), once the
+        /// list, told that it is in view, shows it.
+        /// </summary>
+        private static Match Tile(KazooTab aTab, int aFrom, string aText)
+        {
+            var tile = new Regex(@"visual\$eval\('c\d+', \{[^\n]*\$\('#(c\d+)'\)\.text\(\\""" + Regex.Escape(aText) + @"\\""\)[^\n]*\n\$\('#(c\d+)'\)\.data\('ohj'\)\.showItem");
+            Func<Match> found = () => tile.Matches(aTab.Statements.Substring(aFrom)).LastOrDefault(m => aTab.Statements.IndexOf("attr('id',\"" + m.Groups[2].Value + "\")", aFrom) > 0);
+            MusicTests.ShowLists(aTab, s => found() != null);
+            return found();
+        }
+
+        /// <summary>
+        /// Opens the album of aTile and, from its actions, clicks aAction.
+        /// </summary>
+        private static void AlbumAction(KazooTab aTab, string aTile, string aAction)
+        {
+            aTab.Click(aTile);
+            MusicTests.ShowLists(aTab, "addClass(\"album-actions-widget\")");
+            aTab.Click(aTab.FindIn(aTab.IdOfClass("album-actions-widget"), "disclosure"));
+            aTab.PollUntil("\"" + aAction + "\"");
+            aTab.Click(aAction);
+        }
+    }
+
+    /// <summary>
     /// Job 26 in the Lounge, whose player has Qobuz switched off (its own program: it enables it).
     /// </summary>
     public class StreamingEnableTests
