@@ -125,11 +125,20 @@ namespace Tests
             var shown = new HashSet<string>();
             aTab.PollUntil(s =>
             {
-                foreach (Match m in Regex.Matches(aTab.Statements, @"xappforms\.tx\('(c\d+)', '(listscroll|open|load)'"))
+                foreach (Match m in Regex.Matches(aTab.Statements, @"xappforms\.tx\('(c\d+)', '(listscroll|open|load)',\[(\['scroll')?"))
                 {
                     if (shown.Add(m.Groups[1].Value))
                     {
-                        aTab.Send(m.Groups[1].Value, m.Groups[2].Value, "start", "0", "end", "30", "velocity", "0", "width", "1000");
+                        if (m.Groups[3].Success)
+                        {
+                            // A list of groups shows its rows once it knows its height and offset.
+                            aTab.Send(m.Groups[1].Value, "sizechanged", "viewportHeight", "700");
+                            aTab.Send(m.Groups[1].Value, "listscroll", "scroll", "0");
+                        }
+                        else
+                        {
+                            aTab.Send(m.Groups[1].Value, m.Groups[2].Value, "start", "0", "end", "30", "velocity", "0", "width", "1000");
+                        }
                     }
                 }
                 return aShown(s);

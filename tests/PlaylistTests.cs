@@ -11,7 +11,7 @@ namespace Tests
 {
     /// <summary>
     /// Saved playlists (jobs 19-21) in the Kitchen, through the running program. Its data folder starts
-    /// with two saved playlists of Copper Roads tracks.
+    /// with two saved playlists of Copper Roads tracks, each on its own in the list.
     /// </summary>
     public class SavedPlaylistTests : IClassFixture<SavedPlaylistTests.Kitchen>
     {
@@ -61,6 +61,34 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void PlaylistIsRenamedLosesATrackIsReorderedAndDeleted()
+        {
+            using (var tab = OpenPlaylist("Road Trip"))
+            {
+                string view = tab.IdOfClass("view-editable-playlist");
+                MusicTests.ShowLists(tab, "3. Static Hymn");
+                tab.Click(tab.TextIn("Edit", view));
+                tab.Send(TextBox(tab, "Playlist name"), "ohjtextboxthrottledchange", "value", "Long Drive");
+                tab.PollUntil(s => Saved(iProgram).Any(p => p.Contains("\"Long Drive\"")));
+                tab.Click(tab.Ancestor(tab.IdOfText("2. Station Wire"), "view-playlist-track-container"));
+                tab.Click(tab.TextIn("Remove", view));
+                tab.PollUntil(s => Saved(iProgram).Any(p => p.Contains("Long Drive") && !p.Contains("Station Wire")));
+                MusicTests.ShowLists(tab, s => tab.Statements.Contains(".text(\"2. Static Hymn\")"));
+                string first = tab.Ancestor(tab.IdOfText("1. Copper Roads"), "ohjdraggable");
+                tab.Send(first, "dragstart", "posY", "0");
+                foreach (string y in new[] { "0", "400", "800" })
+                {
+                    tab.Send(first, "dragmove", "posY", y);
+                }
+                tab.Send(first, "dragend");
+                tab.PollUntil(s => Saved(iProgram).Any(p => Regex.IsMatch(p, "Long Drive.*Static Hymn.*Copper Roads", RegexOptions.Singleline)));
+                tab.Click(tab.TextIn("Delete Playlist", view));
+                tab.PollUntil("Deleted 'Long Drive'.");
+                Assert.DoesNotContain(Saved(iProgram), p => p.Contains("Long Drive"));
+            }
+        }
+
         /// <summary>
         /// A tab on My Playlists with aTitle open beside the list.
         /// </summary>
@@ -71,7 +99,7 @@ namespace Tests
             tab.Click("My Playlists");
             MusicTests.ShowLists(tab, aTitle);
             tab.Click(aTitle);
-            tab.PollUntil(".text(\"" + aTitle + "\")");
+            tab.PollUntil(s => s.Contains(".text(\"" + aTitle + "\")") && s.Contains("view-editable-playlist"));
             return tab;
         }
 
@@ -132,7 +160,7 @@ namespace Tests
         {
             string id = Guid.NewGuid().ToString();
             var tracks = aTracks.Select((t, i) => Item(Guid.NewGuid().ToString(), i, "", new JArray(),
-                Tag(25, t), Tag(2, "The Longhand"), Tag(7, "Copper Roads"), Tag(29, "http://127.0.0.1/library/server-library/2/" + i + ".mp3")));
+                Tag(25, t), Tag(2, "The Longhand"), Tag(7, t), Tag(29, "http://127.0.0.1/library/server-library/2/" + i + ".mp3")));
             var playlist = Item(id, aPosition, "endpoint://playlists/ePlaylistId/" + id + "?type=ePlaylist", new JArray(38), Tag(41, aTitle), Tag(33, aTitle));
             playlist["Tracks"] = new JArray(tracks);
             File.WriteAllText(Path.Combine(Folder(aDataFolder), id + ".dpl2"), playlist.ToString());
