@@ -43,7 +43,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SearchFindsAnAlbum()
+        public void SearchFindsAnAlbumAndItsArtistLinkSearchesTheArtist()
         {
             using (var tab = OpenMusic())
             {
@@ -52,6 +52,11 @@ namespace Tests
                 tab.PollUntil("Albums <small>(1)</small>");
                 Click(tab, "Albums <small>(1)</small>");
                 ShowLists(tab, "Paper Kites");
+                Click(tab, "Paper Kites");
+                ShowLists(tab, "Glass Harbour");
+                tab.Click(tab.TextIn("The Longhand", "search-link"));
+                tab.PollUntil("Artists <small>(1)</small>");
+                ShowLists(tab, "Copper Roads");
             }
         }
 
@@ -109,17 +114,34 @@ namespace Tests
         /// </summary>
         internal static void ShowLists(KazooTab aTab, params string[] aTexts)
         {
+            ShowLists(aTab, s => aTexts.All(s.Contains));
+        }
+
+        /// <summary>
+        /// As above, until aShown holds for the statements that arrived meanwhile.
+        /// </summary>
+        internal static void ShowLists(KazooTab aTab, Func<string, bool> aShown)
+        {
             var shown = new HashSet<string>();
             aTab.PollUntil(s =>
             {
-                foreach (Match m in Regex.Matches(aTab.Statements, @"xappforms\.tx\('(c\d+)', '(listscroll|open|load)'"))
+                foreach (Match m in Regex.Matches(aTab.Statements, @"xappforms\.tx\('(c\d+)', '(listscroll|open|load)',\[(\['scroll')?"))
                 {
                     if (shown.Add(m.Groups[1].Value))
                     {
-                        aTab.Send(m.Groups[1].Value, m.Groups[2].Value, "start", "0", "end", "30", "velocity", "0", "width", "1000");
+                        if (m.Groups[3].Success)
+                        {
+                            // A list of groups shows its rows once it knows its height and offset.
+                            aTab.Send(m.Groups[1].Value, "sizechanged", "viewportHeight", "700");
+                            aTab.Send(m.Groups[1].Value, "listscroll", "scroll", "0");
+                        }
+                        else
+                        {
+                            aTab.Send(m.Groups[1].Value, m.Groups[2].Value, "start", "0", "end", "30", "velocity", "0", "width", "1000");
+                        }
                     }
                 }
-                return aTexts.All(s.Contains);
+                return aShown(s);
             });
         }
 
