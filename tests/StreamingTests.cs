@@ -76,8 +76,8 @@ namespace Tests
                 MusicTests.ShowLists(tab, "Harbour Jazz FM");
                 MusicTests.Click(tab, "Harbour Jazz FM");
                 tab.Send(tab.IdOfClass("disclosure"), "vclick");
-                tab.PollUntil("Track Info");
-                MusicTests.Click(tab, "Track Info");
+                tab.PollUntil("Station Info");
+                MusicTests.Click(tab, "Station Info");
                 MusicTests.ShowLists(tab, "\"Schedule:\"");
                 Assert.Matches(@"\.html\(""\d\d:\d\d[AP]M - [^""]+<br>", tab.Statements);
             }
