@@ -220,7 +220,7 @@ namespace Tests
                 Group(tab, "Kitchen", "Bathroom");
                 tab.PollUntil("$('#" + satellites + "').stop(true,true).fadeIn(0)");
                 tab.ClickOpen(satellites);
-                string checkbox = tab.FindIn(Within(tab, "Bathroom", "popup-list-playinfo-item"), "widget-select-checkbox");
+                string checkbox = tab.FindIn(tab.IdOfClass("static-zone-dialog"), "widget-select-checkbox");
                 ClickWithin(tab, "Bathroom", "zone-widget-select-header");
                 tab.PollUntil("$('#" + checkbox + "').removeClass(\"icon-Checkbox-selected\")");
                 ClickWithin(tab, "Bathroom", "zone-widget-select-header");
