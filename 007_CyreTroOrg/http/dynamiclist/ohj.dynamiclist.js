@@ -1,8 +1,9 @@
 /* ohjdynamiclist: a long list inside a scroller (data-scrollerid) shown through a ring of
    "domslots" reusable items; item i uses slot i % domslots. data: itemheight, itemwidth (0: one
    per row), autofit (stretch items to fill a row), itemcount, listitemcssclass, bottommargin,
-   contentoffset, scrollthrottle, refreshonresize; height, rendertimer, pointerscroller,
-   touchscroller and preservescrollposition are accepted. setItem(slot, selector) puts a control
+   scrollthrottle, refreshonresize; height, rendertimer, pointerscroller, touchscroller,
+   preservescrollposition and contentoffset (what lies above the list in the scroller, which
+   scrolled() measures) are accepted. setItem(slot, selector) puts a control
    into a slot, showItem(i) shows item i in its slot, refresh(count, position),
    scrollToIndex(i). Event listscroll(e, {start, end, velocity}) (end exclusive, px/s). */
 (function ($) {
@@ -34,11 +35,11 @@
         place: function (aSlot) {
             var o = this.o, i = aSlot.data('index'), n = this.perRow(),
                 w = o.itemwidth > 0 ? (o.autofit === true ? this.$el.width() / n : +o.itemwidth) : this.$el.width();
-            aSlot.css({ top: Math.floor(i / n) * o.itemheight + (+o.contentoffset || 0), left: (i % n) * w, width: w, height: +o.itemheight });
+            aSlot.css({ top: Math.floor(i / n) * o.itemheight, left: (i % n) * w, width: w, height: +o.itemheight });
         },
         layout: function () {
             var self = this;
-            this.$el.height(Math.ceil(this.count / this.perRow()) * this.o.itemheight + (+this.o.bottommargin || 0) + (+this.o.contentoffset || 0));
+            this.$el.height(Math.ceil(this.count / this.perRow()) * this.o.itemheight + (+this.o.bottommargin || 0));
             $.each(this.slots, function (s, aSlot) { if (aSlot && aSlot.data('index') !== undefined) { self.place(aSlot); } });
         },
         // Tells the server which items are in view.
