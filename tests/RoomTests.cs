@@ -254,16 +254,19 @@ namespace Tests
 
         private static void Choose(KazooTab aTab, string aRoom)
         {
+            // The browser answers the closing of the room list an earlier choice closed, so the label
+            // opens a new list rather than closing that one.
+            var closed = Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.close\(\)").LastOrDefault();
+            if (closed != null)
+            {
+                aTab.Send(closed.Groups[1].Value, "close");
+            }
             string label = aTab.IdOfClass("header-widget-room-text");
             int from = aTab.Statements.Length;
             aTab.ClickOpen(label);
             aTab.PollUntil(s => aTab.Statements.IndexOf("(\"" + aRoom + "\")", from) >= 0);
-            string dialog = Regex.Matches(aTab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.open\(\)").Last().Groups[1].Value;
             ClickWithin(aTab, aRoom, "roomselect-widget-text");
-            aTab.PollUntil("$('#" + label + "').text(\"" + aRoom + "\")");
-            // The browser's dialog answers its closing, so the next click on the label opens the list again.
-            aTab.PollUntil(s => aTab.Statements.Contains("$('#" + dialog + "').data('ohj').close()"));
-            aTab.Send(dialog, "close");
+            aTab.PollUntil(s => aTab.Statements.IndexOf("$('#" + label + "').text(\"" + aRoom + "\")", from) >= 0 && aTab.Statements.IndexOf(".data('ohj').close()", from) >= 0);
         }
 
         private void Saved(string aOption)

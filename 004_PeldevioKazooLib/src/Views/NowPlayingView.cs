@@ -229,8 +229,9 @@ namespace Peldevio.KazooLib.Views
         }
 
         /// <summary>
-        /// The volume and up-next widgets are detached before the container is disposed; the
-        /// favourites handler is removed before the bindings.
+        /// The room is let go first, so no binding outlives its controller. The volume and up-next
+        /// widgets are detached before the container is disposed; the favourites handler is removed
+        /// before the bindings.
         /// </summary>
         public void Dispose()
         {
