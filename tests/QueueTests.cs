@@ -135,7 +135,7 @@ namespace Tests
                 tab.Click("Remove");
                 ShowQueue(tab, "$('#" + badge + "').text(\"2\")", "2. Harbour Lights");
                 tab.Click("Remove All");
-                ShowQueue(tab, ".text(\"Playlist is empty\")", "$('#" + badge + "').text(\"0\")");
+                ShowQueue(tab, "(\"Playlist is empty\")", "$('#" + badge + "').text(\"0\")");
             }
         }
 

@@ -79,7 +79,7 @@ namespace Tests
                 tab.PollUntil("Station Info");
                 MusicTests.Click(tab, "Station Info");
                 MusicTests.ShowLists(tab, "\"Schedule:\"");
-                Assert.Matches(@"\.html\(""\d\d:\d\d[AP]M - [^""]+<br>", tab.Statements);
+                tab.PollUntil(s => Regex.IsMatch(tab.Statements, @"\.html\(""\d\d:\d\d[AP]M - [^""]+<br>"));
             }
         }
 
