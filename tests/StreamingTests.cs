@@ -110,30 +110,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// Job 31: a programme's Play All queues its topics, and its favourite, with the TuneIn password
-        /// given at login, goes into the folder chosen.
-        /// </summary>
-        [Fact]
-        public void TuneInPlaysAllOfAProgrammeAndFavouritesItIntoAFolder()
-        {
-            using (var tab = iProgram.OpenTab())
-            {
-                Login(tab, "TuneIn", "dave");
-                MusicTests.ShowLists(tab, "Podcasts");
-                MusicTests.Click(tab, "Podcasts");
-                MusicTests.ShowLists(tab, "Harbour Sessions");
-                MusicTests.Click(tab, "Harbour Sessions");
-                MusicTests.ShowLists(tab, "Play All", "Favourite");
-                MusicTests.Click(tab, "Play All");
-                tab.PollUntil("Harbour Sessions: Summer Special");
-                MusicTests.Click(tab, "Favourite");
-                MusicTests.ShowLists(tab, "Evening");
-                tab.Click("Evening");
-                tab.PollUntil("Added to 'Evening'");
-            }
-        }
-
-        /// <summary>
         /// Opens the service from its Home tile and logs in through the tab's credentials panel.
         /// </summary>
         internal static int Login(KazooTab aTab, string aService, string aUser, string aPassword = "secret")
@@ -188,6 +164,34 @@ namespace Tests
             foreach (Match m in list.Matches(aTab.Statements.Substring(aFrom)))
             {
                 aTab.Send(m.Groups[1].Value, "listscroll", "start", "0", "end", m.Groups[2].Value, "velocity", "0", "width", "1000");
+            }
+        }
+    }
+
+    public class StreamingTuneInTests
+    {
+        /// <summary>
+        /// Job 31: a programme's Play All queues its topics, and its favourite, with the TuneIn password
+        /// given at login, goes into the folder chosen. A program of its own: it leaves the TuneIn view in a programme.
+        /// </summary>
+        [Fact]
+        public void TuneInPlaysAllOfAProgrammeAndFavouritesItIntoAFolder()
+        {
+            using (var program = new KitchenProgram())
+            using (var tab = program.Program.OpenTab())
+            {
+                StreamingTests.Login(tab, "TuneIn", "dave");
+                MusicTests.ShowLists(tab, "Podcasts");
+                MusicTests.Click(tab, "Podcasts");
+                MusicTests.ShowLists(tab, "Harbour Sessions");
+                MusicTests.Click(tab, "Harbour Sessions");
+                MusicTests.ShowLists(tab, "Play All", "Favourite");
+                MusicTests.Click(tab, "Play All");
+                tab.PollUntil("Harbour Sessions: Summer Special");
+                MusicTests.Click(tab, "Favourite");
+                MusicTests.ShowLists(tab, "Evening");
+                tab.Click("Evening");
+                tab.PollUntil("Added to 'Evening'");
             }
         }
     }
