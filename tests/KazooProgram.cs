@@ -332,6 +332,17 @@ namespace Tests
             return Awaiting(() => Regex.Matches(Statements, @"\$\('#(c\d+)'\)\.(?:text|html)\(""" + Regex.Escape(aText) + @"""\)").Select(m => m.Groups[1].Value).Last(id => Ancestor(id, aAncestor) != null));
         }
 
+        /// <summary>
+        /// The first control with aClass made after aAncestor that aAncestor holds: FindIn for a widget's
+        /// own controls, without walking up from every row of a list of hundreds.
+        /// </summary>
+        public string FirstIn(string aAncestor, string aClass)
+        {
+            int after = int.Parse(aAncestor.Substring(1));
+            return Awaiting(() => Regex.Matches(Statements, @"\$\('#c(\d+)'\)\.addClass\(""(?:[^""]* )?" + Regex.Escape(aClass) + @"[ ""]")
+                .Select(m => int.Parse(m.Groups[1].Value)).Where(id => id > after).OrderBy(id => id).Select(id => "c" + id).First(id => Ancestor(id, aAncestor) != null));
+        }
+
         public void Dispose()
         {
             iClient.PostAsync(iBase + "/destroy/" + Id, new StringContent(string.Empty)).Wait();

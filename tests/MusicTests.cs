@@ -52,7 +52,7 @@ namespace Tests
                 tab.PollUntil("Albums <small>(1)</small>");
                 Click(tab, "Albums <small>(1)</small>");
                 ShowLists(tab, "Paper Kites");
-                Click(tab, "Paper Kites");
+                Click(tab, "Paper Kites", "view-tile");
                 ShowLists(tab, "Glass Harbour");
                 tab.Click(tab.TextIn("The Longhand", "search-link"));
                 tab.PollUntil("Artists <small>(1)</small>");

@@ -37,7 +37,7 @@ namespace Tests
         {
             using (var tab = OpenPlaylist("Evening"))
             {
-                string playNow = tab.FindIn(tab.IdOfClass("album-actions-widget"), "play-now");
+                string playNow = tab.FirstIn(tab.IdOfClass("album-actions-widget"), "play-now");
                 tab.PollUntil(s => Regex.Matches(tab.Statements, @"\$\('#" + playNow + @"'\)\.toggleClass\('disabled',(\w+)\)").Last().Groups[1].Value == "false");
                 tab.Click(playNow);
                 string title = tab.IdOfClass("header-nowplaying-title");
@@ -120,7 +120,7 @@ namespace Tests
         /// </summary>
         private static string AddTo(KazooTab aTab, string aTrack)
         {
-            aTab.Click(aTab.FindIn(aTab.Ancestor(aTab.IdOfText(aTrack), "widget-track"), "disclosure"));
+            aTab.Click(aTab.FirstIn(aTab.Ancestor(aTab.IdOfText(aTrack), "widget-track"), "disclosure"));
             aTab.PollUntil("\"Add to...\"");
             aTab.Click("Add to...");
             aTab.PollUntil("\"New Playlist\"");

@@ -144,26 +144,27 @@ namespace Tests
             using (var tab = program.Program.OpenTab())
             {
                 StreamingTests.Login(tab, "Tidal", "alice@example.com");
-                AlbumAction(tab, Tile(tab, 0, "Hollow Ridge").Groups[1].Value, "Favourite");
+                AlbumAction(tab, Tile(tab, 0, "Hollow Ridge"), "Favourite");
                 tab.PollUntil("\"Unfavourite\"");
                 int from = tab.Statements.Length;
                 tab.Click("My Tidal");
-                var favourite = Tile(tab, from, "Hollow Ridge");
-                AlbumAction(tab, favourite.Groups[1].Value, "Unfavourite");
-                tab.PollUntil("$('#" + favourite.Groups[2].Value + "').data('ohj').refresh(1,");
+                MusicTests.ShowLists(tab, "\"Favourite Albums\"");
+                tab.Click(tab.TextIn("Favourite Albums", "view-list-item"));
+                AlbumAction(tab, Tile(tab, from, "Hollow Ridge"), "Unfavourite");
+                // My Tidal's favourite albums list is left with one.
+                tab.PollUntil(s => Regex.Matches(s, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.refresh\(1,").Any(m => tab.Statements.IndexOf("attr('id',\"" + m.Groups[1].Value + "\")", from) > 0));
             }
         }
 
         /// <summary>
-        /// The tile showing aText in a list made after aFrom (group 1) and that list (group 2), once the
-        /// list, told that it is in view, shows it.
+        /// The tile showing aText in a list made after aFrom, once the list, told that it is in view, shows it.
         /// </summary>
-        private static Match Tile(KazooTab aTab, int aFrom, string aText)
+        private static string Tile(KazooTab aTab, int aFrom, string aText)
         {
             var tile = new Regex(@"visual\$eval\('c\d+', \{[^\n]*\$\('#(c\d+)'\)\.text\(\\""" + Regex.Escape(aText) + @"\\""\)[^\n]*\n\$\('#(c\d+)'\)\.data\('ohj'\)\.showItem");
             Func<Match> found = () => tile.Matches(aTab.Statements.Substring(aFrom)).LastOrDefault(m => aTab.Statements.IndexOf("attr('id',\"" + m.Groups[2].Value + "\")", aFrom) > 0);
             MusicTests.ShowLists(aTab, s => found() != null);
-            return found();
+            return found().Groups[1].Value;
         }
 
         /// <summary>
@@ -173,7 +174,7 @@ namespace Tests
         {
             aTab.Click(aTile);
             MusicTests.ShowLists(aTab, "addClass(\"album-actions-widget\")");
-            aTab.Click(aTab.FindIn(aTab.IdOfClass("album-actions-widget"), "disclosure"));
+            aTab.Click(aTab.FirstIn(aTab.IdOfClass("album-actions-widget"), "disclosure"));
             aTab.PollUntil("\"" + aAction + "\"");
             aTab.Click(aAction);
         }
