@@ -208,10 +208,8 @@ namespace Tests
         public void AServerWithoutListOrSearchIsBrowsedAsAFolderTree()
         {
             using (var program = new KazooProgram(KazooProgram.DataWithHomeLibrary(), "kazoo://open?room=Kitchen&select=music"))
-            using (var tab = program.OpenTab())
+            using (var tab = OnServer(program, "Workshop NAS"))
             {
-                tab.PollUntil("Workshop NAS");
-                MusicTests.ChooseServer(tab, "Workshop NAS");
                 MusicTests.ShowLists(tab, "Composers");
                 string box = tab.Find(@"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjtextbox""\)\.attr\(""data-placeholder"",""Find Music""\)");
                 Assert.EndsWith("\"Search unavailable\"", MusicTests.LastId(tab, @"\$\('#" + box + @"'\)\.data\('ohj'\)\.setPlaceholder\((""[^""]*"")"));
@@ -231,10 +229,8 @@ namespace Tests
         public void RetryAfterAServerFailureShowsItsLibrary()
         {
             using (var program = new KazooProgram(KazooProgram.DataWithHomeLibrary(), "kazoo://open?room=Kitchen&select=music"))
-            using (var tab = program.OpenTab())
+            using (var tab = OnServer(program, "Study Server"))
             {
-                tab.PollUntil("Study Server");
-                MusicTests.ChooseServer(tab, "Study Server");
                 tab.PollUntil("There was a problem retrieving your content");
                 MusicTests.Click(tab, "Retry");
                 MusicTests.ShowLists(tab, "Quiet Rooms");
@@ -248,10 +244,8 @@ namespace Tests
         public void ALongAlbumListHasAnIndexThatScrollsToALetter()
         {
             using (var program = new KazooProgram(KazooProgram.DataWithHomeLibrary(), "kazoo://open?room=Kitchen&select=music"))
-            using (var tab = program.OpenTab())
+            using (var tab = OnServer(program, "Jukebox Archive"))
             {
-                tab.PollUntil("Jukebox Archive");
-                MusicTests.ChooseServer(tab, "Jukebox Archive");
                 MusicTests.ShowLists(tab, "Amber Hours", "ohjindexmap");
                 var map = tab.Awaiting(() => Regex.Matches(tab.Statements, @"attr\('id',""(c\d+)""\)\.attr\(""data-ohj"",""ohjindexmap""\).*?attr\(""data-index"",""\[([\d, ]*)\]""\)").Last());
                 Assert.Equal("0, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 23, 24, 24", map.Groups[2].Value);
@@ -259,5 +253,16 @@ namespace Tests
                 tab.PollUntil(".data('ohj').scrollToIndex(22);");
             }
         }
-}
+
+        /// <summary>
+        /// A tab of aProgram's My Music with aServer chosen once the network has found it.
+        /// </summary>
+        private static KazooTab OnServer(KazooProgram aProgram, string aServer)
+        {
+            var tab = aProgram.OpenTab();
+            tab.PollUntil(aServer);
+            MusicTests.ChooseServer(tab, aServer);
+            return tab;
+        }
+    }
 }
