@@ -8,7 +8,7 @@ data=$(mktemp -d)
 dotnet stubs/Services/bin/Debug/net10.0/Services.dll --port 0 --ca "$data/ca.pem" > "$data/services.out" &
 services=$!
 trap 'kill $services 2>/dev/null' EXIT
-until grep -q '^listening' "$data/services.out"; do sleep 0.2; done
+until grep -qs '^listening' "$data/services.out"; do sleep 0.2; done
 proxy=http://$(sed -n 's/^listening //p' "$data/services.out")
 export HTTPS_PROXY=$proxy HTTP_PROXY=$proxy https_proxy=$proxy http_proxy=$proxy
 export NO_PROXY=127.0.0.1,localhost no_proxy=127.0.0.1,localhost

@@ -22,8 +22,9 @@ namespace Tests
         public static readonly string Root = FindRoot();
         private static readonly string kConfig = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
 
-        private readonly Process iServices;
+        private Process iServices;
         private readonly Process iProgram;
+        private readonly StringBuilder iLog = new StringBuilder();
 
         public KazooProgram(string aDataFolder = null, params string[] aArguments)
         {
@@ -39,8 +40,10 @@ namespace Tests
             iProgram = Start(Dll("002_Peldevio", "Peldevio"), env, aArguments);
             Url = ReadLine(iProgram, "http://");
             Base = new Uri(Url).GetLeftPart(UriPartial.Authority);
-            // The log keeps coming; read it so a full pipe never blocks the program.
+            // The output and the log keep coming; read them so a full pipe never blocks the program.
             new Thread(() => iProgram.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            iProgram.ErrorDataReceived += (s, e) => { lock (iLog) { iLog.AppendLine(e.Data); } };
+            iProgram.BeginErrorReadLine();
         }
 
         /// <summary>
@@ -71,17 +74,49 @@ namespace Tests
         }
 
         /// <summary>
-        /// SIGTERM, as Ctrl-C would: the program disposes everything and saves its options.
+        /// The program's log so far.
+        /// </summary>
+        public string Log
+        {
+            get { lock (iLog) { return iLog.ToString(); } }
+        }
+
+        /// <summary>
+        /// SIGTERM, as Ctrl-C would: the program disposes everything and saves its options. Once is enough.
         /// </summary>
         public void Dispose()
         {
+            if (iProgram.HasExited)
+            {
+                return;
+            }
             Process.Start("kill", "-TERM " + iProgram.Id).WaitForExit();
             if (!iProgram.WaitForExit(20000))
             {
                 iProgram.Kill();
             }
+            // The whole log is read once it has gone.
+            iProgram.WaitForExit();
             iServices.Kill();
             iServices.WaitForExit();
+        }
+
+        /// <summary>
+        /// Stops the services stand-in, as an outage of the outside services would.
+        /// </summary>
+        public void StopServices()
+        {
+            iServices.Kill();
+            iServices.WaitForExit();
+        }
+
+        /// <summary>
+        /// Starts the services stand-in again on its port, with its certificate authority.
+        /// </summary>
+        public void StartServices()
+        {
+            iServices = Start(Dll("stubs/Services", "Services"), null, "--port", new Uri(Proxy).Port.ToString(), "--ca", Path.Combine(DataFolder, "ca.pem"));
+            ReadLine(iServices, "listening ");
         }
 
         private static string FindRoot()
@@ -101,7 +136,8 @@ namespace Tests
 
         private static Process Start(string aDll, IDictionary<string, string> aEnvironment, params string[] aArguments)
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = Root };
+            // The program, the one given an environment, has its log read too.
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = aEnvironment != null, UseShellExecute = false, WorkingDirectory = Root };
             start.ArgumentList.Add(aDll);
             foreach (var arg in aArguments)
             {

@@ -170,6 +170,13 @@ namespace Tests
                 tab.Click(upNext);
                 tab.PollUntil(s => Text(tab, title) == "Lanterns");
                 tab.PollUntil(s => tab.Statements.LastIndexOf("$('#" + upNext + "').stop(true,true).fadeOut(") > tab.Statements.LastIndexOf("$('#" + upNext + "').stop(true,true).fadeIn("));
+                // With repeat on, Next plays the first track; with shuffle on, the player does not say which.
+                string upNextTitle = tab.FindIn(upNext, "upnext-title-widget");
+                tab.ClickOpen(tab.IdOfClass("action-queue"));
+                tab.Click(tab.FindIn(tab.IdOfClass("widget-queue-dialog"), "icon-Repeat"));
+                tab.PollUntil(s => tab.Statements.LastIndexOf("$('#" + upNext + "').stop(true,true).fadeIn(") > tab.Statements.LastIndexOf("$('#" + upNext + "').stop(true,true).fadeOut(") && Text(tab, upNextTitle) == "Harbour Lights - Mira Holt");
+                tab.Click(tab.FindIn(tab.IdOfClass("widget-queue-dialog"), "icon-Shuffle"));
+                tab.PollUntil(s => tab.Statements.LastIndexOf("$('#" + upNext + "').stop(true,true).fadeOut(") > tab.Statements.LastIndexOf("$('#" + upNext + "').stop(true,true).fadeIn("));
             }
         }
 
@@ -223,7 +230,13 @@ namespace Tests
                 tab.PollUntil("$('#" + number + "').text(\"" + (volume + 1) + "\")");
                 ClickWithin(tab, "Lounge", "zone-item-widget");
                 tab.PollUntil("$('#" + sending + "').stop(true,true).fadeOut(0)");
+                // Closed, and Multiroom left, the dialog lets go of the room, which goes when the program stops.
+                tab.Send(tab.IdOfClass("roomselect-group-widget"), "close");
+                tab.Click(tab.IdOfClass("header-home-icon"));
+                tab.PollUntil(".removeClass(\"roomselect-widget-group\")");
             }
+            iProgram.Dispose();
+            Assert.DoesNotContain("Unhandled exception", iProgram.Log);
         }
 
         [Fact]

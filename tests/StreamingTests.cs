@@ -263,8 +263,13 @@ namespace Tests
                 tab.Send(StreamingTests.Created(tab, panel, "ohjtextbox"), "ohjtextboxchange", "value", "bob@example.com");
                 tab.Send(StreamingTests.Created(tab, panel, "ohjtextbox\").attr(\"data-placeholder\",\"\").attr(\"data-okbutton", 1), "ohjtextboxchange", "value", "secret");
                 int from = tab.Statements.Length;
+                // Logged in while the service is out, its lists fail; Retry brings them once it is back.
+                program.StopServices();
                 tab.Send(StreamingTests.Created(tab, panel, "ohjbutton"), "vclick");
-                tab.PollUntil(s => tab.Statements.IndexOf("My Qobuz", from) > 0);
+                tab.PollUntil(s => tab.Statements.IndexOf("My Qobuz", from) > 0 && tab.Statements.IndexOf("There was a problem retrieving your content", from) > 0);
+                program.StartServices();
+                MusicTests.Click(tab, "Retry");
+                MusicTests.ShowLists(tab, "Weather Systems");
                 string button = tab.Awaiting(() => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""common-link right btn-credentials""\)")[1].Groups[1].Value);
                 from = tab.Statements.Length;
                 tab.Send(button, "click");

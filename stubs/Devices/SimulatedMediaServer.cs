@@ -41,7 +41,7 @@ namespace CyreTro.Os.Support
                     { DeviceMetadata.kAlbumArtist, album.Artist }, { DeviceMetadata.kGenre, album.Genre }, { DeviceMetadata.kComposer, t.Composer },
                     { DeviceMetadata.kArtwork, artwork }, { DeviceMetadata.kYear, album.Year }, { DeviceMetadata.kTrack, (i + 1).ToString() },
                     { DeviceMetadata.kDuration, t.Duration.ToString() }, { DeviceMetadata.kCodec, album.Codec },
-                    { DeviceMetadata.kSampleRate, "44100" }, { DeviceMetadata.kBitDepth, lossless ? "16" : "0" }, { DeviceMetadata.kBitRate, lossless ? "1411" : "320" },
+                    { DeviceMetadata.kSampleRate, "44100" }, { DeviceMetadata.kBitDepth, lossless ? "16" : string.Empty }, { DeviceMetadata.kBitRate, lossless ? "1411000" : "320000" },
                     { DeviceMetadata.kUri, string.Format("{0}library/{1}/{2}/{3}.{4}", DeviceImages.Base, aConfig.Udn, a, i, album.Codec) }
                 })).ToList();
                 iAlbums.Add(albumObject);

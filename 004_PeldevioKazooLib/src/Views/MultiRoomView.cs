@@ -198,6 +198,10 @@ namespace Peldevio.KazooLib.Views
         /// </summary>
         void DestroyControls()
         {
+            if (iZoneWidget != null)
+            {
+                iZoneWidget.Dispose();
+            }
             iContainer.Clear();
             iCurrentGroupRoom = null;
             iCommonDialogWidget = null;
@@ -252,6 +256,7 @@ namespace Peldevio.KazooLib.Views
                             {
                                 iMultiroomScroller.ScrollerDisabled = false;
                                 Helper.FindAndRemoveChild(iCommonDialogWidget.Body, iZoneWidget);
+                                iZoneWidget.Dispose();
                                 iZoneWidget = null;
                                 iCurrentGroupRoom = null;
                             }

@@ -48,8 +48,10 @@ namespace Peldevio.KazooLib.Widgets
         }
         else
         {
-          // Because iAction already equals the stored action, the check in Create skips this call.
-          Create("CreateSessionActionWidget.CreateSessionActionWidget", iAction);
+          // The stored action is cleared so that Create does not skip the same action again.
+          var action = iAction;
+          iAction = null;
+          Create("CreateSessionActionWidget.CreateSessionActionWidget", action);
         }
 
       });

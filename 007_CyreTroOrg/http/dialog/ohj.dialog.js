@@ -67,7 +67,8 @@
             r = target[0].getBoundingClientRect();
             p = e.hasClass('ohjdialog-fixed') ? { left: 0, top: 0 } : parent[0].getBoundingClientRect();
             left = anchor.indexOf('left') >= 0 ? r.left : anchor.indexOf('right') >= 0 ? r.right - e.outerWidth() : r.left + (r.width - e.outerWidth()) / 2;
-            top = anchor.indexOf('bottom') === 0 ? r.top - e.outerHeight() : r.bottom;
+            // Above the anchor when asked, or where the dialog does not fit below it.
+            top = anchor.indexOf('bottom') === 0 || r.bottom + e.outerHeight() > $(window).height() ? r.top - e.outerHeight() : r.bottom;
             e.css({ left: Math.max(0, Math.min(left, $(window).width() - e.outerWidth())) - p.left, top: Math.max(0, top) - p.top });
         }
     });

@@ -3,8 +3,8 @@
    scrolled content of that element. Fires ohjdraggablecontainer.dragstart(e, posY) on itself,
    ohjdraggablecontainer.dragmove(e, posY) on the bounds element, then
    ohjdraggablecontainer.dragend (released inside the bounds) or .dragcancel. While dragging, the
-   .ohjdroppable element under the pointer gets vcandrop, and vdropped when released on it.
-   setBadge(text). */
+   .ohjdroppable element under the pointer gets vcandrop, and vdropped when released on it. A copy
+   of the element follows the pointer while dragging, with the badge: setBadge(text). */
 (function ($) {
     'use strict';
     $.ohj.plugin('ohjdraggablecontainer', {
@@ -25,15 +25,20 @@
             return $(document.elementFromPoint(aEvent.clientX, aEvent.clientY)).closest('.ohjdroppable').not(this.el);
         },
         press: function (aDown) {
-            var self = this, dragging = false, over = $(), last = 0, pending = null;
+            var self = this, dragging = false, over = $(), last = 0, pending = null, r;
             $(document).on('vmousemove.ohjdrag', function (e) {
                 if (!dragging && Math.abs(e.pageY - aDown.pageY) + Math.abs(e.pageX - aDown.pageX) < 5) { return; }
                 if (!dragging) {
                     dragging = true;
                     self.$el.addClass('ohjdragging');
+                    // The copy lets events through to the element under the pointer, and holds no ids.
+                    r = self.el.getBoundingClientRect();
+                    self.copy = self.$el.clone().addClass('ohjdraggablecontainer-copy').css({ position: 'fixed', left: r.left, width: r.width, height: r.height, margin: 0, zIndex: 10000, pointerEvents: 'none' }).show().appendTo(document.body);
+                    self.copy.find('[id]').addBack().removeAttr('id');
                     self.fire('ohjdraggablecontainer.dragstart', [self.posY(aDown)]);
                 }
                 var t = self.target(e), now = new Date().getTime();
+                self.copy.css('top', r.top + e.pageY - aDown.pageY);
                 pending = self.posY(e);
                 if (now - last >= 50) {
                     last = now;
@@ -50,7 +55,9 @@
                 $(document).off('vmousemove.ohjdrag');
                 if (!dragging) { return; }
                 if (pending !== null) { b.triggerHandler('ohjdraggablecontainer.dragmove', [pending]); }
-                self.$el.removeClass('ohjdragging').children('.ohjdraggablecontainer-badge').remove();
+                self.$el.removeClass('ohjdragging');
+                self.copy.remove();
+                self.copy = null;
                 if (r && (e.clientX < r.left || e.clientX > r.right || e.clientY < r.top || e.clientY > r.bottom)) {
                     self.fire('ohjdraggablecontainer.dragcancel');
                     return;
@@ -60,11 +67,11 @@
                 self.fire('ohjdraggablecontainer.dragend');
             });
         },
-        // The badge shows only while the element is dragged; letting go removes it.
+        // The badge shows on the dragged copy only; letting go removes it with the copy.
         setBadge: function (aText) {
-            if (!this.$el.hasClass('ohjdragging')) { return; }
-            var badge = this.$el.children('.ohjdraggablecontainer-badge');
-            if (!badge.length) { badge = $('<span class="ohjdraggablecontainer-badge"></span>').appendTo(this.$el); }
+            if (!this.copy) { return; }
+            var badge = this.copy.children('.ohjdraggablecontainer-badge');
+            if (!badge.length) { badge = $('<span class="ohjdraggablecontainer-badge"></span>').appendTo(this.copy); }
             badge.text(aText === undefined || aText === null ? '' : aText).toggle(aText !== undefined && aText !== null && aText !== '');
         }
     });

@@ -69,6 +69,8 @@ namespace CyreTro.Os.App
             {
                 iNextBindings.Add(new Binding<IList<ITopologyTrack>>(iPlaylist.Tracks, t => EvaluateNext()));
                 iNextBindings.Add(new Binding<uint>(iPlaylist.Id, t => EvaluateNext()));
+                iNextBindings.Add(new Binding<bool>(iPlaylist.Shuffle, t => EvaluateNext()));
+                iNextBindings.Add(new Binding<bool>(iPlaylist.Repeat, t => EvaluateNext()));
             }
         }
 
@@ -76,7 +78,9 @@ namespace CyreTro.Os.App
         {
             var tracks = iPlaylist.Tracks.Value;
             var index = tracks.Select(t => t.Id).ToList().IndexOf(iPlaylist.Id.Value);
-            var next = (index >= 0 && index + 1 < tracks.Count) ? tracks[index + 1].Metadata : null;
+            // Next plays the following track, the first after the last with repeat on, and one the
+            // player does not say with shuffle on.
+            var next = (index < 0 || iPlaylist.Shuffle.Value) ? null : (index + 1 < tracks.Count) ? tracks[index + 1].Metadata : iPlaylist.Repeat.Value ? tracks[0].Metadata : null;
             if (iInfoNext.Value.Metadata != next)
             {
                 iInfoNext.Update(new InfoMetadata(next));
