@@ -13,14 +13,22 @@
 
     function log(aError, aText) { if (window.console) { window.console.error(aError, aText); } }
 
-    // Statements come as "stmt;\r\n" each; one failing statement does not stop the others.
+    // Statements come as "stmt;\r\n" each and are compiled together as one function, each in a
+    // try of its own, so one failing statement does not stop the others. Should that not compile,
+    // nothing has run yet and each is evaluated on its own.
     function run(aText) {
-        var s = String(aText).split(';\r\n'), i;
-        for (i = 0; i < s.length; i++) {
-            if ($.trim(s[i])) {
-                try { (0, eval)(s[i]); } catch (e) { log(e, s[i]); }
+        var s = $.grep(String(aText).split(';\r\n'), $.trim), f, i;
+        try {
+            f = new Function('s', 'log', $.map(s, function (aStatement, aIndex) {
+                return 'try {\n' + aStatement + '\n;} catch (e) { log(e, s[' + aIndex + ']); }';
+            }).join('\n'));
+        } catch (e) {
+            for (i = 0; i < s.length; i++) {
+                try { (0, eval)(s[i]); } catch (e2) { log(e2, s[i]); }
             }
+            return;
         }
+        f(s, log);
     }
 
     // The tab has gone on the server (404): start again with a new tab.
@@ -58,6 +66,20 @@
     }
 
     function el(aId) { return $(document.getElementById(String(aId))); }
+
+    // Visible sends fadeOut(0) for each control it hides, many as a list's rows are first made:
+    // with no time to fade, the element is hidden at once (keeping the display show() restores),
+    // not through jQuery's animation, which reads its computed style.
+    $.fn.fadeOut = (function (aFadeOut) {
+        return function (aSpeed) {
+            return aSpeed !== 0 || arguments.length > 1 ? aFadeOut.apply(this, arguments) : this.each(function () {
+                if (this.style && this.style.display !== 'none') {
+                    $._data(this, 'olddisplay', this.style.display);
+                    this.style.display = 'none';
+                }
+            });
+        };
+    }($.fn.fadeOut));
 
     window.xappforms = {
         // props: null or [[name, value], ...]; values go as strings (null stays null).
