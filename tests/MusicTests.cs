@@ -39,6 +39,10 @@ namespace Tests
                 ShowLists(tab, "Harbour Lights");
                 tab.PollUntil(s => tab.Statements.Contains("Night Tide"));
                 Assert.DoesNotContain("Rain Study", tab.Statements);
+                // Closing the album disposes its dialog and its rows' track actions.
+                string dialog = tab.IdOfClass("view-media-modal"), actions = tab.IdOfClass("widget-track-track-actions");
+                tab.Send(dialog, "close");
+                tab.PollUntil(s => s.Contains("$('#" + dialog + "').remove()") && s.Contains("$('#" + actions + "').remove()"));
             }
         }
 

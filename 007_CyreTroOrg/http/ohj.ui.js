@@ -1,4 +1,4 @@
-/* The ohj plugin model, and the custom events vresize, overflow and vmousedownmove. */
+/* The ohj plugin model, and the custom events vresize, overflow, ohjremove and vmousedownmove. */
 (function ($, window) {
     'use strict';
 
@@ -59,6 +59,10 @@
         },
         teardown: function () { $(window).off('vresize.' + this.id + '.ohjoverflow'); }
     };
+
+    // ohjremove: its handler runs when the element is removed (remove() drops every handler), so
+    // a plugin lets go of what it bound outside the element, which would keep the element alive.
+    $.event.special.ohjremove = { remove: function (aHandle) { aHandle.handler.call(this); } };
 
     // vmousedownmove: the pointer moves while pressed on the element.
     $.event.special.vmousedownmove = {

@@ -72,6 +72,8 @@ namespace Peldevio.KazooLib.Lib
                                     // This removal throws if the dialog is no longer a child of
                                     // the parent.
                                     FindAndRemoveChild(aParent, dialog);
+                                    report.Dispose();
+                                    dialog.Dispose();
                                     dialog = null;
                                 };
             dialog.OpenDialog();

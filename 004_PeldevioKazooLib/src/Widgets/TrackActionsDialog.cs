@@ -87,7 +87,7 @@ namespace Peldevio.KazooLib.Widgets
 
         /// <summary>
         /// The dialog is closed only if still open, and the flag is set first so that closing here
-        /// does not invoke the closed callback.
+        /// does not invoke the closed callback. It is then disposed, so it does not stay in the page.
         /// </summary>
         public void Dispose()
         {
@@ -95,6 +95,7 @@ namespace Peldevio.KazooLib.Widgets
             iDisposed = true;
             if (iDialog.IsOpen)
                 iDialog.CloseDialog();
+            iDialog.Dispose();
             if (iParentScroller != null)
                 iParentScroller.ScrollerDisabled = false;
         }

@@ -16,15 +16,17 @@
             this.isopen = false;
             this.$el.hide();
             // Seen before the buttons' own handlers, which may stop the click.
-            document.addEventListener('click', function (e) {
+            function click(e) {
                 var open = o.openbtnselector ? $(e.target).closest(o.openbtnselector) : $();
                 if (open.length && !open.hasClass('ohjdialog-disabled')) {
                     if (self.isopen) { self.close(); } else { self.open(); }
                 } else if (self.isopen && o.closebtnselector && $(e.target).closest(o.closebtnselector).length) {
                     self.close();
                 }
-            }, true);
+            }
+            document.addEventListener('click', click, true);
             $(window).on('vresize' + this.ns, function () { if (self.isopen) { self.refresh(); } });
+            this.$el.on('ohjremove', function () { document.removeEventListener('click', click, true); $(window).off(self.ns); });
         },
         open: function () {
             var self = this, o = this.o, parent = $(o.parentselector || 'body').first();

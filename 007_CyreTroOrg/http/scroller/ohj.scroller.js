@@ -31,6 +31,7 @@
                 }, 150);
             });
             $(window).on('vresize.' + this.el.id, function () { self.report(); });
+            this.$el.on('ohjremove', function () { $(window).off('vresize.' + self.el.id); });
             $.ohj.watchSize(this.el, function () { self.report(); });
             ($.ohj.scrollmodes[mode] || $.noop)(this);
         },

@@ -34,10 +34,13 @@
                     }
                 })
                 .on('blur', function () { self.$el.removeClass('ohjtextbox-focus'); self.fire('ohjtextboxblur', [input.val()]); });
+            function outside(e) { if (!$.contains(self.el, e.target)) { input.blur(); } }
+            function unfocused(e, aFocus) { if (!aFocus) { input.blur(); } }
             if (o.bluronbodyclick === true) {
-                $(document).on('vclick', function (e) { if (!$.contains(self.el, e.target)) { input.blur(); } });
+                $(document).on('vclick', outside);
             }
-            $(window).on('vfocus', function (e, aFocus) { if (!aFocus) { input.blur(); } });
+            $(window).on('vfocus', unfocused);
+            this.$el.on('ohjremove', function () { $(document).off('vclick', outside); $(window).off('vfocus', unfocused); });
         },
         setText: function (aText) { this.input.val(aText); },
         setPlaceholder: function (aText) { this.input.attr('placeholder', aText); },

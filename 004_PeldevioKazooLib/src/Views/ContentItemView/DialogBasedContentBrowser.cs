@@ -27,6 +27,7 @@ namespace Peldevio.KazooLib.Views.ContentItemView
 
         IProxyMediaEndpoint iMediaEndpoint;
         CommonDialogWidget iCommonDialogWidget;
+        Action iDisposeDialog;
 
         IMediaEndpointSession iSession;
 
@@ -116,15 +117,11 @@ namespace Peldevio.KazooLib.Views.ContentItemView
             var backButton = default(JButton);
             var viewContainer = default(JCarousel);
 
-            // The old dialog is removed directly, without closing it, so its Closed handler does
-            // not run. The session is disposed later, when the new session arrives or the new
-            // dialog closes.
+            // The old dialog is not closed but disposed at once, with its view and session, as
+            // its Closed handler would do.
             if (iCommonDialogWidget != null)
             {
-                iContainer.FindAndRemoveChild(iCommonDialogWidget);
-                iCommonDialogWidget = null;
-                viewContainer = null;
-                backButton = null;
+                iDisposeDialog();
             }
 
             iCommonDialogWidget = new CommonDialogWidget(iAppTab.TabHandler, new JDialogOptions {ParentSelector = ".view-modal-container"}, string.Empty, string.Empty, "0px", "0px", false);
@@ -133,17 +130,30 @@ namespace Peldevio.KazooLib.Views.ContentItemView
             iCommonDialogWidget.Dialog.OpenDialog();
             
             var createSessionWidget = new CreateSessionActionWidget(iAppTab, iMediaEndpoint, null);
-            var parent = iCommonDialogWidget.Body;
             MetaDataView metaDataView = null;
+            IControl view = null;
 
-            // Undoes everything done on open. Clearing iCommonDialogWidget tells a session that
-            // arrives late that the dialog is gone, so it disposes the session itself.
-            iCommonDialogWidget.Closed += (s, e) =>
+            // Undoes everything done on open and disposes the dialog and what it shows, so none of
+            // it stays in the page. Clearing iCommonDialogWidget tells a session that arrives late
+            // that the dialog is gone, so it disposes the session itself.
+            iDisposeDialog = () =>
             {
                 iSearcher.SearchStarted -= SearchStarted;
-                metaDataView = null;
-                parent.FindAndRemoveChild(createSessionWidget);
-                iContainer.FindAndRemoveChild(iCommonDialogWidget);
+                if (view != null)
+                {
+                    view.Dispose();
+                }
+                if (metaDataView != null)
+                {
+                    metaDataView.Dispose();
+                }
+                createSessionWidget.Dispose();
+                // A search may have cleared the container already.
+                if (iContainer.Contains(iCommonDialogWidget))
+                {
+                    iContainer.FindAndRemoveChild(iCommonDialogWidget);
+                }
+                iCommonDialogWidget.Dispose();
                 iCommonDialogWidget = null;
                 viewContainer = null;
                 backButton = null;
@@ -155,6 +165,7 @@ namespace Peldevio.KazooLib.Views.ContentItemView
                 }
 
             };
+            iCommonDialogWidget.Closed += (s, e) => iDisposeDialog();
 
             // The session is requested only after the dialog has opened, so the widget that
             // creates it has a body to live in.
@@ -187,6 +198,7 @@ namespace Peldevio.KazooLib.Views.ContentItemView
                                     {
                                         iCommonDialogWidget.Body.FindAndRemoveChild(viewContainer);
                                         viewContainer = null;
+                                        view.Dispose();
                                     }
 
                                     if (backButton != null)
@@ -205,11 +217,12 @@ namespace Peldevio.KazooLib.Views.ContentItemView
                                     // carousel to the second page. It reads backButton when it
                                     // runs, and backButton is assigned further down, before this
                                     // can run.
-                                    var view = CreateView(iMediaEndpoint, aSession, aMediaDatum, aParentTag, iSearcher, aMetadata =>
+                                    view = CreateView(iMediaEndpoint, aSession, aMediaDatum, aParentTag, iSearcher, aMetadata =>
                                     {
                                         if (metaDataView != null)
                                         {
                                             metaDataContainer.FindAndRemoveChild(metaDataView);
+                                            metaDataView.Dispose();
                                             metaDataView = null;
                                         }
 

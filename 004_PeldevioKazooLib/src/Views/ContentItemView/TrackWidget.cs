@@ -470,6 +470,7 @@ namespace Peldevio.KazooLib.Views.ContentItemView
 
         public void Dispose() {
             iDisposeHandler.Dispose();
+            iTrackSelectedActionsWidget.Dispose();
             iContainer.Dispose();
         }
 

@@ -424,9 +424,13 @@ namespace Peldevio.KazooLib.Views.ContentView
         public override void Dispose()
         {
             base.Dispose();
-            // The position helper is disposed after the base, since it was created separately and
-            // is not owned by the container.
+            // The position helper and the album's actions are disposed after the base, since they
+            // were created separately and are not owned by the container.
             iPosition.Dispose();
+            if (iAlbumActions != null)
+            {
+                iAlbumActions.Dispose();
+            }
         }
 
         public void Refresh()

@@ -245,10 +245,16 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView
 
         public override void Dispose()
         {
-            // The flag is set first so callbacks arriving after disposal return early.
+            // The flag is set first so callbacks arriving after disposal return early. The list
+            // and the header release their rows' and the album's track actions.
             iDisposed = true;
             base.Dispose();
             iDimensionBinding.Dispose();
+            iHeader.Dispose();
+            if (iList != null)
+            {
+                iList.Dispose();
+            }
         }
 
     }
