@@ -11,7 +11,7 @@ namespace Tests
 {
     /// <summary>
     /// Saved playlists (jobs 19-21) in the Kitchen, through the running program. Its data folder starts
-    /// with two saved playlists of Copper Roads tracks, each on its own in the list.
+    /// with three saved playlists of Copper Roads tracks, each on its own in the list.
     /// </summary>
     public class SavedPlaylistTests : IClassFixture<SavedPlaylistTests.Kitchen>
     {
@@ -46,18 +46,28 @@ namespace Tests
         }
 
         [Fact]
-        public void TrackGoesToANewPlaylistThenAnotherToThatPlaylist()
+        public void TrackGoesToANewPlaylistThenAnotherLastIntoAPlaylistThatLostTracks()
         {
-            using (var tab = iProgram.OpenTab())
+            using (var tab = OpenPlaylist("Late Set"))
             {
+                string view = tab.IdOfClass("view-editable-playlist");
+                MusicTests.ShowLists(tab, "3. Static Hymn");
+                tab.Click(tab.TextIn("Edit", view));
+                // The rows to select are those shown in edit mode.
+                MusicTests.ShowLists(tab, s => s.Contains("addClass(\"view-playlist-editmode"));
+                tab.Click(tab.Ancestor(tab.IdOfText("1. Copper Roads"), "view-playlist-track-container"));
+                tab.Click(tab.Ancestor(tab.IdOfText("2. Station Wire"), "view-playlist-track-container"));
+                tab.Click(tab.TextIn("Remove", view));
+                tab.PollUntil(s => Saved(iProgram).Any(p => p.Contains("Late Set") && !p.Contains("Station Wire")));
                 OpenAlbum(tab, "Copper Roads", "Station Wire", "Hollow Town");
                 AddTo(tab, "Station Wire");
                 tab.Send(TextBox(tab, "New Playlist"), "ohjtextboxenter", "value", "Commute");
                 tab.PollUntil("1 track added to Commute");
                 string dialog = AddTo(tab, "Hollow Town");
-                tab.Click(tab.TextIn("Commute", dialog));
-                tab.PollUntil("1 track added to Commute");
-                tab.PollUntil(s => Saved(iProgram).Any(p => Regex.IsMatch(p, "Commute.*Station Wire.*Hollow Town", RegexOptions.Singleline)));
+                tab.Click(tab.TextIn("Late Set", dialog));
+                tab.PollUntil("1 track added to Late Set");
+                tab.PollUntil(s => Saved(iProgram).Any(p => p.Contains("Late Set") && InOrder(p) == "Static Hymn, Hollow Town"));
+                Assert.Contains(Saved(iProgram), p => Regex.IsMatch(p, "Commute.*Station Wire", RegexOptions.Singleline));
             }
         }
 
@@ -140,19 +150,29 @@ namespace Tests
             return Directory.GetFiles(Folder(aProgram.DataFolder), "*.dpl2").Select(File.ReadAllText).ToArray();
         }
 
+        /// <summary>
+        /// The titles of a saved playlist's tracks in the order of their positions.
+        /// </summary>
+        private static string InOrder(string aPlaylist)
+        {
+            return string.Join(", ", JObject.Parse(aPlaylist)["Tracks"].OrderBy(t => (int)t["Position"])
+                .Select(t => (string)t["MediaDatum"]["Metadata"].First(m => (int)m["Tag"] == 25)["Values"][0]));
+        }
+
         private static string Folder(string aDataFolder)
         {
             return Path.Combine(aDataFolder, "Kazoo", "Data", "peldevio.co.uk.kazoo", "Playlists");
         }
 
         /// <summary>
-        /// Writes two saved playlists of Copper Roads tracks into aDataFolder, in the playlists' file format.
+        /// Writes three saved playlists of Copper Roads tracks into aDataFolder, in the playlists' file format.
         /// </summary>
         private static string WithPlaylists(string aDataFolder)
         {
             Directory.CreateDirectory(Folder(aDataFolder));
             WritePlaylist(aDataFolder, 0, "Evening", "Hollow Town", "Last Bus Home");
             WritePlaylist(aDataFolder, 1, "Road Trip", "Copper Roads", "Station Wire", "Static Hymn");
+            WritePlaylist(aDataFolder, 2, "Late Set", "Copper Roads", "Station Wire", "Static Hymn");
             return aDataFolder;
         }
 

@@ -144,9 +144,9 @@ namespace Peldevio.KazooLib.Lib
             
                     foreach (IMediaDatum datum in collectedTracks)
                     {
-                        // Positions continue after the existing tracks: a playlist with 4 tracks
-                        // gets new tracks at 4, 5 and so on.
-                        playlistTracks.Add(new Track(aPlaylist) { Position = (uint) playlistTracks.Count(), MediaDatum = datum});
+                        // Positions continue after the last track's, as removals leave gaps: a
+                        // playlist whose last track is at 4 gets new tracks at 5, 6 and so on.
+                        playlistTracks.Add(new Track(aPlaylist) { Position = playlistTracks.Any() ? playlistTracks.Max(t => t.Position) + 1 : 0, MediaDatum = datum});
                     }
 
                     List<ICommand> commands = new List<ICommand>

@@ -1,5 +1,6 @@
 /* ohjdialog: a dialog with a backdrop. data: openbtnselector (a click opens or closes it; not
-   while the button has class ohjdialog-disabled), closebtnselector, modal, position ("center" or a
+   while the button has class ohjdialog-disabled, nor once the dialog, having been open, is parked
+   in #xappforms-pool: removed from the page), closebtnselector, modal, position ("center" or a
    selector to place it at), anchor (topleft/topright/bottomleft/bottomright: which corner meets
    that element), backdropcssclass, modalclassname, parentselector (where dialog and backdrop go),
    blurselector (blurred while open), delaybackdropclose (ms), autocloseotherdialogs.
@@ -18,7 +19,7 @@
             // Seen before the buttons' own handlers, which may stop the click.
             function click(e) {
                 var open = o.openbtnselector ? $(e.target).closest(o.openbtnselector) : $();
-                if (open.length && !open.hasClass('ohjdialog-disabled')) {
+                if (open.length && !open.hasClass('ohjdialog-disabled') && !(self.shown && self.$el.closest('#xappforms-pool').length)) {
                     if (self.isopen) { self.close(); } else { self.open(); }
                 } else if (self.isopen && o.closebtnselector && $(e.target).closest(o.closebtnselector).length) {
                     self.close();
@@ -36,6 +37,7 @@
                 $('.ohjdialog-open').not(this.el).each(function () { $(this).data('ohj').close(); });
             }
             this.isopen = true;
+            this.shown = true;
             this.backdrop = $('<div class="ohjdialog-backdrop"></div>')
                 .addClass(o.backdropcssclass || '').addClass(o.modalclassname || '')
                 .toggleClass('ohjdialog-modal', o.modal === true)

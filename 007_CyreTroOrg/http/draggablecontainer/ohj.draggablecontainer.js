@@ -1,6 +1,6 @@
 /* ohjdraggablecontainer: an element that can be dragged (from its .ohjdraghandle if it has one)
-   inside the element data-dragboundscontainerid. posY is the pointer's offset from the top of the
-   scrolled content of that element. Fires ohjdraggablecontainer.dragstart(e, posY) on itself,
+   inside the element data-dragboundscontainerid. posY is the dragged element's top, from the visible
+   top of that element (its scroll is not added). Fires ohjdraggablecontainer.dragstart(e, posY) on itself,
    ohjdraggablecontainer.dragmove(e, posY) on the bounds element, then
    ohjdraggablecontainer.dragend (released inside the bounds) or .dragcancel. While dragging, the
    .ohjdroppable element under the pointer gets vcandrop, and vdropped when released on it. A copy
@@ -17,9 +17,10 @@
             });
         },
         bounds: function () { return $(document.getElementById(String(this.o.dragboundscontainerid))); },
+        // The element's top moves with the pointer from where it was pressed.
         posY: function (aEvent) {
-            var b = this.bounds();
-            return b.length ? Math.round(aEvent.pageY - b.offset().top + b[0].scrollTop) : aEvent.pageY;
+            var b = this.bounds(), top = this.rect.top + aEvent.pageY - this.down.pageY;
+            return Math.round(b.length ? top - b[0].getBoundingClientRect().top : top);
         },
         target: function (aEvent) {
             return $(document.elementFromPoint(aEvent.clientX, aEvent.clientY)).closest('.ohjdroppable').not(this.el);
@@ -32,7 +33,8 @@
                     dragging = true;
                     self.$el.addClass('ohjdragging');
                     // The copy lets events through to the element under the pointer, and holds no ids.
-                    r = self.el.getBoundingClientRect();
+                    r = self.rect = self.el.getBoundingClientRect();
+                    self.down = aDown;
                     self.copy = self.$el.clone().addClass('ohjdraggablecontainer-copy').css({ position: 'fixed', left: r.left, width: r.width, height: r.height, margin: 0, zIndex: 10000, pointerEvents: 'none' }).show().appendTo(document.body);
                     self.copy.find('[id]').addBack().removeAttr('id');
                     self.fire('ohjdraggablecontainer.dragstart', [self.posY(aDown)]);

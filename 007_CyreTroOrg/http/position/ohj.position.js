@@ -1,7 +1,7 @@
 /* $.ohj.position(element, container, {positioningtype, refreshonwindowresize}): sizes and centres
    an element (an image) in its container, kept as the element's data('ohj-position').
-   Types: centerscaledandclipped (covers the container), centerscalednoclip and
-   dimensionschange (fit inside it), contain (fit, never enlarged).
+   Types: centerscaledandclipped (covers the container), centerscalednoclip, contain and
+   dimensionschange (fit inside it).
    setPositioningType(type), refresh(), destroy(). */
 (function ($, window) {
     'use strict';
@@ -28,7 +28,6 @@
             h = el.naturalHeight || e.height();
             if (!w || !h || !cw || !ch) { return; }
             s = this.type === 'centerscaledandclipped' ? Math.max(cw / w, ch / h) : Math.min(cw / w, ch / h);
-            if (this.type === 'contain') { s = Math.min(1, s); }
             e.css({ position: 'absolute', width: w * s, height: h * s, left: (cw - w * s) / 2, top: (ch - h * s) / 2 });
             this.container.toggleClass('ohjposition-clip', this.type === 'centerscaledandclipped');
         },
