@@ -141,12 +141,13 @@ namespace Peldevio.KazooLib.Lib
                 if (collectedTracks != null)
                 {
                     IList<ITrack> playlistTracks = new List<ITrack>(aPlaylist.Tracks);
+                    // Positions continue after the last track's, as removals leave gaps: a
+                    // playlist whose last track is at 4 gets new tracks at 5, 6 and so on.
+                    uint position = playlistTracks.Any() ? playlistTracks.Max(t => t.Position) + 1 : 0;
             
                     foreach (IMediaDatum datum in collectedTracks)
                     {
-                        // Positions continue after the last track's, as removals leave gaps: a
-                        // playlist whose last track is at 4 gets new tracks at 5, 6 and so on.
-                        playlistTracks.Add(new Track(aPlaylist) { Position = playlistTracks.Any() ? playlistTracks.Max(t => t.Position) + 1 : 0, MediaDatum = datum});
+                        playlistTracks.Add(new Track(aPlaylist) { Position = position++, MediaDatum = datum});
                     }
 
                     List<ICommand> commands = new List<ICommand>

@@ -17,10 +17,10 @@
             });
         },
         bounds: function () { return $(document.getElementById(String(this.o.dragboundscontainerid))); },
-        // The element's top moves with the pointer from where it was pressed.
-        posY: function (aEvent) {
-            var b = this.bounds(), top = this.rect.top + aEvent.pageY - this.down.pageY;
-            return Math.round(b.length ? top - b[0].getBoundingClientRect().top : top);
+        // aTop: the dragged element's top, in the window.
+        posY: function (aTop) {
+            var b = this.bounds();
+            return Math.round(b.length ? aTop - b[0].getBoundingClientRect().top : aTop);
         },
         target: function (aEvent) {
             return $(document.elementFromPoint(aEvent.clientX, aEvent.clientY)).closest('.ohjdroppable').not(this.el);
@@ -33,15 +33,15 @@
                     dragging = true;
                     self.$el.addClass('ohjdragging');
                     // The copy lets events through to the element under the pointer, and holds no ids.
-                    r = self.rect = self.el.getBoundingClientRect();
-                    self.down = aDown;
+                    r = self.el.getBoundingClientRect();
                     self.copy = self.$el.clone().addClass('ohjdraggablecontainer-copy').css({ position: 'fixed', left: r.left, width: r.width, height: r.height, margin: 0, zIndex: 10000, pointerEvents: 'none' }).show().appendTo(document.body);
                     self.copy.find('[id]').addBack().removeAttr('id');
-                    self.fire('ohjdraggablecontainer.dragstart', [self.posY(aDown)]);
+                    self.fire('ohjdraggablecontainer.dragstart', [self.posY(r.top)]);
                 }
-                var t = self.target(e), now = new Date().getTime();
-                self.copy.css('top', r.top + e.pageY - aDown.pageY);
-                pending = self.posY(e);
+                // The copy's top moves with the pointer from where it was pressed.
+                var t = self.target(e), now = new Date().getTime(), top = r.top + e.pageY - aDown.pageY;
+                self.copy.css('top', top);
+                pending = self.posY(top);
                 if (now - last >= 50) {
                     last = now;
                     self.bounds().triggerHandler('ohjdraggablecontainer.dragmove', [pending]);
