@@ -213,6 +213,9 @@ namespace Tests
                 int from = tab.Statements.Length;
                 tab.Click("My Tidal");
                 MusicTests.ShowLists(tab, "\"Favourite Albums\"");
+                // My Tidal's own row of favourite albums shows it first; the tile clicked is the full list's.
+                Tile(tab, from, "Hollow Ridge");
+                from = tab.Statements.Length;
                 tab.Click(tab.TextIn("Favourite Albums", "view-list-item"));
                 AlbumAction(tab, Tile(tab, from, "Hollow Ridge"), "Unfavourite");
                 // My Tidal's favourite albums list is left with one.
@@ -232,14 +235,18 @@ namespace Tests
         }
 
         /// <summary>
-        /// Opens the album of aTile and, from its actions, clicks aAction.
+        /// Opens the album of aTile and, from the actions of the album dialog that opens (not a list header's),
+        /// clicks aAction; the album's details there are titled as an album's (job 33).
         /// </summary>
         private static void AlbumAction(KazooTab aTab, string aTile, string aAction)
         {
+            int from = aTab.Statements.Length;
             aTab.Click(aTile);
-            MusicTests.ShowLists(aTab, "addClass(\"album-actions-widget\")");
-            aTab.Click(aTab.FirstIn(aTab.IdOfClass("album-actions-widget"), "disclosure"));
-            aTab.PollUntil("\"" + aAction + "\"");
+            Func<string> actions = () => Regex.Matches(aTab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.addClass\(""(?:[^""]* )?album-actions-widget[ ""]")
+                .Select(m => m.Groups[1].Value).FirstOrDefault(id => aTab.Ancestor(id, "view-media-modal") != null);
+            MusicTests.ShowLists(aTab, s => actions() != null);
+            aTab.Click(aTab.FirstIn(actions(), "disclosure"));
+            aTab.PollUntil(s => s.Contains("\"" + aAction + "\"") && s.Contains("\"Album Info\""));
             aTab.Click(aAction);
         }
     }

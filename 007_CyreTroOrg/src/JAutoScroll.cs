@@ -119,7 +119,7 @@ namespace CyreTro.Org
             iScroller = aScroller;
             iOptions = aOptions;
             
-            iModuleControl.Eval(@"new $.ohj.autoscroll('#" +aScroller.Id + @"', { });");
+            iModuleControl.Eval(@"new $.ohj.autoscroll('#" +aScroller.Id + @"', { boundary: " + aOptions.AutoScrollBoundarySizePercent.ToString(System.Globalization.CultureInfo.InvariantCulture) + " });");
             iModuleControl.RegisterEventHandler("mousemove",OnMouseMove);
             iModuleControl.RegisterEventHandler("mousedown",OnMouseDown);
             iModuleControl.RegisterEventHandler("mouseup",OnMouseUp);

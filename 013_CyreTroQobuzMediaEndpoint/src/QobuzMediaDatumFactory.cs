@@ -24,7 +24,6 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var datum = Support.CreateAlbum(aParent, aAlbum.Id);
             datum.Add(iTagManager.Container.Title, aAlbum.Title);
             datum.Add(iTagManager.Audio.AlbumTitle, aAlbum.Title);
-            datum.Add(iTagManager.Audio.Artist, aAlbum.ArtistName);
             datum.Add(iTagManager.Audio.AlbumArtist, aAlbum.ArtistName);
             AddArtwork(datum, iTagManager.Container.Artwork, aAlbum.Image);
             return datum;

@@ -25,7 +25,6 @@ namespace CyreTro.Tidal.MediaEndpoint
             var datum = Support.CreateAlbum(aParent, aAlbum.Id.ToString());
             datum.Add(iTagManager.Container.Title, aAlbum.Title);
             datum.Add(iTagManager.Audio.AlbumTitle, aAlbum.Title);
-            datum.Add(iTagManager.Audio.Artist, aAlbum.ArtistName);
             datum.Add(iTagManager.Audio.AlbumArtist, aAlbum.ArtistName);
             datum.Add(iTagManager.Audio.AlbumYear, aAlbum.ReleaseDate.Year.ToString());
             datum.Add(iTagManager.Audio.Type, aAlbum.Type);
