@@ -28,7 +28,10 @@
             h = el.naturalHeight || e.height();
             if (!w || !h || !cw || !ch) { return; }
             s = this.type === 'centerscaledandclipped' ? Math.max(cw / w, ch / h) : Math.min(cw / w, ch / h);
-            e.css({ position: 'absolute', width: w * s, height: h * s, left: (cw - w * s) / 2, top: (ch - h * s) / 2 });
+            // An absolute element is placed from the container's padding box.
+            e.css({ position: 'absolute', width: w * s, height: h * s,
+                left: (cw - w * s) / 2 + parseFloat(this.container.css('padding-left')),
+                top: (ch - h * s) / 2 + parseFloat(this.container.css('padding-top')) });
             this.container.toggleClass('ohjposition-clip', this.type === 'centerscaledandclipped');
         },
         destroy: function () {

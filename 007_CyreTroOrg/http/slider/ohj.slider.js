@@ -14,15 +14,18 @@
                 if (self.readonly || self.$el.hasClass('disabled')) { return; }
                 self.dragging = true;
                 self.fire('ohjdragstart', [self.at(e)]);
-                var last = 0;
+                var last = 0, timer;
+                // At most one move every 100 ms; the last one is sent when its time comes.
                 $(document).on('vmousemove.ohjslider', function (m) {
-                    var value = self.at(m), now = new Date().getTime();
-                    if (now - last >= 100) {
-                        last = now;
+                    var value = self.at(m);
+                    clearTimeout(timer);
+                    timer = setTimeout(function () {
+                        last = new Date().getTime();
                         self.fire('ohjdragging', [value]);
-                    }
+                    }, Math.max(0, last + 100 - new Date().getTime()));
                     return $.fn.stopEvent(m);
                 }).one('vmouseup', function (u) {
+                    clearTimeout(timer);
                     $(document).off('vmousemove.ohjslider');
                     self.dragging = false;
                     self.$el.find('.ohjslider-label').text('');
