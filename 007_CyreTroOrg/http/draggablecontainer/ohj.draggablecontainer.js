@@ -26,7 +26,7 @@
             return $(document.elementFromPoint(aEvent.clientX, aEvent.clientY)).closest('.ohjdroppable').not(this.el);
         },
         press: function (aDown) {
-            var self = this, dragging = false, over = $(), last = 0, pending = null, r;
+            var self = this, dragging = false, over = $(), last = 0, posY, r;
             $(document).on('vmousemove.ohjdrag', function (e) {
                 if (!dragging && Math.abs(e.pageY - aDown.pageY) + Math.abs(e.pageX - aDown.pageX) < 5) { return; }
                 if (!dragging) {
@@ -41,11 +41,10 @@
                 // The copy's top moves with the pointer from where it was pressed.
                 var t = self.target(e), now = new Date().getTime(), top = r.top + e.pageY - aDown.pageY;
                 self.copy.css('top', top);
-                pending = self.posY(top);
+                posY = self.posY(top);
                 if (now - last >= 50) {
                     last = now;
-                    self.bounds().triggerHandler('ohjdraggablecontainer.dragmove', [pending]);
-                    pending = null;
+                    self.bounds().triggerHandler('ohjdraggablecontainer.dragmove', [posY]);
                 }
                 if (t[0] !== over[0]) {
                     over = t;
@@ -56,7 +55,8 @@
                 var b = self.bounds(), r = b.length ? b[0].getBoundingClientRect() : null, t;
                 $(document).off('vmousemove.ohjdrag');
                 if (!dragging) { return; }
-                if (pending !== null) { b.triggerHandler('ohjdraggablecontainer.dragmove', [pending]); }
+                // The copy's last top goes again: a pointer held still while the list autoscrolls sends no move.
+                b.triggerHandler('ohjdraggablecontainer.dragmove', [posY]);
                 self.$el.removeClass('ohjdragging');
                 self.copy.remove();
                 self.copy = null;

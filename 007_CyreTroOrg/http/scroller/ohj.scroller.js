@@ -53,8 +53,10 @@
                 this.setPosition(this.vertical ? at.top : at.left);
             }
         },
+        // A step reports where it ended: the autoscroll's come every 150 ms, so no scrollend comes between them.
         scrollVerticallyBy: function (aBy, aSpeed) {
-            this.$el.stop(true).animate({ scrollTop: this.el.scrollTop + aBy }, aSpeed || 0);
+            var self = this;
+            this.$el.stop(true).animate({ scrollTop: this.el.scrollTop + aBy }, aSpeed || 0, function () { self.fire('scrollend', [self.position()]); });
         }
     });
 }(jQuery, window));
