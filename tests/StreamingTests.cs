@@ -45,6 +45,12 @@ namespace Tests
                 Login(tab, "Tidal", "alice@example.com");
                 tab.PollUntil("Staff Picks");
                 tab.PollUntil(s => File.ReadAllText(Path.Combine(iProgram.DataFolder, "Kazoo", "Options.json")).Contains("alice@example.com"));
+                // Job 27: an artist's tile under New opens her biography and albums.
+                MusicTests.ShowLists(tab, "Hollow Ridge");
+                int from = tab.Statements.Length;
+                MusicTests.Click(tab, "Artists");
+                tab.Click(StreamingFavouriteTests.Tile(tab, from, "Nilsa Dunmore"));
+                MusicTests.ShowLists(tab, s => tab.Statements.IndexOf("Nilsa Dunmore sings", from) > 0 && tab.Statements.IndexOf("Hollow Ridge", from) > 0);
             }
         }
 
@@ -226,7 +232,7 @@ namespace Tests
         /// <summary>
         /// The tile showing aText in a list made after aFrom, once the list, told that it is in view, shows it.
         /// </summary>
-        private static string Tile(KazooTab aTab, int aFrom, string aText)
+        internal static string Tile(KazooTab aTab, int aFrom, string aText)
         {
             var tile = new Regex(@"visual\$eval\('c\d+', \{[^\n]*\$\('#(c\d+)'\)\.text\(\\""" + Regex.Escape(aText) + @"\\""\)[^\n]*\n\$\('#(c\d+)'\)\.data\('ohj'\)\.showItem");
             Func<Match> found = () => tile.Matches(aTab.Statements.Substring(aFrom)).LastOrDefault(m => aTab.Statements.IndexOf("attr('id',\"" + m.Groups[2].Value + "\")", aFrom) > 0);
@@ -238,7 +244,7 @@ namespace Tests
         /// Opens the album of aTile and, from the actions of the album dialog that opens (not a list header's),
         /// clicks aAction; the album's details there are titled as an album's (job 33).
         /// </summary>
-        private static void AlbumAction(KazooTab aTab, string aTile, string aAction)
+        internal static void AlbumAction(KazooTab aTab, string aTile, string aAction)
         {
             int from = aTab.Statements.Length;
             aTab.Click(aTile);
@@ -277,6 +283,10 @@ namespace Tests
                 program.StartServices();
                 MusicTests.Click(tab, "Retry");
                 MusicTests.ShowLists(tab, "Weather Systems");
+                // Job 33: its details show its year.
+                from = tab.Statements.Length;
+                StreamingFavouriteTests.AlbumAction(tab, StreamingFavouriteTests.Tile(tab, 0, "Weather Systems"), "Album Info");
+                tab.PollUntil(s => tab.Statements.IndexOf("\"2020\"", from) > 0);
                 string button = tab.Awaiting(() => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.addClass\(""common-link right btn-credentials""\)")[1].Groups[1].Value);
                 from = tab.Statements.Length;
                 tab.Send(button, "click");

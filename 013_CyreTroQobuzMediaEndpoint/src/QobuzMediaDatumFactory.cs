@@ -1,3 +1,4 @@
+using System;
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
 
@@ -25,6 +26,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             datum.Add(iTagManager.Container.Title, aAlbum.Title);
             datum.Add(iTagManager.Audio.AlbumTitle, aAlbum.Title);
             datum.Add(iTagManager.Audio.AlbumArtist, aAlbum.ArtistName);
+            datum.Add(iTagManager.Audio.AlbumYear, DateTimeOffset.FromUnixTimeSeconds(long.Parse(aAlbum.ReleasedAt)).Year.ToString());
             AddArtwork(datum, iTagManager.Container.Artwork, aAlbum.Image);
             return datum;
         }

@@ -114,6 +114,13 @@ namespace Peldevio.KazooLib.Views.ContentItemView
         /// </summary>
         public void NavigateToMedia(IMediaDatum aMediaDatum, ITag aParentTag, int aScrollPosition)
         {
+            // An artist opens as an artist link does, with its biography and albums, not in a dialog.
+            if (aMediaDatum.Type.First() == iAppTab.Network.TagManager.Audio.Artist)
+            {
+                iSearcher.Search(aMediaDatum[iAppTab.Network.TagManager.Audio.Artist].Value, iAppTab.Network.TagManager.Audio.Artist);
+                return;
+            }
+
             var backButton = default(JButton);
             var viewContainer = default(JCarousel);
 
