@@ -127,8 +127,18 @@ namespace Tests
         internal static void ShowLists(KazooTab aTab, Func<string, bool> aShown)
         {
             var shown = new HashSet<string>();
+            var refreshed = new HashSet<int>();
+            int from = aTab.Statements.Length;
             aTab.PollUntil(s =>
             {
+                // A refreshed list tells again what is in view, as the browser's does: the refresh dropped the reads it had asked for.
+                foreach (Match m in Regex.Matches(aTab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.data\('ohj'\)\.refresh\(\d+,"))
+                {
+                    if (refreshed.Add(m.Index))
+                    {
+                        shown.Remove(m.Groups[1].Value);
+                    }
+                }
                 foreach (Match m in Regex.Matches(aTab.Statements, @"xappforms\.tx\('(c\d+)', '(listscroll|open|load)',\[(\['scroll')?"))
                 {
                     if (shown.Add(m.Groups[1].Value))

@@ -118,11 +118,24 @@ namespace Tests
             aTab.PollUntil(s => Regex.IsMatch(aTab.Statements, @"\.text\(""" + aService + @"""\)"));
             aTab.Send(Clickable(aTab, aService), "vclick");
             int panel = aTab.Statements.IndexOf("Got a " + aService + " account?");
+            // A user types once the panel shows; a service still logged in from an earlier tab shows its music instead.
+            string login = Regex.Matches(aTab.Statements.Substring(0, panel), @"\$\('#(c\d+)'\)\.addClass\(""full-height credentials-container""\)").Last().Groups[1].Value;
+            string music = Regex.Match(aTab.Statements.Substring(panel), @"\$\('#(c\d+)'\)\.addClass\(""full-height common-background""\)").Groups[1].Value;
+            aTab.PollUntil(s => Shown(aTab, login) || Shown(aTab, music));
+            if (!Shown(aTab, login))
+            {
+                return aTab.Statements.Length;
+            }
             aTab.Send(Created(aTab, panel, "ohjtextbox"), "ohjtextboxchange", "value", aUser);
             aTab.Send(Created(aTab, panel, "ohjtextbox\").attr(\"data-placeholder\",\"\").attr(\"data-okbutton", 1), "ohjtextboxchange", "value", aPassword);
             int from = aTab.Statements.Length;
             aTab.Send(Created(aTab, panel, "ohjbutton"), "vclick");
             return from;
+        }
+
+        private static bool Shown(KazooTab aTab, string aId)
+        {
+            return aTab.Statements.LastIndexOf("$('#" + aId + "').stop(true,true).fadeIn(") > aTab.Statements.LastIndexOf("$('#" + aId + "').stop(true,true).fadeOut(");
         }
 
         /// <summary>
