@@ -127,17 +127,14 @@ namespace Tests
         internal static void ShowLists(KazooTab aTab, Func<string, bool> aShown)
         {
             var shown = new HashSet<string>();
-            var refreshed = new HashSet<int>();
-            int from = aTab.Statements.Length;
+            int from = aTab.Statements.Length, refreshed = 0;
             aTab.PollUntil(s =>
             {
                 // A refreshed list tells again what is in view, as the browser's does: the refresh dropped the reads it had asked for.
-                foreach (Match m in Regex.Matches(aTab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.data\('ohj'\)\.refresh\(\d+,"))
+                var refreshes = Regex.Matches(aTab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.data\('ohj'\)\.refresh\(\d+,");
+                for (; refreshed < refreshes.Count; refreshed++)
                 {
-                    if (refreshed.Add(m.Index))
-                    {
-                        shown.Remove(m.Groups[1].Value);
-                    }
+                    shown.Remove(refreshes[refreshed].Groups[1].Value);
                 }
                 foreach (Match m in Regex.Matches(aTab.Statements, @"xappforms\.tx\('(c\d+)', '(listscroll|open|load)',\[(\['scroll')?"))
                 {
