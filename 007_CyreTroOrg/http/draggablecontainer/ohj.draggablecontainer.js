@@ -26,7 +26,7 @@
             return $(document.elementFromPoint(aEvent.clientX, aEvent.clientY)).closest('.ohjdroppable').not(this.el);
         },
         press: function (aDown) {
-            var self = this, dragging = false, over = $(), last = 0, posY, r;
+            var self = this, dragging = false, over = $(), last = 0, timer, posY, r;
             $(document).on('vmousemove.ohjdrag', function (e) {
                 if (!dragging && Math.abs(e.pageY - aDown.pageY) + Math.abs(e.pageX - aDown.pageX) < 5) { return; }
                 if (!dragging) {
@@ -42,10 +42,12 @@
                 var t = self.target(e), now = new Date().getTime(), top = r.top + e.pageY - aDown.pageY;
                 self.copy.css('top', top);
                 posY = self.posY(top);
-                if (now - last >= 50) {
-                    last = now;
+                // At most one move every 50 ms; the last one is sent when its time comes.
+                clearTimeout(timer);
+                timer = setTimeout(function () {
+                    last = new Date().getTime();
                     self.bounds().triggerHandler('ohjdraggablecontainer.dragmove', [posY]);
-                }
+                }, Math.max(0, last + 50 - now));
                 if (t[0] !== over[0]) {
                     over = t;
                     t.triggerHandler('vcandrop');
@@ -53,6 +55,7 @@
                 return $.fn.stopEvent(e);
             }).one('vmouseup', function (e) {
                 var b = self.bounds(), r = b.length ? b[0].getBoundingClientRect() : null, t;
+                clearTimeout(timer);
                 $(document).off('vmousemove.ohjdrag');
                 if (!dragging) { return; }
                 // The copy's last top goes again: a pointer held still while the list autoscrolls sends no move.
