@@ -222,12 +222,13 @@ namespace Tests
 
         /// <summary>
         /// Clicks the control showing aText (or with the id aText) as the browser would: the event goes to the
-        /// nearest control, itself or an ancestor, that listens for a click.
+        /// nearest control, itself or an ancestor, that listens for a click. Returns that control's id.
         /// </summary>
-        public void Click(string aText)
+        public string Click(string aText)
         {
             string id = Awaiting(() => Clickable(aText));
             Send(id, Regex.Match(Statements, @"xappforms\.tx\('" + id + @"',\s*'(v?click)'").Groups[1].Value);
+            return id;
         }
 
         private string Clickable(string aText)
@@ -248,14 +249,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// Clicks and, as the browser's dialog widget does, answers each dialog the click opens with 'open'.
+        /// Clicks and, as the browser's dialog widget does, answers with 'open' every dialog that opens after the
+        /// click, until it has answered the one the click opens: the dialog whose openbtnselector names the
+        /// clicked control or, for a dialog that names no opener, the one with the class aDialog.
         /// </summary>
-        public void ClickOpen(string aText)
+        public void ClickOpen(string aText, string aDialog = null)
         {
-            Click(aText);
-            foreach (Match dialog in Regex.Matches(PollUntil(".data('ohj').open()"), @"\$\('#(c\d+)'\)\.data\('ohj'\)\.open\(\)"))
+            string clicked = Click(aText);
+            for (bool opened = false; !opened;)
             {
-                Send(dialog.Groups[1].Value, "open");
+                foreach (Match dialog in Regex.Matches(PollUntil(".data('ohj').open()"), @"\$\('#(c\d+)'\)\.data\('ohj'\)\.open\(\)"))
+                {
+                    string id = dialog.Groups[1].Value;
+                    Send(id, "open");
+                    opened |= aDialog == null ? Regex.IsMatch(Statements, @"attr\('id',""" + id + @"""\)[^\n]*\.attr\(""data-openbtnselector"",""#" + clicked + @"""\)") : Ancestor(id, aDialog) == id;
+                }
             }
         }
 

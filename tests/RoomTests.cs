@@ -247,7 +247,7 @@ namespace Tests
                 string satellites = tab.IdOfClass("action-zone");
                 Group(tab, "Kitchen", "Bathroom");
                 tab.PollUntil("$('#" + satellites + "').stop(true,true).fadeIn(0)");
-                tab.ClickOpen(satellites);
+                tab.ClickOpen(satellites, "static-zone-dialog");
                 string checkbox = tab.FindIn(tab.IdOfClass("static-zone-dialog"), "widget-select-checkbox");
                 ClickWithin(tab, "Bathroom", "zone-widget-select-header");
                 tab.PollUntil("$('#" + checkbox + "').removeClass(\"icon-Checkbox-selected\")");
@@ -279,7 +279,7 @@ namespace Tests
             }
             string label = aTab.IdOfClass("header-widget-room-text");
             int from = aTab.Statements.Length;
-            aTab.ClickOpen(label);
+            aTab.ClickOpen(label, "widget-roomselect-dialog");
             aTab.PollUntil(s => aTab.Statements.IndexOf("(\"" + aRoom + "\")", from) >= 0);
             ClickWithin(aTab, aRoom, "roomselect-widget-text");
             aTab.PollUntil(s => aTab.Statements.IndexOf("$('#" + label + "').text(\"" + aRoom + "\")", from) >= 0 && aTab.Statements.IndexOf(".data('ohj').close()", from) >= 0);
@@ -367,7 +367,7 @@ namespace Tests
         private static void Group(KazooTab aTab, string aSender, string aListener)
         {
             OpenMultiroom(aTab);
-            aTab.ClickOpen(aTab.FindIn(Tile(aTab, aSender), "common-raised-button"));
+            aTab.ClickOpen(aTab.FindIn(Tile(aTab, aSender), "common-raised-button"), "roomselect-group-widget");
             ClickWithin(aTab, aListener, "zone-item-widget");
         }
     }
