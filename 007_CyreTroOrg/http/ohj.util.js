@@ -57,10 +57,9 @@
         if (window.ResizeObserver) { new window.ResizeObserver(check).observe(aElement); } else { $(window).on('vresize', check); }
     };
 
-    // Calls aFunction at most once per aWait ms, and once more after the last call.
+    // Calls aFunction at most once per aWait ms, and once more after the last call; cancel() drops that one.
     $.ohj.throttle = function (aFunction, aWait) {
-        var last = 0, timer = null;
-        return function () {
+        var last = 0, timer = null, throttled = function () {
             var self = this, args = arguments, now = new Date().getTime();
             clearTimeout(timer);
             if (now - last >= aWait) {
@@ -70,5 +69,7 @@
                 timer = setTimeout(function () { last = new Date().getTime(); aFunction.apply(self, args); }, aWait);
             }
         };
+        throttled.cancel = function () { clearTimeout(timer); };
+        return throttled;
     };
 }(jQuery));

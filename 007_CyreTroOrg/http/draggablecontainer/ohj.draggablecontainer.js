@@ -26,7 +26,8 @@
             return $(document.elementFromPoint(aEvent.clientX, aEvent.clientY)).closest('.ohjdroppable').not(this.el);
         },
         press: function (aDown) {
-            var self = this, dragging = false, over = $(), last = 0, timer, posY, r;
+            var self = this, dragging = false, over = $(), posY, r,
+                move = $.ohj.throttle(function (aPosY) { self.bounds().triggerHandler('ohjdraggablecontainer.dragmove', [aPosY]); }, 50);
             $(document).on('vmousemove.ohjdrag', function (e) {
                 if (!dragging && Math.abs(e.pageY - aDown.pageY) + Math.abs(e.pageX - aDown.pageX) < 5) { return; }
                 if (!dragging) {
@@ -39,15 +40,10 @@
                     self.fire('ohjdraggablecontainer.dragstart', [self.posY(r.top)]);
                 }
                 // The copy's top moves with the pointer from where it was pressed.
-                var t = self.target(e), now = new Date().getTime(), top = r.top + e.pageY - aDown.pageY;
+                var t = self.target(e), top = r.top + e.pageY - aDown.pageY;
                 self.copy.css('top', top);
                 posY = self.posY(top);
-                // At most one move every 50 ms; the last one is sent when its time comes.
-                clearTimeout(timer);
-                timer = setTimeout(function () {
-                    last = new Date().getTime();
-                    self.bounds().triggerHandler('ohjdraggablecontainer.dragmove', [posY]);
-                }, Math.max(0, last + 50 - now));
+                move(posY);
                 if (t[0] !== over[0]) {
                     over = t;
                     t.triggerHandler('vcandrop');
@@ -55,7 +51,7 @@
                 return $.fn.stopEvent(e);
             }).one('vmouseup', function (e) {
                 var b = self.bounds(), r = b.length ? b[0].getBoundingClientRect() : null, t;
-                clearTimeout(timer);
+                move.cancel();
                 $(document).off('vmousemove.ohjdrag');
                 if (!dragging) { return; }
                 // The copy's last top goes again: a pointer held still while the list autoscrolls sends no move.

@@ -14,18 +14,12 @@
                 if (self.readonly || self.$el.hasClass('disabled')) { return; }
                 self.dragging = true;
                 self.fire('ohjdragstart', [self.at(e)]);
-                var last = 0, timer;
-                // At most one move every 100 ms; the last one is sent when its time comes.
+                var drag = $.ohj.throttle(function (aValue) { self.fire('ohjdragging', [aValue]); }, 100);
                 $(document).on('vmousemove.ohjslider', function (m) {
-                    var value = self.at(m);
-                    clearTimeout(timer);
-                    timer = setTimeout(function () {
-                        last = new Date().getTime();
-                        self.fire('ohjdragging', [value]);
-                    }, Math.max(0, last + 100 - new Date().getTime()));
+                    drag(self.at(m));
                     return $.fn.stopEvent(m);
                 }).one('vmouseup', function (u) {
-                    clearTimeout(timer);
+                    drag.cancel();
                     $(document).off('vmousemove.ohjslider');
                     self.dragging = false;
                     self.$el.find('.ohjslider-label').text('');
