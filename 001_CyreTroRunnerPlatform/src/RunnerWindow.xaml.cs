@@ -168,6 +168,7 @@ namespace CyreTro.Runner.Platform
       {
         // Each navigation replaces the browser control instead of reusing it.
         GridInt.Children.Remove(WebBrowserInt);
+        WebBrowserInt.Dispose();
       }
 
       WebBrowserInt = new ChromiumWebBrowser();

@@ -51,8 +51,9 @@ namespace CefSharp.Wpf
 {
     /// <summary>
     /// The browser control: setting Address loads the page, and each load raises FrameLoadStart.
+    /// Dispose releases it; a disposed control raises no more loads.
     /// </summary>
-    public class ChromiumWebBrowser : FrameworkElement
+    public class ChromiumWebBrowser : FrameworkElement, IDisposable
     {
         private string iAddress;
 
@@ -77,6 +78,11 @@ namespace CefSharp.Wpf
         public void SetZoomLevel(double aZoomLevel)
         {
             ZoomLevel = aZoomLevel;
+        }
+
+        public void Dispose()
+        {
+            FrameLoadStart = null;
         }
     }
 }
