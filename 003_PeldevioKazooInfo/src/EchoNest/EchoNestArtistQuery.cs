@@ -52,8 +52,14 @@ namespace Peldevio.Kazoo.Info.EchoNest
 
             iLog.Write("Sending Echo Nest request for artist " + aArtistName + "\n");
 
-            DoQuery(aThread, tokenSource.Token, uriBuilder.ToString(), (response) =>
+            var token = tokenSource.Token;
+            DoQuery(aThread, token, uriBuilder.ToString(), (response) =>
             {
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 if (response == null)
                 {
                     iLog.Write("Echo nest request failed to complete\n");
