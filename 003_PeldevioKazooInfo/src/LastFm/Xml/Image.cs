@@ -36,7 +36,7 @@ namespace Peldevio.Kazoo.Info.LastFm.Xml
         public string Url;
 
         [XmlIgnore]
-        public Uri Uri { get { return new Uri(Url); } } 
+        public Uri Uri { get { return string.IsNullOrEmpty(Url) ? null : new Uri(Url); } } 
 
         public override string ToString()
         {
