@@ -154,6 +154,8 @@ namespace Peldevio.KazooLib.Lib
                 // already opened.
                 if (iRegistration.Count() == 0 && !aOverrideIgnore)
                 {
+                    iTimer.FireIn(Config.kRegistrationDialogStartupWait);
+                    aCallback(false);
                     return;
                 }
                 // Clears any earlier prompt before a new reply arrives.
