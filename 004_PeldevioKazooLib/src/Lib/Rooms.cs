@@ -161,11 +161,12 @@ namespace Peldevio.KazooLib.Lib
         }
 
         /// <summary>
-        /// Called through Join when the current room's StandardRoom goes away. Listeners are not
-        /// told, and iCurrentRoom is left null.
+        /// Called through Join when the current room's StandardRoom goes away. Listeners are
+        /// given null, and iCurrentRoom is left null.
         /// </summary>
         private void RoomRemoved()
         {
+            iRoomSelectedHandler(null);
             iCurrentRoom.Dispose();
             iCurrentRoom = null;
         }
