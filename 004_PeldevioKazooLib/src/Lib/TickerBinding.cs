@@ -41,6 +41,12 @@ namespace Peldevio.KazooLib.Lib
                     iTransportStateBinding = null;
                 }
 
+                if (iCanSeekBinding != null)
+                {
+                    iCanSeekBinding.Dispose();
+                    iCanSeekBinding = null;
+                }
+
                 if (hasSourceControl)
                 {
                     iTransportStateBinding = new Binding<string>(aCurrentRoom.Controller.TransportState, transportState =>
