@@ -346,13 +346,21 @@ namespace Peldevio.KazooLib.Providers
                 // 12-item snapshot gives items 10 and 11.
                 var presets = iSnapshot.Skip(aRange.Begin).Take(aRange.Length).ToList();
 
-                // When disposed, cancelled or the page is empty, the task is returned without a
-                // result and never completes.
+                // An empty page completes with no values, as an unavailable range would be asked
+                // for again at once; when disposed or cancelled the task is cancelled.
                 if (presets.Count > 0 && !iIsDisposed)
                 {
                     var items = presets != null ? LoadedRange.Create(aRange, presets) : LoadedRange.CreateUnavailable<IDraggableListItem<T>>(aRange);
                     tcs.SetResult(items);
                 }
+                else
+                {
+                    tcs.SetResult(LoadedRange.Create(aRange, presets));
+                }
+            }
+            else
+            {
+                tcs.SetCanceled();
             }
 
             return tcs.Task;
