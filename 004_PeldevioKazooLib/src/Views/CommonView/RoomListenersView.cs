@@ -111,6 +111,7 @@ namespace Peldevio.KazooLib.Views.CommonView
             private readonly RoomsWatcher iSatellitesWatcher;
             private readonly WatchableOrdered<IStandardRoom> iWatchableList;
             private readonly List<IStandardRoom> iSatellites;
+            private readonly IWatchableOrdered<IStandardRoom> iListeners;
 
             public ZoneReceiversWithoutSatellitesRooms(IWatchableThread aThread, IZoneSender aZoneSender)
             {
@@ -118,6 +119,7 @@ namespace Peldevio.KazooLib.Views.CommonView
                 iThread = aThread;
                 iSatellites = new List<IStandardRoom>();
                 iWatchableList = new WatchableOrdered<IStandardRoom>(aThread);
+                iListeners = aZoneSender.Listeners;
                 iRoomsWatcher = new RoomsWatcher(aZoneSender.Listeners, RoomAdd, RoomRemove);
                 iSatellitesWatcher = new RoomsWatcher(aZoneSender.Room.Satellites, SatelliteAdd, SatelliteRemove);
             }
@@ -231,13 +233,15 @@ namespace Peldevio.KazooLib.Views.CommonView
             }
 
             /// <summary>
-            /// Re-adds the room without checking that it is still a listener, so a former satellite
-            /// appears even if it never listened.
+            /// Re-adds the room only while it is still a listener of the zone.
             /// </summary>
             private void SatelliteRemove(IStandardRoom aItem, uint aIndex)
             {
                 iSatellites.Remove(aItem);
-                iWatchableList.Add(aItem, CalculateIndex(aItem));
+                if (iListeners.Values.Contains(aItem) && !iWatchableList.Values.Contains(aItem))
+                {
+                    iWatchableList.Add(aItem, CalculateIndex(aItem));
+                }
             }
 
             /// <summary>
