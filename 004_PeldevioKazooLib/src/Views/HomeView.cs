@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Peldevio.KazooLib.Lib;
 using Peldevio.KazooLib.Services;
@@ -202,8 +203,12 @@ namespace Peldevio.KazooLib.Views
             {
                 iPagedList.Clear();
 
-                iLeftInd.Clear();
-                iRightInd.Clear();
+                // CreateControls may have cleared the middle area, arrows and all, already.
+                if (iContainer.Middle.Contains(iLeftInd))
+                {
+                    iContainer.Middle.FindAndRemoveChild(iLeftInd);
+                    iContainer.Middle.FindAndRemoveChild(iRightInd);
+                }
                 iCenteredContainer.Clear();
 
                 ClearIndicatorContainer();
