@@ -300,6 +300,9 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView {
 
             iDisposed = true;
             
+            if (iIndexMap != null) {
+                iFactory.destroyMap(iIndexMap);
+            }
             iIndexMap = null;
 
             base.Dispose();
