@@ -44,6 +44,8 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView
         protected readonly Peldevio.KazooLib.Views.ContentView.EndpointContainerViewHeader iHeader;
         private readonly IPlaylistsController iPlaylists;
         private readonly IMediaEndpointFavouritesManager iFavouritesManager;
+        private readonly uint iImageSize;
+        private IWatchableSnapshot<IMediaDatum> iPendingSnapshot;
 
         public ViewTracksContainer(AppTab aAppTab, IContentBrowser aBrowser, IMediaDatum aMediaDatum, Peldevio.KazooLib.Views.ContentView.ISnapshotProvider<IMediaDatum> aContentData, IWatchable<IRoomController> aWatchableCurrentRoom, ITag aParentTag, IMediaDatum aParentMediaDatum, int aScrollPosition, IProxyMediaEndpoint aMediaEndpoint, Action<int> aScrollPositionChanged, ISearcher aSearcher, uint aImageSize, Action<IMediaDatum> aShowMetadata, IPlaylistsController aPlaylists, IMediaEndpointFavouritesManager aFavouritesManager)
             : base(aScrollPositionChanged)
@@ -62,6 +64,7 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView
             iShowMetadata = aShowMetadata;
             iPlaylists = aPlaylists;
             iFavouritesManager = aFavouritesManager;
+            iImageSize = aImageSize;
             iScroller = iHandlers.HandlerOhJ.CreateScroller(new CyreTro.Org.JScrollerOptions());
             // TuneIn uses its own header, and later needs that concrete type to set the play
             // state.
@@ -85,15 +88,11 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView
             {
                 SetDataProvider(snapshot);
 
-                // Artwork is read from iMediaDatum after SetDataProvider, which may replace it
-                // with the first item when it was null.
-                iHeader.ImageUri = Helper.GetArtwork(iAppTab.Network, iAppTab.Log, iMediaDatum, aImageSize, Config.kDefaultAlbumImage);
-
-                SetTitle();
-                SetSubTitle();
-                SetDescription();
-                
-                iHeader.HideSpinner();
+                // When no datum is known yet, the header is filled after the first-item read.
+                if (iMediaDatum != null || snapshot.Total == 0)
+                {
+                    UpdateHeader();
+                }
             });
 
 
@@ -115,6 +114,17 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView
                     }
                 }
             });
+        }
+
+        private void UpdateHeader()
+        {
+            iHeader.ImageUri = Helper.GetArtwork(iAppTab.Network, iAppTab.Log, iMediaDatum, iImageSize, Config.kDefaultAlbumImage);
+
+            SetTitle();
+            SetSubTitle();
+            SetDescription();
+
+            iHeader.HideSpinner();
         }
 
         protected abstract void SetDescription();
@@ -178,11 +188,19 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView
                 {
                     // With no datum supplied, the first item stands in for it. This runs
                     // asynchronously, so the list appears only after the read.
-                    aSnapshot.Read(0, 1, CancellationToken.None, delegate(IWatchableFragment<IMediaDatum> fragment)
+                    bool reading = iPendingSnapshot != null;
+                    iPendingSnapshot = aSnapshot;
+                    if (!reading)
                     {
-                        iMediaDatum = fragment.Data.First();
-                        CreateListControl(aSnapshot);
-                    });
+                        aSnapshot.Read(0, 1, CancellationToken.None, delegate(IWatchableFragment<IMediaDatum> fragment)
+                        {
+                            var snapshot = iPendingSnapshot;
+                            iPendingSnapshot = null;
+                            iMediaDatum = fragment.Data.First();
+                            CreateListControl(snapshot);
+                            UpdateHeader();
+                        });
+                    }
                 }
             }
             else
