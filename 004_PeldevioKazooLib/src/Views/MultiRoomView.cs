@@ -206,6 +206,7 @@ namespace Peldevio.KazooLib.Views
             iCurrentGroupRoom = null;
             iCommonDialogWidget = null;
             iZoneWidget = null;
+            iNoDataWidget = null;
             iLayout = null;
 
             if (iRoomsBinding != null)
@@ -227,6 +228,12 @@ namespace Peldevio.KazooLib.Views
             {
                 if (iCommonDialogWidget != null)
                 {
+                    iMultiroomScroller.ScrollerDisabled = false;
+                    if (iZoneWidget != null)
+                    {
+                        iZoneWidget.Dispose();
+                        iZoneWidget = null;
+                    }
                     Helper.FindAndRemoveChild(iContainer, iCommonDialogWidget);
                     iCommonDialogWidget = null;
                 }
