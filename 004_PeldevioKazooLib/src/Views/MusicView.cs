@@ -303,9 +303,9 @@ namespace Peldevio.KazooLib.Views
 
                 }
 
-                // Puts back the tile setting saved when the search began. If no search was active,
-                // iBrowseViewSetting still holds its last value, or false if none was saved.
-                if (iMediaEndpoint.Id == TuneInService.kServiceId)
+                // Puts back the tile setting saved when the search began. Nothing is written when
+                // no setting was saved.
+                if (iBVSet)
                 {
                     iPersistence.SetIsTileView(iBrowseViewSetting);
                     iBVSet = false;
