@@ -111,8 +111,9 @@ namespace Peldevio.KazooLib.Views.Search
 
                     iLoadedResults = new List<ISearchViewResults>();
                     iSearchViewSession = iSearchViewSessionFactory.CreateSession(iContainer, iCreateSessionActionWidget);
-                    // Runs once per category as it finishes. It tracks the lowest-indexed category
-                    // with matches, and hides the spinner after the last category reports.
+                    // Runs once per category as it finishes. It tracks the preferred tab if it has
+                    // matches, else the lowest-indexed category with matches, and hides the spinner
+                    // after the last category reports.
                     Action<ISearchViewResults> callback = (ISearchViewResults aResult) =>
                     {
                         // iResults is assigned from the return of Search below, so a callback that
@@ -121,7 +122,7 @@ namespace Peldevio.KazooLib.Views.Search
 
                         if (aResult.Count > 0)
                         {
-                            if (index < iLowestIndexFound)
+                            if (index < iLowestIndexFound && (iLowestIndexFound == int.MaxValue || iResults[iLowestIndexFound].Name != iOpenResult))
                             {
                                 iLowestIndexFound = index;
                             }
@@ -129,6 +130,7 @@ namespace Peldevio.KazooLib.Views.Search
                             // waiting for the other categories.
                             if (aResult.Name == iOpenResult)
                             {
+                                iLowestIndexFound = index;
                                 iResults[index].Show();
                             }
                         }
@@ -151,9 +153,9 @@ namespace Peldevio.KazooLib.Views.Search
                                 else
                                 {
                                     iSearchViewSession.Show();
-                                    // Once everything has loaded, the first category with matches
-                                    // is shown; for example, with counts 0, 3 and 5 it shows index
-                                    // 1.
+                                    // Once everything has loaded, the preferred tab is shown if it
+                                    // has matches, else the first category with matches; for
+                                    // example, with counts 0, 3 and 5 it shows index 1.
                                     iResults[iLowestIndexFound].Show();
                                 }
                             }
