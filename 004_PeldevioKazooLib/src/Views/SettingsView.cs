@@ -50,6 +50,8 @@ namespace Peldevio.KazooLib.Views
 
         List<ISubnet> iSubnets;
 
+        List<IProxyMediaEndpoint> iServerList;
+
         WatchableTimer iTimer;
 
         public SettingsView(AppTab aAppTab, IWatchable<IEnumerable<ISubnet>> aWatchableSubnets, IWatchable<IAdapter> aWatchableAdapter, 
@@ -80,6 +82,7 @@ namespace Peldevio.KazooLib.Views
                     // The names list is built in the same order as iServers.Values, so a dropdown
                     // index equals a position in that list. The Changed handler depends on this.
                     List<IProxyMediaEndpoint> serverList =  iServers.Values.ToList();
+                    iServerList = serverList;
 
                     for (int i = 0; i < serverList.Count(); ++i)
                     {
@@ -231,12 +234,11 @@ namespace Peldevio.KazooLib.Views
             },
             false);
 
-            // SelectedValue is used as an index into a fresh copy of iServers.Values. It is only
-            // correct while that order matches the order used in the last rebuild.
+            // SelectedValue is used as an index into the server list kept by the last rebuild,
+            // which is the list the dropdown names were built from.
             iMediaServerDropdown.Dropdown.Changed += (s, e) => 
             {
-                List<IProxyMediaEndpoint> severList = iServers.Values.ToList();
-                iCurrentServer = severList[iMediaServerDropdown.Dropdown.SelectedValue];
+                iCurrentServer = iServerList[iMediaServerDropdown.Dropdown.SelectedValue];
                 iPlatformRunnerOptions.SetServerOption.Invoke(new ServerOption(iCurrentServer.Id, iCurrentServer.Name));
 
                 iAppHandler.Track("Settings", new Dictionary<string, string> { { "Action", "MediaServer" },
