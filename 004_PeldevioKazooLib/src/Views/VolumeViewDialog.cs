@@ -341,6 +341,10 @@ namespace Peldevio.KazooLib.Views
                                                     // volume; without it the no-volume placeholder shows
                                                     // instead.
                                                     iInnerContainer.Add(iLayout);
+                                                    if (iMasterVolume != null)
+                                                    {
+                                                        iLayout.Top.FindAndRemoveChild(iMasterVolume);
+                                                    }
                                                     iMasterVolume = new VolumeDialWidget(iAppTab, true, true, iHasListeners, iMasterVolumeController);
                                                     iLayout.Top.Add(iMasterVolume);
                                                 }
