@@ -21,6 +21,7 @@ namespace Peldevio.KazooLib.Widgets
         readonly IFolderProvider iFolderProvider;
         CommonDialogWidget iDialog;
         Boolean iDisposed;
+        Boolean iSingleFolderChosen;
         IContainerControl iListContainer;
         List<String> iFolderNames;
         Binding<IEnumerable<IFolder>> iBindingFolders;
@@ -79,8 +80,9 @@ namespace Peldevio.KazooLib.Widgets
                 {
                     // A single folder is chosen and the dialog closed, but the list below is still
                     // built into the closing dialog. With zero folders the list is simply empty.
-                    if (folders.Count() == 1)
+                    if (folders.Count() == 1 && !iSingleFolderChosen)
                     {
+                        iSingleFolderChosen = true;
                         iAddToRequested(folders.Single());
                         CloseDialog();
                     }
