@@ -50,13 +50,16 @@ namespace Peldevio.KazooLib.Widgets.Form
         }
 
         /// <summary>
-        /// The selection is set even after disposal, when iDropdown is null, because only the item
-        /// refresh is guarded.
+        /// Once disposed, neither the items nor the selection are applied to the released
+        /// dropdown.
         /// </summary>
         public void Refresh(List<string> aItems, int aSelectedIndex)
         {
             Refresh(aItems);
-            iDropdown.SelectedValue = aSelectedIndex;
+            iDisposeHandler.WhenNotDisposed(() =>
+            {
+                iDropdown.SelectedValue = aSelectedIndex;
+            });
         }
 
         public string Id
