@@ -79,11 +79,17 @@ namespace Peldevio.KazooLib.Widgets
 
         /// <summary>
         /// Hides the badge after aTimeout, then removes it after the fade. Setting Badge again
-        /// cancels this timer; calling this twice replaces the field without disposing the earlier
-        /// timer.
+        /// cancels this timer; calling this again disposes the earlier timer before starting a new
+        /// one.
         /// </summary>
         public void SetBadgeTimer(uint aTimeout)
         {
+            if (iTimer != null)
+            {
+                iTimer.Dispose();
+                iTimer = null;
+            }
+
             iTimer = new WatchableTimer(iAppTab.Network, () => { HideBadge(); });
             iTimer.FireIn(aTimeout);
         }
