@@ -24,6 +24,7 @@ namespace Peldevio.KazooLib.Widgets.RoomSelect
         AppTab iAppTab;
         readonly ILog iLog;
         NoDataWidget iNoDataWidget;
+        JBorderLayout iLayout;
         int iScrollPosition;
         bool iHasScrolledToSelected;
 
@@ -112,6 +113,7 @@ namespace Peldevio.KazooLib.Widgets.RoomSelect
             layout.Bottom.Add(availableSystemControl);
 
             iContainer.Add(layout);
+            iLayout = layout;
 
             layout.Init();
 
@@ -239,6 +241,12 @@ namespace Peldevio.KazooLib.Widgets.RoomSelect
             {
                 iRoomSelectContainer.Dispose();
                 iRoomSelectContainer = null;
+            }
+
+            if (iLayout != null)
+            {
+                Helper.FindAndRemoveChild(iContainer, iLayout);
+                iLayout = null;
             }
 
             if (iZoneWidget != null)
