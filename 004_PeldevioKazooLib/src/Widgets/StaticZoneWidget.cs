@@ -180,7 +180,7 @@ namespace Peldevio.KazooLib.Widgets
                     iLinkedRoomsContainer.Dispose();
                     iLinkedRoomsContainer = null;
 
-                } else {
+                } else if( iCurrentRoom != null ) {
 
                     CreateLinkedRoomsControls();
                     Bind();
