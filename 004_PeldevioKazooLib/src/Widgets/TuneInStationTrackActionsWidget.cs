@@ -110,7 +110,7 @@ namespace Peldevio.KazooLib.Widgets
             iTopLevelPlayLaterButton = CreateFavouriteButton();
             if (iTopLevelPlayLaterButton != null)
             {
-                iTopLevelButtonsContainer.Add(iTopLevelButtonsContainer);
+                iTopLevelButtonsContainer.Add(iTopLevelPlayLaterButton);
             }
 
             // play
