@@ -42,8 +42,11 @@ namespace Peldevio.KazooLib.Widgets
                 // to this sender is shown by the tick instead.
                 if (zoneReceiver.ZoneSender != null && zoneReceiver.ZoneSender.Room != iSenderRoom)
                 {
-                    // Each update reaching this branch adds another label without removing an
-                    // earlier one.
+                    // Each update reaching this branch replaces any earlier label with a new one.
+                    if (iListeningToLabel != null)
+                    {
+                        Helper.FindAndRemoveChild(labelContainer, iListeningToLabel);
+                    }
                     iListeningToLabel = iHandlers.HandlerOhJ.CreateLabel("Listening to " + iReceiverRoom.ZoneReceiver.Value.ZoneSender.Room.Name).WithClass("zone-item-widget-subheader");
                     labelContainer.Add(iListeningToLabel);
                     (labelContainer as Control).AddClass("zone-item-widget-listening");
