@@ -150,9 +150,8 @@ namespace telreRen
 
                 foreach (var action in aActions)
                 {
-                    // Comparing with First() relies on reference equality of the delegates; the
-                    // same delegate instance appearing twice would start a second chain.
-                    if (action == aActions.First())
+                    // Only the first action has no previous task; every later one continues the chain.
+                    if (previous == null)
                     {
                         previous = new Task(action, cancellationTokenSource.Token);
                         iTasks.Add(previous);
@@ -167,6 +166,9 @@ namespace telreRen
                         iTasks.Add(previous);
                     }
                 }
+
+                // Release the linked source once the whole chain has finished.
+                previous.ContinueWith(t => cancellationTokenSource.Dispose(), TaskScheduler.Default);
             }
 
             public void Start(Action aCallback)
