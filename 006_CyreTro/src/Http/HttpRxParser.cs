@@ -59,7 +59,7 @@ namespace CyreTro.Http
                 var headerParts = kvp.Split(new[] { ':' }, 2);
                 if (headerParts.Length == 2)
                 {
-                    iRequest.AddHeader(headerParts[0], headerParts[1]);
+                    iRequest.AddHeader(headerParts[0], headerParts[1].Trim());
                 }
             }
 
