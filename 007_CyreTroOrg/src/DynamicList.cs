@@ -138,6 +138,14 @@ namespace CyreTro.Org {
             task.ContinueWith(t => {
                 // The result is sent to the watchable thread because the continuation runs on a
                 // thread-pool thread. Cancelling the token stops the continuation from running.
+                if (t.IsFaulted) {
+                    // A failed load is dropped and the window is marked to be requested again.
+                    var exception = t.Exception;
+                    iWatchableThread.Schedule(() => {
+                        if (iRequests.Remove(request)) iRingWindow.DiscardRequestedRange();
+                    });
+                    return;
+                }
                 iWatchableThread.Schedule(() => UpdateRange(t.Result, request));
             }, cancellationSource.Token, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
