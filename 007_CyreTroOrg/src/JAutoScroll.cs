@@ -284,6 +284,7 @@ namespace CyreTro.Org
         {
             iModuleControl.Eval(@"$('#" + iScroller.Id + @"').off('vmousedown');");
             iModuleControl.Eval(@"$('#" + iScroller.Id + @"').off('vmousedownmove');");
+            ((SafeTimer)iWatchableTimer).Cancel();
             iModuleControl.Eval(@"$('body').off('vmouseup." + iScroller.Id + @"');");
         }
     }
