@@ -32,9 +32,9 @@ namespace CyreTro.Org
             {
                 if ( iResize == null )
                 {
-                    // The binding is on the window and has no namespace, so only the first
+                    // The binding is on the window under a namespace of its own, so only the first
                     // subscriber adds it.
-                    ControlEval(string.Format("$(window).on('resize', function(event) {{ xappforms.tx('{0}', 'resize',[]); }});", Id));
+                    ControlEval(string.Format("$(window).on('resize.jbody{0}', function(event) {{ xappforms.tx('{0}', 'resize',[]); }});", Id));
                 }
                 iResize += value;
             }
@@ -43,9 +43,9 @@ namespace CyreTro.Org
                 iResize -= value;
                 if ( iResize == null )
                 {
-                    // off('resize') without a namespace removes every window resize handler on the
-                    // page, including ones from other controls.
-                    ControlEval(string.Format("$(window).off('resize');", iSelector));
+                    // off with this body's namespace removes only its own window resize handler,
+                    // leaving ones from other controls in place.
+                    ControlEval(string.Format("$(window).off('resize.jbody{0}');", Id));
                 }
             }
         }
