@@ -217,7 +217,7 @@ namespace CyreTro.Org
         public void Set(UInt32 aIndex, IControl aControl)
         {
             iControls.Add(aControl);            
-            ControlEval(string.Format("{0}.data('ohj').setXappData({1}, {2});", iSelector, aIndex, aControl.Id));
+            ControlEval(string.Format("{0}.data('ohj').setXappData({1}, '{2}');", iSelector, aIndex, aControl.Id));
         }
 
         public event EventHandler<EventArgs> GetData
