@@ -179,12 +179,18 @@ namespace CyreTro.Org
         {
             add {
                 // posY is sent as a property so OnDragStart can parse it into PositionY.
-                ControlEval(iSelector + ".on('ohjdraggablecontainer.dragstart',function(event,posY) {  xappforms.tx('" + Id + "', 'dragstart',[['posY',posY]]); });");
+                if (iDragStart == null)
+                {
+                    ControlEval(iSelector + ".on('ohjdraggablecontainer.dragstart',function(event,posY) {  xappforms.tx('" + Id + "', 'dragstart',[['posY',posY]]); });");
+                }
                 iDragStart += value; 
             }
             remove {
-                ControlEval(iSelector + ".off('ohjdraggablecontainer.dragstart')");
                 iDragStart -= value; 
+                if (iDragStart == null)
+                {
+                    ControlEval(iSelector + ".off('ohjdraggablecontainer.dragstart')");
+                }
             }
         }
         
