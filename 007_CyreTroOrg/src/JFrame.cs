@@ -20,7 +20,7 @@ namespace CyreTro.Org
 
             // Messages the page sends with postMessage are relayed to the server as the 'message'
             // event, with the data under the key 'message'.
-            ControlEval(string.Format("window.addEventListener('message',function(e) {{ xappforms.tx('{1}', 'message',[['message',e.data]]); }},false);", iSelector, Id));
+            ControlEval(string.Format("window.addEventListener('message',function(e) {{ if (e.source !== {0}[0].contentWindow) return; xappforms.tx('{1}', 'message',[['message',e.data]]); }},false);", iSelector, Id));
 
             // The page's load event is relayed with no properties.
             ControlEval(string.Format("{0}.load(function() {{ xappforms.tx('{1}', 'load',[]); }});", iSelector, Id));
