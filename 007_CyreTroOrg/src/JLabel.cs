@@ -17,13 +17,13 @@ namespace CyreTro.Org
         #endregion
 
         /// <summary>
-        /// The text is sent as encoded HTML, so markup in aText is rendered; unselectable stops
+        /// The text is sent as plain text, so markup in aText is not rendered; unselectable stops
         /// text selection on older browsers.
         /// </summary>
         internal JLabel(IModuleControl aModuleControl, string aText)
             : base(ControlArgs.TrivialElement(aModuleControl, "span"))
         {                        
-            ControlEval(iSelector + ".html(" + aText.EncodeJsonString() + ")");
+            ControlEval(iSelector + ".text(" + aText.EncodeJsonString() + ")");
             iText = aText;
             ControlSetAttribute("unselectable", "on");
             ControlRegisterEventHandler("vclick", OnVclick);
@@ -49,7 +49,7 @@ namespace CyreTro.Org
             {
                 return iText;
             }
-            // Later updates use ControlSetText, unlike the constructor, so the text set here is
+            // Later updates use ControlSetText, like the constructor, so the text set here is
             // not parsed as markup.
             set
             {
