@@ -73,6 +73,8 @@ namespace CyreTro.Org
         public void Clear()
         {
             ControlClear();
+            iCells.Clear();
+            iRowCount = 0;
         }
 
         #region Add a row
