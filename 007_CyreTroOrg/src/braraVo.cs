@@ -236,7 +236,7 @@ namespace CyreTro.Org
         /// Margin 10 becomes "10", and Animate becomes "true" or "false".
         /// </summary>
         internal JColumnLayout(IModuleControl aModuleControl, JColumnLayoutOptions aOptions)
-            : base(ControlArgs.DataElement(aModuleControl, "div", new string[] { "ohj","ohjcolumnlayout", "margin", aOptions.Margin.ToString(), "animate", aOptions.Animate ? "true" : "false", "center", aOptions.Center.ToString(), "colwidth", aOptions.ColWidth.ToString()}))
+            : base(ControlArgs.DataElement(aModuleControl, "div", new string[] { "ohj","ohjcolumnlayout", "margin", aOptions.Margin.ToString(), "animate", aOptions.Animate ? "true" : "false", "center", aOptions.Center ? "true" : "false", "colwidth", aOptions.ColWidth.ToString()}))
         {
             ControlRegisterEventHandler("refresh", OnRefresh);
         }
@@ -647,7 +647,7 @@ namespace CyreTro.Org
         {
             // This returns a new list with the root first. For example, root "R" and path [A, B]
             // give [R, A, B].
-            List<string> path = iValue.ToList();
+            List<string> path = iValue != null ? iValue.ToList() : new List<string>();
             path.Insert(0, iRoot);
             return path;
         }
@@ -927,8 +927,8 @@ namespace CyreTro.Org
         internal JControl(ControlArgs aControlArgs)
             : base(aControlArgs)
         {
-            // This constructor and the fragment one both run decoratePlugin immediately. Only this
-            // one creates the overflow helper.
+            // This constructor and the fragment one both run decoratePlugin immediately. Both
+            // create the overflow helper.
             ControlEval(string.Format("{0}.decoratePlugin()", iSelector));
             iOverflowHelper = new OverflowHelper(this, ControlEval, ControlRegisterEventHandler, iSelector);
         }
@@ -936,6 +936,7 @@ namespace CyreTro.Org
             : base(ControlArgs.HtmlFragment(aModuleControl, aFragmentFormat, aParams))
         {
             ControlEval(string.Format("{0}.decoratePlugin()", iSelector));
+            iOverflowHelper = new OverflowHelper(this, ControlEval, ControlRegisterEventHandler, iSelector);
         }
 
         public void DoAction(string aAction, params string[] aParameters)
