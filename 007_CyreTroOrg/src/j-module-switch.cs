@@ -93,12 +93,11 @@ namespace CyreTro.Org
         public String OnLabel
         {
             get { return this.iOnLabel; }
-            // The label is inserted into a single-quoted script string as it stands, with no
-            // encoding. A quote in the text breaks the call.
+            // The label is sent as an encoded script string, so a quote in the text is kept.
             set
             {
                 this.iOnLabel = value;
-                ControlEval(String.Format("{0}.data('ohj').setOnLabel('{1}');", iSelector, value));
+                ControlEval(String.Format("{0}.data('ohj').setOnLabel({1});", iSelector, value.EncodeJsonString()));
             }
         }
 
@@ -108,7 +107,7 @@ namespace CyreTro.Org
             set
             {
                 this.iOffLabel = value;
-                ControlEval(String.Format("{0}.data('ohj').setOffLabel('{1}');", iSelector, value));
+                ControlEval(String.Format("{0}.data('ohj').setOffLabel({1});", iSelector, value.EncodeJsonString()));
             }
         }
     }
