@@ -43,7 +43,9 @@ namespace CyreTro.MediaEndpoint.Support
                         // data.
                         if (!credentials.Available || !credentials.Enabled || string.IsNullOrEmpty(credentials.Data))
                         {
-                            throw new InvalidCredentialsException("No longer signed in.");
+                            exception = new InvalidCredentialsException("No longer signed in.");
+                            waitHandle.Set();
+                            return;
                         }
 
                         credentialsLoginResult.Data = credentials.Data;
