@@ -75,6 +75,7 @@ namespace CyreTro.MediaEndpoint.Support
         private static readonly TimeSpan kRefreshThreshold = TimeSpan.FromMinutes(3);
         private CancellationTokenSource iCancellationTokenSourceRefresh;
         private DateTime iLastRefresh;
+        private bool iDisposed;
 
         public FavouritesCollection(IWatchableThread aWatchableThread, IFavouritesFactory<T> aFactory, ILog aLog, Func<ISnapshot<T>, CancellationToken, Task<ISnapshot<T>>> aRefreshFn, Func<IMediaDatum, string> aItemKeyFn)
         {
@@ -120,7 +121,13 @@ namespace CyreTro.MediaEndpoint.Support
                 
                 return favourite.ToggleFavourited(aState).ContinueWith(t =>
                 {
-                    Refresh(true);
+                    lock (iLock)
+                    {
+                        if (!iDisposed)
+                        {
+                            Refresh(true);
+                        }
+                    }
                 });
             }
         }
@@ -154,6 +161,11 @@ namespace CyreTro.MediaEndpoint.Support
                             var newDict = new Dictionary<string, IFavourite>();
                             ReadSnapshot(result, newDict, cancelToken).ContinueWith(t2 =>
                             {
+                                // A failed read leaves the current favourites published.
+                                if (t2.Exception != null)
+                                {
+                                    return;
+                                }
                                 // Publishes on the watchable thread and checks cancellation there,
                                 // since a newer refresh may have started in the meantime.
                                 iWatchableThread.Schedule(() =>
@@ -236,6 +248,11 @@ namespace CyreTro.MediaEndpoint.Support
                 // Cancellation also ends the wait.
                 WaitHandle.WaitAny(new WaitHandle[] { waitHandle, aToken.WaitHandle });
 
+                if (result != null)
+                {
+                    throw new InvalidOperationException("Snapshot read failed");
+                }
+
                 return result;
             }, aToken);
         }
@@ -249,6 +266,8 @@ namespace CyreTro.MediaEndpoint.Support
             lock (iLock)
             {
                 iWatchableThread.Assert();
+
+                iDisposed = true;
 
                 if (iCancellationTokenSourceRefresh != null)
                 {
