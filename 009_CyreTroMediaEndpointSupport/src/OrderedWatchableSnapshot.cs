@@ -18,7 +18,7 @@ namespace CyreTro.MediaEndpoint.Support
             var waitHandle = new AutoResetEvent(false);
             
             // Reads the whole source in one request and keeps the first fragment's data.
-            aSnapshot.Read(0, aSnapshot.Total, fragment =>
+            aSnapshot.Read(0, aSnapshot.Total, aCancellationToken, fragment =>
             {
                 // OrderBy is stable, so items the comparer ranks equal keep their source order.
                 iContents = fragment.Data.OrderBy(t => t, aComparer).ToList();
@@ -29,6 +29,8 @@ namespace CyreTro.MediaEndpoint.Support
             aCancellationToken.Register(() => waitHandle.Set());
 
             waitHandle.WaitOne();
+
+            if (iContents == null) aCancellationToken.ThrowIfCancellationRequested();
         }
 
         public IEnumerable<uint> Alpha
