@@ -156,11 +156,12 @@ namespace CyreTro.MediaEndpoint.Support
 
                 // Aborts the in-flight call on cancellation; TrySet calls make the race with the
                 // response callback harmless, since only the first completion wins.
-                token.Register(() =>
+                var registration = token.Register(() =>
                 {
                     async.Abort();
                     taskCompletionSource.TrySetCanceled();
                 });
+                taskCompletionSource.Task.ContinueWith(t => registration.Dispose());
             }
             catch (Exception e)
             {
@@ -232,11 +233,12 @@ namespace CyreTro.MediaEndpoint.Support
                     }
                 });
 
-                token.Register(() =>
+                var registration = token.Register(() =>
                 {
                     async.Abort();
                     taskCompletionSource.TrySetCanceled();
                 });
+                taskCompletionSource.Task.ContinueWith(t => registration.Dispose());
             }
             catch (Exception e)
             {
