@@ -127,7 +127,7 @@ namespace CyreTro.Os
                 // DateTime.MinValue, so the comparison fails and the full body is sent.
                 if (header != null
                     && rangeHeader == null
-                    && resource.LastModifiedTime.CompareTo(lastKnownTime) <= 0)
+                    && new DateTime(resource.LastModifiedTime.ToUniversalTime().Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond).CompareTo(lastKnownTime) <= 0)
                 {
                     Console.WriteLine("RequestResource: " + aLri.FullPathAndQuery() + " SENT 304");
                     aRequest.SendNotModified(iCacheTimeout);
