@@ -214,7 +214,7 @@ namespace Tests
         [Fact]
         public void DetectionPageThenIndexWithCoreThenModuleFilesThenAppStyleSheet()
         {
-            Assert.Contains("?browser=desktop&frame=", Get(iRunner.Uri));
+            Assert.Contains("browser=desktop&frame=", Get(iRunner.Uri));
 
             string index = Get(iRunner.Uri + "?browser=desktop&frame=false");
             Module j = new braraVo("cyretro.org.j", string.Empty);

@@ -24,9 +24,11 @@ namespace CyreTro.Os
                 + "var istouch = 'ontouchstart' in window;"
                 + "var ismobile = false;"
                 + "if (screen.width <= '1000' && screen.height <= '1000') { ismobile = true; }"
-                + "if (!istouch) { window.location += '?browser=desktop&frame=' + frame; }"
-                + "else if (ismobile) { window.location += '?browser=mobile&frame=' + frame; }"
-                + "else { window.location += '?browser=tablet&frame=' + frame; }"
+                + "var url = window.location.href.split('#')[0];"
+                + "url += (url.indexOf('?') < 0) ? '?' : '&';"
+                + "if (!istouch) { window.location = url + 'browser=desktop&frame=' + frame + window.location.hash; }"
+                + "else if (ismobile) { window.location = url + 'browser=mobile&frame=' + frame + window.location.hash; }"
+                + "else { window.location = url + 'browser=tablet&frame=' + frame + window.location.hash; }"
         +"</script></head></html>";
 
         private readonly Framework iFramework;
