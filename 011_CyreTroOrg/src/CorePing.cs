@@ -17,7 +17,7 @@ namespace CyreTro.Org
             : base(ControlArgs.TrivialElement(aModuleControl, "div"))
         {
             iQueue = new Queue<Action>();
-            iPing = String.Format("xappforms.tx('{0}', 'ping', null)", iModuleControl.Id);
+            iPing = String.Format("xappforms.tx('{0}', 'ping', null)", Id);
             ControlRegisterEventHandler("ping", OnPing);
         }
 
