@@ -568,6 +568,10 @@ namespace CyreTro.Qobuz
 
                                       aErrorCallback(aTask.Exception.InnerException);
                                   }
+                                  catch (Exception ex)
+                                  {
+                                      aErrorCallback(ex);
+                                  }
 
                               }, aCancellationToken,
                         TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
