@@ -1163,6 +1163,10 @@ namespace CyreTro.Tidal
 
                         aErrorCallback(aTask.Exception.InnerException);
                     }
+                    catch (Exception e)
+                    {
+                        aErrorCallback(e);
+                    }
                 },
                 aCancellationToken,
                 TaskContinuationOptions.NotOnCanceled,
