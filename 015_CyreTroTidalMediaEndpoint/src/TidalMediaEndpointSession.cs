@@ -276,8 +276,8 @@ namespace CyreTro.Tidal.MediaEndpoint
                                 using (AutoResetEvent waitHandle = new AutoResetEvent(false))
                                 {
                                     // Read reports through callbacks, so the event turns it back
-                                    // into a sequential step. The cancel callback does not set the
-                                    // event, so a cancelled read leaves this wait pending.
+                                    // into a sequential step. A cancelled read calls back
+                                    // nothing, so the wait also ends when the token is cancelled.
                                     snapshot.Read(0, snapshot.Total, cancellationToken,
                                         (fragment) =>
                                         {
@@ -299,7 +299,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                                         }
                                     );
 
-                                    waitHandle.WaitOne();
+                                    WaitHandle.WaitAny(new[] { waitHandle, cancellationToken.WaitHandle });
                                 }
 
                                 // New and Rising items.
@@ -328,7 +328,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                                         }
                                     );
 
-                                    waitHandle.WaitOne();
+                                    WaitHandle.WaitAny(new[] { waitHandle, cancellationToken.WaitHandle });
                                 }
 
                                 // Children are parented to a synthetic feed container whose
@@ -431,7 +431,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                                         }
                                     );
 
-                                    waitHandle.WaitOne();
+                                    WaitHandle.WaitAny(new[] { waitHandle, cancellationToken.WaitHandle });
                                 }
 
                                 // Single throws unless exactly one genre matches level1, and that
@@ -841,7 +841,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                                 }
                             );
 
-                            waitHandle.WaitOne();
+                            WaitHandle.WaitAny(new[] { waitHandle, cancellationToken.WaitHandle });
                         }
 
                         // New and Rising items.
@@ -870,7 +870,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                                 }
                             );
 
-                            waitHandle.WaitOne();
+                            WaitHandle.WaitAny(new[] { waitHandle, cancellationToken.WaitHandle });
                         }
 
                         // Featured entries come first, then rising entries. Each leaf type gets at
