@@ -456,7 +456,7 @@ namespace CyreTro.TuneIn
             string lRetVal = string.Format("{0}:{1}{2}", lHour.ToString("00"), lTime.TimeOfDay.Minutes.ToString("00"), lAmPm);
 
             // Ends with an HTML line break because the result is placed into web page markup.
-            return string.Format("{0} - {1}<br>", lRetVal, Title);
+            return string.Format("{0} - {1}<br>", lRetVal, System.Net.WebUtility.HtmlEncode(Title));
         }
     }
 
