@@ -157,8 +157,10 @@ namespace CyreTro.TuneIn
                             }, null);
                         // Waits at most 2000 ms. On timeout, the snapshot is returned with
                         // hasTopics unchanged.
-                        lWH.WaitOne(2000);
-                        lWH.Dispose();
+                        if (lWH.WaitOne(2000))
+                        {
+                            lWH.Dispose();
+                        }
                     }
 
                     // The single placeholder topic is still returned as the service's own
