@@ -158,23 +158,21 @@ namespace CyreTro.TuneIn
         /// <summary>
         /// CALL ONLY WITH IsStation, IsShow
         /// </summary>
-        public Task<ISnapshot<ISchedule>> GetSchedule()
+        public async Task<ISnapshot<ISchedule>> GetSchedule()
         {
             if (hasSchedule)
             {
                 // Id must be a station or show id, as the summary above requires.
-                var lSs = Client.GetRadioSchedule(this.Id, Client.CancellationToken);
-                if (lSs.Result.Total > 0)
+                var lSs = await Client.GetRadioSchedule(this.Id, Client.CancellationToken).ConfigureAwait(false);
+                if (lSs.Total > 0)
                 {
                     return lSs;
                 }
             }
 
-            TaskCompletionSource<ISnapshot<ISchedule>> lTask = new TaskCompletionSource<ISnapshot<ISchedule>>();
             // This text must stay identical to the check in Schedule.Convert, or that check
             // formats a time for it.
-            lTask.SetResult(new ListSnapshot<ISchedule>(new List<ISchedule>() { new Schedule() { Title = "No schedule information available for this station." } }, "TAG"));
-            return lTask.Task;
+            return new ListSnapshot<ISchedule>(new List<ISchedule>() { new Schedule() { Title = "No schedule information available for this station." } }, "TAG");
         }
         #endregion
 
