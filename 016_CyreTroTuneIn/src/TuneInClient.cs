@@ -18,8 +18,8 @@ namespace CyreTro.TuneIn
         private readonly TuneInSessionOptions iOptions;
         public const string kTuneInCodec = "tunein.com";
         /// <summary>
-        /// Cache of child lists from browse results, keyed by body Key or Text. Access is not
-        /// synchronised, and it is filled on thread-pool continuations.
+        /// Cache of child lists from browse results, keyed by body Key or Text. Access is
+        /// synchronised by locking the dictionary, and it is filled on thread-pool continuations.
         /// </summary>
         private readonly Dictionary<string, List<Child>> BrowseResults;
         
@@ -69,7 +69,10 @@ namespace CyreTro.TuneIn
 
         public bool HasData(string aKey)
         {
-            return BrowseResults.ContainsKey(aKey);
+            lock (BrowseResults)
+            {
+                return BrowseResults.ContainsKey(aKey);
+            }
         }
 
         public Task<ISnapshot<IBody>> BrowseIntoBody(string aUri, CancellationToken aCancellationToken)
@@ -161,7 +164,10 @@ namespace CyreTro.TuneIn
             // Loading the home page empties the whole browse cache. Keys cached from earlier
             // browses are gone afterwards, and BrowseWithKey on them throws until they are fetched
             // again.
-            BrowseResults.Clear();
+            lock (BrowseResults)
+            {
+                BrowseResults.Clear();
+            }
             return GetHomeSnapshot(
                 delegate
                 {
@@ -665,7 +671,11 @@ namespace CyreTro.TuneIn
                     // Reads straight from the cache without a request. An unknown key throws
                     // KeyNotFoundException, which faults the task, so callers should check HasData
                     // first.
-                    var result = BrowseResults[aKey];
+                    List<Child> result;
+                    lock (BrowseResults)
+                    {
+                        result = BrowseResults[aKey];
+                    }
 
                     // Cached lists carry no ETag, so the snapshot has an empty tag.
                     var tag = String.Empty;
@@ -714,13 +724,16 @@ namespace CyreTro.TuneIn
         /// </summary>
         private void AddToCache(string aKey, List<Child> aChildren)
         {
-            if (!BrowseResults.Keys.Contains(aKey))
+            lock (BrowseResults)
             {
-                BrowseResults.Add(aKey, aChildren);
-            }
-            else
-            {
-                BrowseResults[aKey] = aChildren;
+                if (!BrowseResults.Keys.Contains(aKey))
+                {
+                    BrowseResults.Add(aKey, aChildren);
+                }
+                else
+                {
+                    BrowseResults[aKey] = aChildren;
+                }
             }
         }
 
