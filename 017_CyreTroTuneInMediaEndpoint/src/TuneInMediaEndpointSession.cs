@@ -156,8 +156,13 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 // BROWSE_STATION - We have a radio element to process.
                 Task<IRadioRoot> Radio = iClient.DescribeRadio(type, token);
 
-                // Reading Result blocks the watchable thread until the describe call finishes, and
-                // it throws if that call faulted or was cancelled.
+                // Waiting blocks the watchable thread until the describe call finishes; a fault or
+                // cancellation is reported through the error callback instead of being thrown.
+                if (!Described(Radio, token))
+                {
+                    return true;
+                }
+
                 if (Radio.Result.Body.Count() > 0)
                 {
                     // The first body entry also enriches the datum that was browsed, before its
@@ -178,6 +183,11 @@ namespace CyreTro.TuneIn.MediaEndpoint
             {
                 // BROWSE_STATION - We have a program element to process.
                 Task<IProgramRoot> Program = iClient.DescribeProgram(type, token);
+
+                if (!Described(Program, token))
+                {
+                    return true;
+                }
 
                 if (Program.Result.Body.Count() > 0)
                 {
@@ -338,6 +348,27 @@ namespace CyreTro.TuneIn.MediaEndpoint
                         }));
                 }
             });
+        }
+
+        /// <summary>
+        /// Waits for a describe call; false, with the error reported unless the browse was cancelled,
+        /// when it faulted or was cancelled.
+        /// </summary>
+        private bool Described(Task aDescribe, CancellationToken aToken)
+        {
+            try
+            {
+                aDescribe.Wait();
+                return true;
+            }
+            catch (AggregateException e)
+            {
+                if (!aToken.IsCancellationRequested)
+                {
+                    OnError(e.InnerException);
+                }
+                return false;
+            }
         }
 
         private void OnError(Exception aException)
