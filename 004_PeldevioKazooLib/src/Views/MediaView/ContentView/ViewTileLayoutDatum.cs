@@ -301,6 +301,13 @@ namespace Peldevio.KazooLib.Views.MediaView.ContentView
                 throw new ObjectDisposedException("Double dispose of ViewTileLayoutDatum");
 
             iDisposed = true;
+
+            if (iIndexMap != null)
+            {
+                iFactory.destroyMap(iIndexMap);
+                iIndexMap = null;
+            }
+
             base.Dispose();
 
             // Dropping the dimension binding stops resizes from rebuilding the list after
