@@ -71,8 +71,14 @@ namespace Peldevio.Kazoo.Info.LastFm
                 httpReq.UserAgent = "KazooInfo";
             }
 
-            DoQuery(aThread, tokenSource.Token, pRequest, (response) =>
+            var token = tokenSource.Token;
+            DoQuery(aThread, token, pRequest, (response) =>
             {
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 // When this returns false, both watchables have already been marked Failed.
                 if (CheckResponse(iLog, response))
                 {
