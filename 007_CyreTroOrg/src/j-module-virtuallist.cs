@@ -142,7 +142,7 @@ namespace CyreTro.Org
         public void Set(uint aIndex, IControl aControl)
         {
             this.iControls.Add(aControl);
-            ControlEval(string.Format("{0}.data('ohj').setXappData({1}, {2});", iSelector, aIndex, aControl.Id));
+            ControlEval(string.Format("{0}.data('ohj').setXappData({1}, '{2}');", iSelector, aIndex, aControl.Id));
         }
 
         public event EventHandler<EventArgs> Vclick
