@@ -27,7 +27,7 @@ namespace Tests
         private readonly WatchableThread iThread;
         private readonly Sender iSender;
         private readonly XappFormsTabHandler iTab;
-        private readonly braraVoTabHandler iJTab;
+        private readonly JModuleTabHandler iJTab;
 
         public ControlTests()
         {
@@ -35,7 +35,7 @@ namespace Tests
             iSender = new Sender();
             var core = new CoreModule(Path.GetTempPath(), new WatchableThreadTimerFactory(iThread, new UtcNowTimeSource()));
             core.Initialise(new XappFormsHtmlHandler(core), new XappFormsControlHandler(core));
-            var j = new braraVo("cyretro.org.j", Path.GetTempPath());
+            var j = new JModule("cyretro.org.j", Path.GetTempPath());
             j.Initialise(new XappFormsHtmlHandler(j), new XappFormsControlHandler(j));
             iTab = core.CreateTabHandler(iSender, 7, iThread);
             iJTab = j.CreateTabHandler(iTab);

@@ -60,7 +60,7 @@ namespace Tests
 
         public IApp Create(IAppHandler aHandler)
         {
-            aHandler.RegisterXapp(this, "css/app.css", new braraVo("cyretro.org.j", aHandler.AppRoot));
+            aHandler.RegisterXapp(this, "css/app.css", new JModule("cyretro.org.j", aHandler.AppRoot));
             return this;
         }
 
@@ -217,7 +217,7 @@ namespace Tests
             Assert.Contains("browser=desktop&frame=", Get(iRunner.Uri));
 
             string index = Get(iRunner.Uri + "?browser=desktop&frame=false");
-            Module j = new braraVo("cyretro.org.j", string.Empty);
+            Module j = new JModule("cyretro.org.j", string.Empty);
             Module coreModule = new CoreModule(string.Empty, null);
             var module = new XappFormsHtmlHandler(j);
             var core = new XappFormsHtmlHandler(coreModule);

@@ -85,7 +85,7 @@ namespace Peldevio.KazooLib
         private const uint kSettingsModerationTimeout = 1000u;
         private IAppHandler iAppHandler;
         private readonly ResourceFolder iResourceFolder;
-        private readonly braraVo ibraraVo;
+        private readonly JModule iJModule;
         private StandardHouse iStandardHouse;
 
         private readonly IPlatformRunnerOptions iPlatformRunnerOptions;
@@ -125,13 +125,13 @@ namespace Peldevio.KazooLib
             // Resources are served from the http folder under the app root.
             iResourceFolder = new ResourceFolder( mimeTypes, new [] { iAppHandler.AppRoot, "http" } );
 
-            ibraraVo = new braraVo( "cyretro.org.j", iAppHandler.AppRoot );
+            iJModule = new JModule( "cyretro.org.j", iAppHandler.AppRoot );
 
             iOutstandingTabs = new List<IXappFormsTab>();
 
             // Registration hands this object to the handler before the house is built, so the
             // handler may call back before iStandardHouse is set.
-            iAppHandler.RegisterXapp( this, "css/main.css", ibraraVo );
+            iAppHandler.RegisterXapp( this, "css/main.css", iJModule );
             iStandardHouse = new StandardHouse( iAppHandler.TopologyNetwork, iAppHandler.TopologyRooms, aLog );
         }
 
@@ -154,7 +154,7 @@ namespace Peldevio.KazooLib
         public IXappFormsTab CreateTab( IXappFormsTabHandler aHandler )
         {
             Do.Assert( !iDisposed, "Logging for https://insights.xamarin.com/app/APP_ID/issues/46e8087be036c911ba65c22990bf301d17ee5a2a - creating tab on disposed IXappForms" );
-            var tab = new MainTab( iAppHandler, new TabHandlers( aHandler, ibraraVo.CreateTabHandler( aHandler ) ), iStandardHouse, iName, iVersion, iPlatform, iPlatformRunnerOptions, iLog, iSettings, (t) => iOutstandingTabs.Remove(t) );
+            var tab = new MainTab( iAppHandler, new TabHandlers( aHandler, iJModule.CreateTabHandler( aHandler ) ), iStandardHouse, iName, iVersion, iPlatform, iPlatformRunnerOptions, iLog, iSettings, (t) => iOutstandingTabs.Remove(t) );
             iOutstandingTabs.Add(tab);
             return tab;
         }

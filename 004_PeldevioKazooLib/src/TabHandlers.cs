@@ -10,9 +10,9 @@ namespace Peldevio.KazooLib
     public class TabHandlers
     {
         private readonly IXappFormsTabHandler iHandler;
-        private readonly braraVoTabHandler iHandlerOhJ;
+        private readonly JModuleTabHandler iHandlerOhJ;
 
-        public TabHandlers( IXappFormsTabHandler aHandler, braraVoTabHandler aHandlerOhJ )
+        public TabHandlers( IXappFormsTabHandler aHandler, JModuleTabHandler aHandlerOhJ )
         {
             iHandler = aHandler;
             iHandlerOhJ = aHandlerOhJ;
@@ -23,7 +23,7 @@ namespace Peldevio.KazooLib
             get { return iHandler; }
         }
 
-        public braraVoTabHandler HandlerOhJ
+        public JModuleTabHandler HandlerOhJ
         {
             get { return iHandlerOhJ; }
         }

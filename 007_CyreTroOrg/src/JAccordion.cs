@@ -59,7 +59,7 @@ namespace CyreTro.Org
         /// The heights are strings passed to the browser "height" action as given, without any
         /// checks.
         /// </summary>
-        public JAccordion (IModuleControl aModuleControl, braraVoTabHandler aJModuleTabHandler, JAccordionOptions aOptions):
+        public JAccordion (IModuleControl aModuleControl, JModuleTabHandler aJModuleTabHandler, JAccordionOptions aOptions):
             base(ControlArgs.DataElement(aModuleControl, "div", "ohj", "ohjaccordion"))
         {
             Expanded = aOptions.Expanded;

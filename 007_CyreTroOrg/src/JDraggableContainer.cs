@@ -74,7 +74,7 @@ namespace CyreTro.Org
         /// must carry a non-null bounds container; its id is passed to the browser widget as the
         /// "dragboundscontainerid" data attribute.
         /// </summary>
-        public JDraggableContainer (IModuleControl aModuleControl, braraVoTabHandler aJModuleTabHandler, JDraggableContainerOptions aOptions):
+        public JDraggableContainer (IModuleControl aModuleControl, JModuleTabHandler aJModuleTabHandler, JDraggableContainerOptions aOptions):
             base(ControlArgs.DataElement(aModuleControl, "div", "ohj", "ohjdraggablecontainer", "dragboundscontainerid", aOptions.DragBoundsContainer.Id))
         {
             // These names must match the ones the browser scripts send through xappforms.tx. The

@@ -14,7 +14,7 @@ namespace CyreTro.Org
     public class JFileSystemChooser : JContainerControl
     {
         private readonly IXappFormsTabHandler iTab;
-        private readonly braraVoTabHandler iJTab;
+        private readonly JModuleTabHandler iJTab;
         private readonly JFileSystemChooserMode iMode;
         private readonly string iRoot;
         private readonly IFolderWatcherManager iFolderWatcherManager;
@@ -27,7 +27,7 @@ namespace CyreTro.Org
         private string iFile;
         private IDisposable iFolderWatcher;
 
-        internal JFileSystemChooser(IModuleControl aModuleControl, IXappFormsTabHandler aTab, braraVoTabHandler aJTab, JFileSystemChooserMode aMode, IEnumerable<string> aRoot, IFolderWatcherManager aFolderWatcherManager, JFileSystemChooserOptions aOptions)
+        internal JFileSystemChooser(IModuleControl aModuleControl, IXappFormsTabHandler aTab, JModuleTabHandler aJTab, JFileSystemChooserMode aMode, IEnumerable<string> aRoot, IFolderWatcherManager aFolderWatcherManager, JFileSystemChooserOptions aOptions)
             : base(ControlArgs.TrivialElement(aModuleControl, "div"))
         {
             iTab = aTab;

@@ -20,7 +20,7 @@ namespace CyreTro.Org
         private JContainer iContent;
 
         internal JScroller(IModuleControl aModuleControl,
-                           braraVoTabHandler aJModuleTabHandler,
+                           JModuleTabHandler aJModuleTabHandler,
                            JScrollerOptions aOptions
             )
             : base(ControlArgs.DataElement(aModuleControl, "div", "ohj", "ohjscroller",

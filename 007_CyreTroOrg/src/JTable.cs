@@ -18,19 +18,19 @@ namespace CyreTro.Org
         private List<List<JTableCell>> iCells;
         private uint iColumnCount;
         private uint iRowCount;
-        private braraVoTabHandler iJModuleTabHandler;
+        private JModuleTabHandler iJModuleTabHandler;
 
         /// <summary>
         /// With this constructor the column count stays 0, so rows added later have no cells.
         /// </summary>
-        public JTable(IModuleControl aModuleControl, braraVoTabHandler aJModuleTabHandler)
+        public JTable(IModuleControl aModuleControl, JModuleTabHandler aJModuleTabHandler)
             : base(ControlArgs.TrivialElement(aModuleControl, "table"))
         {
             iJModuleTabHandler = aJModuleTabHandler;
             iCells = new List<List<JTableCell>>();
         }
 
-        public JTable(IModuleControl aModuleControl, braraVoTabHandler aJModuleTabHandler, uint aRowCount, uint aColCount)
+        public JTable(IModuleControl aModuleControl, JModuleTabHandler aJModuleTabHandler, uint aRowCount, uint aColCount)
             : base(ControlArgs.TrivialElement(aModuleControl, "table"))
         {
             iJModuleTabHandler = aJModuleTabHandler;

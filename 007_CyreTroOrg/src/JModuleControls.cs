@@ -436,7 +436,7 @@ namespace CyreTro.Org
 
     public class JBorderLayout : JContainerControl, IBasicControl
     {
-        internal JBorderLayout(IModuleControl aModuleControl, IXappFormsTabHandler aXappTabHandler, braraVoTabHandler aJModuleTabHandler, JBorderLayoutOptions aOptions)
+        internal JBorderLayout(IModuleControl aModuleControl, IXappFormsTabHandler aXappTabHandler, JModuleTabHandler aJModuleTabHandler, JBorderLayoutOptions aOptions)
             : base(ControlArgs.DataElement(aModuleControl, "div", new string[] { "ohj","ohjborderlayout", "topheight", aOptions.TopHeight, "leftwidth", aOptions.LeftWidth, "rightwidth", aOptions.RightWidth, "bottomheight", aOptions.BottomHeight, "bottomdrawerstate", aOptions.BottomDrawerState ? "true" : "false", "speed", aOptions.SpeedMs.ToString() }))
         {
             // The server keeps its own copy of the drawer state. Toggle calls update it without
@@ -1043,7 +1043,7 @@ namespace CyreTro.Org
         ///         iDialogHtmlTmpl = new JHtmlFragmentImpl(this, "opener-dialog");
         ///         
         ///         var dialog = new JDialog(this, iDialogHtmlTmpl, new JDialogOptions { OpenBtn = iOpenDialogOpenButton });
-        ///         dialog.ControlParent(iVariables.Find&lt;braraVoTabHandler&gt;().TabAreaControl());
+        ///         dialog.ControlParent(iVariables.Find&lt;JModuleTabHandler&gt;().TabAreaControl());
         /// 
         ///         dialog.OpenButton.AddClass("columns");
         ///      </script>

@@ -9,7 +9,7 @@ namespace CyreTro.Org
     /// Module that serves the shared script, style and image files and creates every control kind;
     /// each factory makes a fresh base control for the tab before wrapping it.
     /// </summary>
-    public class braraVo : Module
+    public class JModule : Module
     {
         private readonly ResourceFolder iResourceFolder;
 
@@ -17,7 +17,7 @@ namespace CyreTro.Org
         /// The module is registered under the fixed name "cyretro.org.j"; resources are looked up
         /// in aRoot and in the "http" folder under aPath.
         /// </summary>
-        public braraVo(string aPath, string aRoot)
+        public JModule(string aPath, string aRoot)
             : base("cyretro.org.j")
         {
             // Only files with these three extensions are served, each with the given content type;
@@ -141,9 +141,9 @@ namespace CyreTro.Org
         /// Returns a handler bound to one tab; controls should be created through it so they all
         /// use the same tab handler.
         /// </summary>
-        public braraVoTabHandler CreateTabHandler(IXappFormsTabHandler aTabHandler)
+        public JModuleTabHandler CreateTabHandler(IXappFormsTabHandler aTabHandler)
         {
-            return new braraVoTabHandler(this, aTabHandler);
+            return new JModuleTabHandler(this, aTabHandler);
         }
 
         internal JSwitch CreateSwitch(IXappFormsTabHandler aTabHandler, JSwitchOptions aOptions)
@@ -203,13 +203,13 @@ namespace CyreTro.Org
         /// <summary>
         /// This overload supplies default chooser options; the other takes them explicitly.
         /// </summary>
-        internal JFileSystemChooser CreateFileSystemChooser(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler, JFileSystemChooserMode aMode, IEnumerable<string> aRoot, IFolderWatcherManager aFolderWatcherManager)
+        internal JFileSystemChooser CreateFileSystemChooser(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler, JFileSystemChooserMode aMode, IEnumerable<string> aRoot, IFolderWatcherManager aFolderWatcherManager)
         {
             var control = CreateControl(aTabHandler);
             return new JFileSystemChooser(control, aTabHandler, aJModuleTabHandler, aMode, aRoot, aFolderWatcherManager, new JFileSystemChooserOptions());
         }
 
-        internal JFileSystemChooser CreateFileSystemChooser(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler, JFileSystemChooserMode aMode, IEnumerable<string> aRoot, IFolderWatcherManager aFolderWatcherManager, JFileSystemChooserOptions aOptions)
+        internal JFileSystemChooser CreateFileSystemChooser(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler, JFileSystemChooserMode aMode, IEnumerable<string> aRoot, IFolderWatcherManager aFolderWatcherManager, JFileSystemChooserOptions aOptions)
         {
             var control = CreateControl(aTabHandler);
             return new JFileSystemChooser(control, aTabHandler, aJModuleTabHandler, aMode, aRoot, aFolderWatcherManager, aOptions);
@@ -232,7 +232,7 @@ namespace CyreTro.Org
         /// the tab-level handler so those controls can create their own child controls on the same
         /// tab.
         /// </summary>
-        internal JScroller CreateScroller(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler, JScrollerOptions aOptions)
+        internal JScroller CreateScroller(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler, JScrollerOptions aOptions)
         {
             var control = CreateControl(aTabHandler);
             return new JScroller(control, aJModuleTabHandler, aOptions);
@@ -244,7 +244,7 @@ namespace CyreTro.Org
             return new JPageNavigator(control, aOptions);
         }
 
-        internal JBorderLayout CreateBorderLayout(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler, JBorderLayoutOptions aOptions)
+        internal JBorderLayout CreateBorderLayout(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler, JBorderLayoutOptions aOptions)
         {
             var control = CreateControl(aTabHandler);
             return new JBorderLayout(control, aTabHandler, aJModuleTabHandler, aOptions);
@@ -253,7 +253,7 @@ namespace CyreTro.Org
         /// <summary>
         /// The tab-level handler is accepted here but not passed to the column layout.
         /// </summary>
-        internal JColumnLayout CreateColumnLayout(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler, JColumnLayoutOptions aOptions)
+        internal JColumnLayout CreateColumnLayout(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler, JColumnLayoutOptions aOptions)
         {
             var control = CreateControl(aTabHandler);
             return new JColumnLayout(control, aOptions);
@@ -347,7 +347,7 @@ namespace CyreTro.Org
             return new JPagedList(control, aOptions);
         }
 
-        internal JAccordion CreateAccordion(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler, JAccordionOptions aOptions)
+        internal JAccordion CreateAccordion(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler, JAccordionOptions aOptions)
         {
             var control = CreateControl(aTabHandler);
             return new JAccordion(control, aJModuleTabHandler, aOptions);
@@ -423,7 +423,7 @@ namespace CyreTro.Org
 
         // table
 
-        public JTable CreateTable(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler)
+        public JTable CreateTable(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler)
         {
             var control = CreateControl(aTabHandler);
             return new JTable(control, aJModuleTabHandler);
@@ -433,7 +433,7 @@ namespace CyreTro.Org
         /// Row and column counts are unsigned, so negative sizes cannot be passed; zero is passed
         /// through unchanged.
         /// </summary>
-        public JTable CreateTable(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler, uint aRowCount, uint aColCount)
+        public JTable CreateTable(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler, uint aRowCount, uint aColCount)
         {
             var control = CreateControl(aTabHandler);
             return new JTable(control, aJModuleTabHandler, aRowCount, aColCount);
@@ -451,7 +451,7 @@ namespace CyreTro.Org
             return new JTableCell(control);
         }
 
-        public JDraggableContainer CreateDraggableContainer(IXappFormsTabHandler aTabHandler, braraVoTabHandler aJModuleTabHandler, JDraggableContainerOptions aOptions)
+        public JDraggableContainer CreateDraggableContainer(IXappFormsTabHandler aTabHandler, JModuleTabHandler aJModuleTabHandler, JDraggableContainerOptions aOptions)
         {
             var control = CreateControl(aTabHandler);
             return new JDraggableContainer(control, aJModuleTabHandler, aOptions);
@@ -462,12 +462,12 @@ namespace CyreTro.Org
     /// Per-tab facade over the module: every call supplies the same stored tab handler, and where
     /// the control needs it, this handler as well.
     /// </summary>
-    public class braraVoTabHandler
+    public class JModuleTabHandler
     {
-        private readonly braraVo iModule;
+        private readonly JModule iModule;
         private readonly IXappFormsTabHandler iTabHandler;
 
-        internal braraVoTabHandler(braraVo aModule, IXappFormsTabHandler aTabHandler)
+        internal JModuleTabHandler(JModule aModule, IXappFormsTabHandler aTabHandler)
         {
             iModule = aModule;
             iTabHandler = aTabHandler;
