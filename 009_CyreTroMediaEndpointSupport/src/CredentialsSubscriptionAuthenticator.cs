@@ -52,19 +52,19 @@ namespace CyreTro.MediaEndpoint.Support
 
                         // The first call on this instance uses Login, and every later call uses
                         // ReLogin.
-                        Func<Task<string>> time = () => iCredentialsSubscription.ReLogin();
+                        Func<Task<string>> login = () => iCredentialsSubscription.ReLogin();
                         if (iFirstLogin)
                         {
                             // The flag is cleared before the call starts, so a failed first login
                             // is still followed by ReLogin.
                             iFirstLogin = false;
-                            time = () => iCredentialsSubscription.Login();
+                            login = () => iCredentialsSubscription.Login();
                         }
 
                         // The continuation runs on the default scheduler, not the watchable
                         // thread. It is skipped on cancellation, and then the wait ends through
                         // the token's handle.
-                        time().ContinueWith(t =>
+                        login().ContinueWith(t =>
                         {
                             if (!t.IsFaulted)
                             {

@@ -32,7 +32,7 @@ namespace Peldevio.KazooLib.Lib
 
         public const int kDefaultTileWidthOffset = 50;
 
-        private readonly ITopologyNetwork ITopologyNetwork;
+        private readonly ITopologyNetwork iNetwork;
         private readonly TabHandlers iHandlers;
         private readonly AppTab iAppTab;
 
@@ -86,7 +86,7 @@ namespace Peldevio.KazooLib.Lib
             iContainer = aContainer as IContainerControl;
             iHandlers = aAppTab.TabHandler;
             iWatchableCurrentRoom = aWatchableCurrentRoom;
-            ITopologyNetwork = aAppTab.Network;
+            iNetwork = aAppTab.Network;
             iNoDataText = aNoDataText;
             iSearcher = aSearcher;
             iPersistence = aPersistence;
@@ -396,7 +396,7 @@ namespace Peldevio.KazooLib.Lib
                 return null;
             }
 
-            if(Helper.IsAlbum(ITopologyNetwork, aMediaDatum))
+            if(Helper.IsAlbum(iNetwork, aMediaDatum))
             {
                 iViewChangeAvailable.Update(false);
 
@@ -410,7 +410,7 @@ namespace Peldevio.KazooLib.Lib
                 return new ViewHolder(viewAlbum);
             }
             
-            if(Helper.IsPlaylist(ITopologyNetwork, aMediaDatum))
+            if(Helper.IsPlaylist(iNetwork, aMediaDatum))
             {
                 iViewChangeAvailable.Update(false);
 
@@ -648,7 +648,7 @@ namespace Peldevio.KazooLib.Lib
 
         private void DoNavigateToMedia(IMediaDatum aMediaDatum, int aScrollPosition, Action<IMediaDatum> aSuccessCallback, Action aErrorCallback)
         {
-            MediaView browsedView = new MediaView(aMediaDatum, Helper.GetTitle(ITopologyNetwork, aMediaDatum, iProxyMediaEndpoint));
+            MediaView browsedView = new MediaView(aMediaDatum, Helper.GetTitle(iNetwork, aMediaDatum, iProxyMediaEndpoint));
             browsedView.ScrollPosition = aScrollPosition;
 
             ISnapshotProvider<IMediaDatum> snapshotProvider;
@@ -744,11 +744,11 @@ namespace Peldevio.KazooLib.Lib
             
             if(iProxyMediaEndpoint.Id == TuneInService.kServiceId)
             {
-                datumTitle = Helper.GetTitle(ITopologyNetwork, aMediaDatum, iProxyMediaEndpoint);
+                datumTitle = Helper.GetTitle(iNetwork, aMediaDatum, iProxyMediaEndpoint);
             }
             else
             {
-                datumTitle = Helper.GetTitle(ITopologyNetwork, aMediaDatum);
+                datumTitle = Helper.GetTitle(iNetwork, aMediaDatum);
             }
 
             MediaView browsedView = new MediaView(aMediaDatum, datumTitle);
@@ -865,7 +865,7 @@ namespace Peldevio.KazooLib.Lib
         {
             get
             {
-                return ITopologyNetwork;
+                return iNetwork;
             }
         }
 

@@ -729,10 +729,10 @@ namespace Peldevio.KazooLib.Lib
 
         public static void FindAndRemoveChild(IContainerControl aParent, IControl aChild)
         {
-            var adas = aParent.Select((control, index) => new { control, index });
-            var l = adas.FirstOrDefault(x => x.control == aChild);
+            var children = aParent.Select((control, index) => new { control, index });
+            var child = children.FirstOrDefault(x => x.control == aChild);
 
-            if (l == null)
+            if (child == null)
             {
                 // Callers must pass a control that is a direct child of the parent, or this
                 // throws.
@@ -740,7 +740,7 @@ namespace Peldevio.KazooLib.Lib
             }
 
             // Controls are compared by reference, so only that exact instance is removed.
-            aParent.Remove((uint)l.index);
+            aParent.Remove((uint)child.index);
         }
 
         public static Task<T> AlreadyCompleted<T>(T aValue)

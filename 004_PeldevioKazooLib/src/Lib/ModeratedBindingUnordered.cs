@@ -49,14 +49,14 @@ namespace Peldevio.KazooLib.Lib
 
         public void UnorderedAdd(T aItem)
         {
-            IControl IControl = iControlFactory(aItem);
+            IControl control = iControlFactory(aItem);
             // The control is created before the item is stored, so a throwing factory leaves the
             // list and the container unchanged.
             iSortedList.Add( aItem, aItem );
             // The index after insertion is the sorted position, which keeps control positions
             // equal to list positions.
             int index = iSortedList.IndexOfKey( aItem );
-            iContainerControl.Insert(IControl, (uint)index);
+            iContainerControl.Insert(control, (uint)index);
             iOnChangedModerator.Signal();
         }
 

@@ -46,7 +46,7 @@ namespace Peldevio.KazooLib.Lib
         private readonly SafeTimer iTimer;
         private readonly IStandardHouse iHouse;
         private readonly RoomsWatcher iWatcher;
-        private readonly ITopologyNetwork ITopologyNetwork;
+        private readonly ITopologyNetwork iNetwork;
         private readonly string iInstallId;
         private IEnumerable<ITopologyRegistration> iRegistration;
         
@@ -56,7 +56,7 @@ namespace Peldevio.KazooLib.Lib
         {
             iDisposeHandler = new DisposeHandler();
             iHouse = aHouse;
-            ITopologyNetwork = aHouse.Network;
+            iNetwork = aHouse.Network;
             iRegistrationEndpoint = aRegistrationEndpoint;
             iInstallId = aInstallId;
 
@@ -147,7 +147,7 @@ namespace Peldevio.KazooLib.Lib
 
         private void Contact(bool aOverrideIgnore, Action<bool> aCallback)
         {
-            ITopologyNetwork.Schedule(() =>
+            iNetwork.Schedule(() =>
             {
                 // Skips the contact when no products are known, unless the caller overrides this.
                 // iRegistration is set only by the watcher, so this assumes the watcher has
@@ -204,7 +204,7 @@ namespace Peldevio.KazooLib.Lib
 
         private void ProcessResponse(JsonValue aJsonResponse, Action<bool> aCallback)
         {
-            ITopologyNetwork.Schedule(() =>
+            iNetwork.Schedule(() =>
             {
                 // First entry wins when product IDs repeat.
                 Dictionary<string, ITopologyRegistration> dict = new Dictionary<string, ITopologyRegistration>();

@@ -18,7 +18,7 @@ namespace Peldevio.KazooLib.Lib
         private readonly SafeTimer iTimer;
         private readonly IStandardHouse iHouse;
         private readonly RoomsWatcher iWatcher;
-        private readonly ITopologyNetwork ITopologyNetwork;
+        private readonly ITopologyNetwork iNetwork;
         private readonly string iInstallId;
         private IEnumerable<ITopologyRegistration> iRegistration;
         private Action<bool> iCallback;
@@ -30,7 +30,7 @@ namespace Peldevio.KazooLib.Lib
             iDisposeHandler = new DisposeHandler();
             iCallback = aCallback;
             iHouse = aHouse;
-            ITopologyNetwork = aHouse.Network;
+            iNetwork = aHouse.Network;
             iRegistrationEndpoint = aRegistrationEndpoint;
             iInstallId = aInstallId;
 
@@ -97,7 +97,7 @@ namespace Peldevio.KazooLib.Lib
 
         private void Contact(Action<bool> aCallback)
         {
-            ITopologyNetwork.Schedule(() =>
+            iNetwork.Schedule(() =>
             {
                 // Unlike Registration, this contacts the service even when the product list is
                 // empty.
@@ -146,7 +146,7 @@ namespace Peldevio.KazooLib.Lib
 
         private void ProcessResponse(JsonValue aJsonResponse, Action<bool> aCallback)
         {
-            ITopologyNetwork.Schedule(() =>
+            iNetwork.Schedule(() =>
             {
                 Dictionary<string, ITopologyRegistration> dict = new Dictionary<string, ITopologyRegistration>();
                 foreach (ITopologyRegistration tr in iRegistration)

@@ -16,7 +16,7 @@ namespace Peldevio.KazooLib.Views
     public class DiscView : SourceView, IMediaPresetSnapshotProvider
     {
         private IRoomController iCurrentRoom;
-        private ITopologyNetwork ITopologyNetwork;
+        private ITopologyNetwork iNetwork;
         private SnapshotProviderPreset iDataMediaPreset;
         private AppTab iAppTab;
         private ViewColumnLayout<IMediaPreset> iView;
@@ -28,7 +28,7 @@ namespace Peldevio.KazooLib.Views
             iContainer = aAppTab.TabHandler.HandlerOhJ.CreateContainer().WithClass("full-height view-disc");
             iContainer.Visible = false;
 
-            ITopologyNetwork = aAppTab.Network;
+            iNetwork = aAppTab.Network;
 
             iContainer.Init();
         }
@@ -49,12 +49,12 @@ namespace Peldevio.KazooLib.Views
                         var artwork = string.Empty;
 
                         // A tile gets empty artwork when the tag or its value is missing.
-                        if (preset.Metadata[ITopologyNetwork.TagManager.Audio.Artwork] != null && 
-                            preset.Metadata[ITopologyNetwork.TagManager.Audio.Artwork].Value != null)
-                            artwork = preset.Metadata[ITopologyNetwork.TagManager.Audio.Artwork].Value;
+                        if (preset.Metadata[iNetwork.TagManager.Audio.Artwork] != null && 
+                            preset.Metadata[iNetwork.TagManager.Audio.Artwork].Value != null)
+                            artwork = preset.Metadata[iNetwork.TagManager.Audio.Artwork].Value;
 
                         return
-                            new ContentItemMenuTileViewPreset(iAppTab, String.Empty, artwork, ITopologyNetwork,
+                            new ContentItemMenuTileViewPreset(iAppTab, String.Empty, artwork, iNetwork,
                                                               preset, false, true, true);
                     }, 
                     "No disc found", 

@@ -15,7 +15,7 @@ namespace Peldevio.KazooLib.Views
     public class ExternalView : SourceView, IMediaPresetSnapshotProvider
     {
         private IRoomController iCurrentRoom;
-        private ITopologyNetwork ITopologyNetwork;
+        private ITopologyNetwork iNetwork;
         private SnapshotProviderPreset iDataMediaPreset;
         private AppTab iAppTab;
         private ViewColumnLayout<IMediaPreset> iView;
@@ -25,7 +25,7 @@ namespace Peldevio.KazooLib.Views
             iAppTab = aAppTab;
             iContainer = aAppTab.TabHandler.HandlerOhJ.CreateContainer().WithClass("full-height common-background view-content-tile");
             iContainer.Visible = false;
-            ITopologyNetwork = aAppTab.Network;
+            iNetwork = aAppTab.Network;
         }
 
         public override void Refresh()
@@ -41,7 +41,7 @@ namespace Peldevio.KazooLib.Views
                 iView = new ViewColumnLayout<IMediaPreset>(iAppTab, iDataMediaPreset,
                     preset =>
                     {
-                        var itemView = new ContentItemMenuTileViewPreset(iAppTab,  Config.kBlankItemIcon, Helper.GetInputIcon(iAppTab.Network, preset), ITopologyNetwork, preset, false, true, true);
+                        var itemView = new ContentItemMenuTileViewPreset(iAppTab,  Config.kBlankItemIcon, Helper.GetInputIcon(iAppTab.Network, preset), iNetwork, preset, false, true, true);
                         return itemView;
                     }, "No unconfigured inputs", "Unconfigured inputs not available", () => {}, iAppTab.Settings.ExternalSettings.Settings.Value.ScrollerPosition,
                      (aScrollerPosition) => 

@@ -13,7 +13,7 @@ namespace Peldevio.KazooLib.Views
     public class RadioView : SourceView, Lib.ContentData.IMediaPresetSnapshotProvider
     {
         private IRoomController iCurrentRoom;
-        private ITopologyNetwork ITopologyNetwork;
+        private ITopologyNetwork iNetwork;
         private Lib.ContentData.SnapshotProviderPreset iDataMediaPreset;
         private AppTab iAppTab;
         private ViewColumnLayout<IMediaPreset> iView;
@@ -27,7 +27,7 @@ namespace Peldevio.KazooLib.Views
             iContainer = iAppTab.TabHandler.HandlerOhJ.CreateContainer().WithClass("full-height common-background view-content-tile view-radio");
             iContainer.Visible = false;
 
-            ITopologyNetwork = aAppTab.Network;
+            iNetwork = aAppTab.Network;
         }
 
         public override void Refresh()
@@ -47,12 +47,12 @@ namespace Peldevio.KazooLib.Views
                         string artwork = String.Empty;
                         // Artwork stays empty when the preset carries no artwork tag or the tag
                         // has no value, so the tile always gets a non-null string.
-                        if (preset.Metadata[ITopologyNetwork.TagManager.Audio.Artwork] != null &&
-                            preset.Metadata[ITopologyNetwork.TagManager.Audio.Artwork].Value != null)
+                        if (preset.Metadata[iNetwork.TagManager.Audio.Artwork] != null &&
+                            preset.Metadata[iNetwork.TagManager.Audio.Artwork].Value != null)
                         {
-                            artwork = preset.Metadata[ITopologyNetwork.TagManager.Audio.Artwork].Value;
+                            artwork = preset.Metadata[iNetwork.TagManager.Audio.Artwork].Value;
                         }
-                        return new ContentItemMenuTileViewPreset(iAppTab, "", artwork, ITopologyNetwork, preset, false, true, true);
+                        return new ContentItemMenuTileViewPreset(iAppTab, "", artwork, iNetwork, preset, false, true, true);
                     },
                     "No radio stations found",
                     "Radio stations not available",

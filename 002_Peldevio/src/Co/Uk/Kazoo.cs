@@ -230,11 +230,11 @@ namespace Peldevio.Co.Uk
                 iPlatformRunnerOptions.GenerateReport = (name, email, comment, isEnhancement) =>
                 {
                     string log = null;
-                    // GenerateReport's return value is negated. A true return from the runner is
-                    // reported to KazooLib as failure, and the log text is passed through either
-                    // way.
-                    bool success = !iRunner.GenerateReport(name, email, comment, isEnhancement, out log);
-                    return new KazooLib.ReportResult(success, log);
+                    // GenerateReport's return value is negated into ReportResult's error flag. A
+                    // true return from the runner is reported to KazooLib as no error, and the log
+                    // text is passed through either way.
+                    bool error = !iRunner.GenerateReport(name, email, comment, isEnhancement, out log);
+                    return new KazooLib.ReportResult(error, log);
                 };
                 iPlatformRunnerOptions.ShowAutoLockOption = iRunner.ShowAutoLockOption;
                 iPlatformRunnerOptions.AutoLockOption = iRunner.AutoLock;
