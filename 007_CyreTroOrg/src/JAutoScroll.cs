@@ -160,7 +160,7 @@ namespace CyreTro.Org
                         iAutoScrolling = false;
                     }
                     
-                    ((SafeTimer)iWatchableTimer).FireIn(aOptions.AutoscrollInterval);
+                    iWatchableTimer.FireIn(aOptions.AutoscrollInterval);
                 }
             );
             
@@ -236,7 +236,7 @@ namespace CyreTro.Org
             iModuleControl.Eval(@"$('body').off('vmouseup." + iScroller.Id + @"');");
             
             //Stop autoscrolling
-            ((SafeTimer)iWatchableTimer).Cancel();
+            iWatchableTimer.Cancel();
             
             // Clearing the flag lets the next mouse move arm the timer again.
             iAutoScrolling = false;
@@ -258,7 +258,7 @@ namespace CyreTro.Org
             // The first move after a stop arms the timer for 100 ms. The flag prevents re-arming
             // on every move.
             if (!iAutoScrolling){
-                ((SafeTimer)iWatchableTimer).FireIn(100);                
+                iWatchableTimer.FireIn(100);                
                 iAutoScrolling = true;
             }
             
@@ -284,7 +284,7 @@ namespace CyreTro.Org
         {
             iModuleControl.Eval(@"$('#" + iScroller.Id + @"').off('vmousedown');");
             iModuleControl.Eval(@"$('#" + iScroller.Id + @"').off('vmousedownmove');");
-            ((SafeTimer)iWatchableTimer).Cancel();
+            iWatchableTimer.Cancel();
             iModuleControl.Eval(@"$('body').off('vmouseup." + iScroller.Id + @"');");
         }
     }

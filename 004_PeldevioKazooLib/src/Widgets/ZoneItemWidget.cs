@@ -49,7 +49,7 @@ namespace Peldevio.KazooLib.Widgets
                     }
                     iListeningToLabel = iHandlers.HandlerOhJ.CreateLabel("Listening to " + iReceiverRoom.ZoneReceiver.Value.ZoneSender.Room.Name).WithClass("zone-item-widget-subheader");
                     labelContainer.Add(iListeningToLabel);
-                    (labelContainer as Control).AddClass("zone-item-widget-listening");
+                    labelContainer.AddClass("zone-item-widget-listening");
                 }
                 else
                 {
@@ -57,7 +57,7 @@ namespace Peldevio.KazooLib.Widgets
                     {
                         Helper.FindAndRemoveChild(labelContainer, iListeningToLabel);
                         iListeningToLabel = null;
-                        (labelContainer as Control).RemoveClass("zone-item-widget-listening");
+                        labelContainer.RemoveClass("zone-item-widget-listening");
                     }
                 }
             });
@@ -100,13 +100,13 @@ namespace Peldevio.KazooLib.Widgets
                 }
                 if (value == State.ON)
                 {
-                    (iContainer as Control).AddClass("common-text-active");
+                    iContainer.AddClass("common-text-active");
                     iCheckbox.AddClass("icon-Checkbox-selected");
                     iCheckbox.RemoveClass("icon-Checkbox");
                 }
                 else if (value == State.OFF)
                 {
-                    (iContainer as Control).RemoveClass("common-text-active");
+                    iContainer.RemoveClass("common-text-active");
                     iCheckbox.AddClass("icon-Checkbox");
                     iCheckbox.RemoveClass("icon-Checkbox-selected");
                 }
