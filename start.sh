@@ -14,4 +14,4 @@ export HTTPS_PROXY=$proxy HTTP_PROXY=$proxy https_proxy=$proxy http_proxy=$proxy
 export NO_PROXY=127.0.0.1,localhost no_proxy=127.0.0.1,localhost
 export SSL_CERT_FILE="$data/ca.pem" XDG_DATA_HOME="$data"
 echo "browser: chromium --proxy-server=$proxy <URL> (pages of outside services, e.g. the registration frame)" >&2
-dotnet 002_Peldevio/bin/Debug/net10.0/Peldevio.dll "$@"
+dotnet Peldevio/bin/Debug/net10.0/Peldevio.dll "$@"

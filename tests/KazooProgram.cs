@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace Tests
 {
     /// <summary>
-    /// Runs the program as start.sh does, without the build: stubs/Services first, then 002 with the
+    /// Runs the program as start.sh does, without the build: stubs/Services first, then Peldevio with the
     /// proxy settings and a data folder of its own (kept across a restart when given). Tabs talk to it
     /// over HTTP as the browser's runtime does.
     /// </summary>
@@ -37,7 +37,7 @@ namespace Tests
                 { "NO_PROXY", "127.0.0.1,localhost" }, { "no_proxy", "127.0.0.1,localhost" },
                 { "SSL_CERT_FILE", Path.Combine(DataFolder, "ca.pem") }, { "XDG_DATA_HOME", DataFolder },
             };
-            iProgram = Start(Dll("002_Peldevio", "Peldevio"), env, aArguments);
+            iProgram = Start(Dll("Peldevio", "Peldevio"), env, aArguments);
             Url = ReadLine(iProgram, "http://");
             Base = new Uri(Url).GetLeftPart(UriPartial.Authority);
             // The output and the log keep coming; read them so a full pipe never blocks the program.

@@ -1,14 +1,14 @@
 // Compile-only stand-in for CefSharp and CefSharp.Wpf, the Chromium browser control that the Windows
-// shell (001 RunnerWindow) embeds. Neither is served by NuGet here, and 001 does not run on this machine
-// (no WPF), so this holds only the members 001 calls, written from its calls: it keeps what it is given
-// and shows no page.
+// shell (CyreTro.Runner.Platform.Windows RunnerWindow) embeds. Neither is served by NuGet here, and the
+// shell does not run on this machine (no WPF), so this holds only the members the shell calls, written
+// from its calls: it keeps what it is given and shows no page.
 using System;
 using System.Windows;
 
 namespace CefSharp
 {
     /// <summary>
-    /// Settings for the browser process; 001 uses the defaults.
+    /// Settings for the browser process; the shell uses the defaults.
     /// </summary>
     public class CefSettings
     {

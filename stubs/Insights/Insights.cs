@@ -1,7 +1,7 @@
 // Compile-only stand-in for Xamarin.Insights, the analytics and crash-report service that the Windows
-// shell (001 FrameworkRunner) starts. It is not served by NuGet here, and 001 does not run on this
-// machine, so this holds only the members 001 calls, written from its calls: it keeps its state and
-// sends nothing (there are no crash reports to purge).
+// shell (CyreTro.Runner.Platform.Windows FrameworkRunner) starts. It is not served by NuGet here, and the
+// shell does not run on this machine, so this holds only the members the shell calls, written from its
+// calls: it keeps its state and sends nothing (there are no crash reports to purge).
 using System;
 using System.Threading.Tasks;
 

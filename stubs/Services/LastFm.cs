@@ -1,6 +1,6 @@
 // Stand-in for the outside Last.fm (http://ws.audioscrobbler.com/2.0/?method=artist.getInfo) and
 // Echo Nest (http://developer.echonest.com/api/v4/artist/profile) web services: biographies and
-// images of the artists and otherArtists of data/catalog.json, in the XML the 003 queries read.
+// images of the artists and otherArtists of data/catalog.json, in the XML the Peldevio.Kazoo.Info queries read.
 // api_key follows the token rule of Program.cs. Errors come as the services' error documents
 // (<lfm status="failed"><error code=".."> and <status><code>..</code>) with HTTP 200, so the client
 // reads them.

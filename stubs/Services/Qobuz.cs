@@ -1,6 +1,6 @@
 // Stand-in for the outside Qobuz web service (https://www.qobuz.com/api.json/0.2/...): featured lists,
 // albums, artists, playlists, search, favourites, user playlists and purchases, in the JSON shapes the
-// 012 client deserializes. Every request needs app_id (400 without); user_auth_token follows the token
+// CyreTro.Qobuz client deserializes. Every request needs app_id (400 without); user_auth_token follows the token
 // rule of Program.cs, and the user routes (favorite/*, playlist/getUserPlaylists, purchase/*) need one.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the outside Tidal web service (https://api.tidalhifi.com/v1/...): sessions, browse roots
 // (featured, rising, genres, moods), artists, albums, playlists, search, favourites, user playlists,
-// recommendations and subscription, in the JSON shapes the 014 client deserializes. Requests carry
+// recommendations and subscription, in the JSON shapes the CyreTro.Tidal client deserializes. Requests carry
 // sessionId (logged in) or token (the application token); both follow the token rule of Program.cs.
 // An unknown session gives 404 on sessions/{id} (the client then logs in again) and 401 elsewhere.
 // Lists carry an ETag and answer 304 to a matching If-None-Match; playlist changes check it (412).

@@ -1,6 +1,6 @@
 // Stand-in for the outside TuneIn OPML web service (https://opml.radiotime.com/...ashx, render=json):
 // browse (home, categories, genres, schedules, topics, presets), describe, search, account check and
-// preset folders, from data/tunein.json, in the {head, body} shapes the 016 client deserializes.
+// preset folders, from data/tunein.json, in the {head, body} shapes the CyreTro.TuneIn client deserializes.
 // partnerId follows the token rule of Program.cs (HTTP 401 otherwise); preset changes need the
 // username and a password that follows the same rule. Presets are kept per username while it runs:
 // each user starts with the folders of the data, the first the default; the home page of a user

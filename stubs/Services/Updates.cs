@@ -1,5 +1,5 @@
 // Stand-in for the maker's update feed (https://updates.vendor.example/applications/kazoo/updates.json, the
-// AutoUpdateFeedLocation that 002 names and 019 HelperAutoUpdate reads): the releases of data/updates.json,
+// AutoUpdateFeedLocation that Peldevio names and CyreTro.Runner.Framework HelperAutoUpdate reads): the releases of data/updates.json,
 // and at each release's address an installer whose bytes name the release.
 using System;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for the maker's outside web services: the product registration service
-// (https://www.registrations.example/api/product-registrations/, called by 004 Lib/RegistrationEndpointPeldevio
+// (https://www.registrations.example/api/product-registrations/, called by Peldevio.KazooLib Lib/RegistrationEndpointPeldevio
 // for Registration and TidalRegistration) with the pages its replies point the app's frame at, and the
 // report handler the runner posts problem reports to (http://reports.vendor.example/api/report).
 // Registration: a query gets a "callback" page for the serial numbers not yet registered (unless put off
