@@ -346,20 +346,13 @@ namespace Peldevio.KazooLib.Providers
                 // 12-item snapshot gives items 10 and 11.
                 var presets = iSnapshot.Skip(aRange.Begin).Take(aRange.Length).ToList();
 
-                // An empty page completes with no values, as an unavailable range would be asked
-                // for again at once; when disposed or cancelled the task is cancelled.
-                if (presets.Count > 0 && !iIsDisposed)
-                {
-                    var items = presets != null ? LoadedRange.Create(aRange, presets) : LoadedRange.CreateUnavailable<IDraggableListItem<T>>(aRange);
-                    tcs.SetResult(items);
-                }
-                else
-                {
-                    tcs.SetResult(LoadedRange.Create(aRange, presets));
-                }
+                // An empty page completes with no values too, as an unavailable range would be
+                // asked for again at once.
+                tcs.SetResult(LoadedRange.Create(aRange, presets));
             }
             else
             {
+                // When disposed or cancelled the task is cancelled.
                 tcs.SetCanceled();
             }
 
