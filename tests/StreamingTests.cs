@@ -67,17 +67,20 @@ namespace Tests
                 tab.PollUntil(s => s.Contains(".html(\"Artists\")") && s.Contains(".html(\"Tracks\")") && s.Contains(".html(\"Albums\")"));
                 ScrollLists(tab, from);
                 tab.PollUntil("Mara Quell");
-                // The tab chosen stays chosen when a later search, which finds artists first, has loaded.
+                // The tab chosen stays chosen when later searches, which find artists first, have loaded.
                 tab.Click(tab.Find(@"\$\('#(c\d+)'\)\.html\(""Albums <small>"));
-                from = tab.Statements.Length;
-                tab.Send(box, "ohjtextboxthrottledchange", "value", "mar");
-                string view = tab.IdOfClass("search-view");
-                string loader = tab.Awaiting(() => Regex.Matches(tab.Statements.Substring(from), @"\$\('#" + view + @"'\)\.append\(\$\('#(c\d+)'\)\)").Select(m => m.Groups[1].Value)
-                    .FirstOrDefault(id => tab.Statements.Contains("$('#" + id + "').addClass(\"spinner iconrotate spinner-lg")));
-                tab.PollUntil(s => tab.Statements.IndexOf("$('#xappforms-pool').append($('#" + loader + "'))", from) > 0);
-                string albums = Regex.Match(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.html\(""Albums <small>").Groups[1].Value;
-                var tabs = Regex.Matches(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.html\(""\w+ <small>").Select(m => m.Groups[1].Value).ToList();
-                Assert.Equal(albums, Regex.Matches(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.addClass\(""common-text-active""\)").Select(m => m.Groups[1].Value).Last(tabs.Contains));
+                foreach (string text in new[] { "mar", "ma" })
+                {
+                    from = tab.Statements.Length;
+                    tab.Send(box, "ohjtextboxthrottledchange", "value", text);
+                    string view = tab.IdOfClass("search-view");
+                    string loader = tab.Awaiting(() => Regex.Matches(tab.Statements.Substring(from), @"\$\('#" + view + @"'\)\.append\(\$\('#(c\d+)'\)\)").Select(m => m.Groups[1].Value)
+                        .FirstOrDefault(id => tab.Statements.Contains("$('#" + id + "').addClass(\"spinner iconrotate spinner-lg")));
+                    tab.PollUntil(s => tab.Statements.IndexOf("$('#xappforms-pool').append($('#" + loader + "'))", from) > 0);
+                    string albums = Regex.Match(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.html\(""Albums <small>").Groups[1].Value;
+                    var tabs = Regex.Matches(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.html\(""\w+ <small>").Select(m => m.Groups[1].Value).ToList();
+                    Assert.Equal(albums, Regex.Matches(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.addClass\(""common-text-active""\)").Select(m => m.Groups[1].Value).Last(tabs.Contains));
+                }
             }
         }
 

@@ -44,6 +44,9 @@ namespace Peldevio.KazooLib.Views
             BrowseTabName = aSettings.BrowseTabName;
             BrowseSplitViewTabName = aSettings.BrowseSplitViewTabName;
             IsTileView = aSettings.IsTileView;
+            SearchText = aSettings.SearchText;
+            SearchTag = aSettings.SearchTag;
+            SearchTabName = aSettings.SearchTabName;
             foreach (string scrollPositionKey in aSettings.ScrollPositionKeys)
             {
                 iScrollPositions[scrollPositionKey] = aSettings.GetScrollPosition(scrollPositionKey);

@@ -66,8 +66,8 @@ namespace Peldevio.KazooLib.Views
 
         /// <summary>
         /// MediaServer, BrowseTabName, ScrollPositions, SelectedIndexes and each history item's
-        /// IsRoot must be present; BrowseSplitViewTabName, IsTileView, BrowserHistory and Datum may
-        /// be missing and keep their defaults.
+        /// IsRoot must be present; BrowseSplitViewTabName, IsTileView, the search text, tag and tab
+        /// name, BrowserHistory and Datum may be missing and keep their defaults.
         /// </summary>
         public IMusicViewSettings Deserialise(JsonObject aData)
         {
@@ -81,6 +81,18 @@ namespace Peldevio.KazooLib.Views
             if (aData["IsTileView"] != null)
             {
                 result.IsTileView = (aData["IsTileView"] as JsonBool).Value;
+            }
+            if (aData["SearchText"] != null)
+            {
+                result.SearchText = (aData["SearchText"] as JsonString).Value;
+            }
+            if (aData["SearchTag"] is JsonObject)
+            {
+                result.SearchTag = (aData["SearchTag"] as JsonObject).ToTag(iTagManager);
+            }
+            if (aData["SearchTabName"] != null)
+            {
+                result.SearchTabName = (aData["SearchTabName"] as JsonString).Value;
             }
             foreach (KeyValuePair<string, JsonValue> scrollPositionsTuple in (aData["ScrollPositions"] as JsonObject))
             {
