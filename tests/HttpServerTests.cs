@@ -104,5 +104,27 @@ namespace Tests
                 Assert.True(fired.Wait(10000));
             }
         }
+
+        [Fact]
+        public void WatchdogPollsAgainAfterANullUriAndFiresOnlyOnFailuresInARow()
+        {
+            var router = new HttpRouter();
+            var server = StartServer(router);
+            var fired = new ManualResetEventSlim();
+            int asked = 0, fetched = 0;
+            // the first poll finds no uri, and then every other fetch finds no page
+            using (var watchdog = new HttpWatchdog(p => Interlocked.Increment(ref asked) == 1 ? null : server.GetUri(p.ToArray()), fired.Set, 50))
+            {
+                router.Add(null, e => Interlocked.Increment(ref fetched) % 2 == 0 ? null : watchdog.HandleRequest(e));
+                watchdog.Start();
+                for (int i = 0; i < 200 && Volatile.Read(ref fetched) < 10 && !fired.IsSet; i++)
+                {
+                    Thread.Sleep(50);
+                }
+                Assert.False(fired.IsSet);
+                Assert.True(Volatile.Read(ref fetched) >= 10);
+                server.Stop();
+            }
+        }
     }
 }

@@ -71,6 +71,10 @@ namespace CyreTro.Http
                             return;
                         }
                     }
+                    else if (aArgs.Error == null)
+                    {
+                        iFailures = 0;
+                    }
 
                     iTimer.Change(iPeriod, Timeout.Infinite);
                 }
@@ -177,6 +181,7 @@ namespace CyreTro.Http
                     {
                         // Got an null uri - probably the network device has not yet initialised itself.
                         iFailures = 0;
+                        iTimer.Change(iPeriod, Timeout.Infinite);
                     }
                 }
             }
