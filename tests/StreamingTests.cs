@@ -253,7 +253,16 @@ namespace Tests
                 tab.Click(tab.TextIn("Favourite Albums", "view-list-item"));
                 AlbumAction(tab, Tile(tab, from, "Hollow Ridge"), "Unfavourite");
                 // My Tidal's favourite albums list is left with one.
-                tab.PollUntil(s => Regex.Matches(s, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.refresh\(1,").Any(m => tab.Statements.IndexOf("attr('id',\"" + m.Groups[1].Value + "\")", from) > 0));
+                Func<int, string> list = n => Regex.Matches(tab.Statements, @"\$\('#(c\d+)'\)\.data\('ohj'\)\.refresh\(" + n + ",").Select(m => m.Groups[1].Value)
+                    .FirstOrDefault(id => tab.Statements.IndexOf("attr('id',\"" + id + "\")", from) > 0);
+                tab.PollUntil(s => list(1) != null);
+                // Left empty, the list is hidden; a favourite made then still reaches it.
+                string nightTram = Tile(tab, from, "Night Tram");
+                AlbumAction(tab, nightTram, "Unfavourite");
+                tab.PollUntil(s => list(0) != null);
+                int emptied = tab.Statements.Length;
+                AlbumAction(tab, nightTram, "Favourite");
+                tab.PollUntil(s => tab.Statements.IndexOf("$('#" + list(1) + "').data('ohj').refresh(1,", emptied) > 0);
             }
         }
 

@@ -143,9 +143,9 @@ namespace CyreTro.Org
 
         public void ContentsChanged(uint aCount)
         {
-            // This acts only when Init() returns false and the list is visible, so changes made
-            // while hidden are not applied here.
-            if (!Init() && Visible)
+            // This acts only when Init() returns false, which it does once the constructor has
+            // initialised the list; a hidden list takes the new count too.
+            if (!Init())
             {
             // iScrollPosition is never updated, so the refresh always passes 0 as the scroll
             // position.
