@@ -69,6 +69,7 @@ namespace CyreTro.MediaEndpoint.Support
                             if (!t.IsFaulted)
                             {
                                 credentialsLoginResult.LoginResult = t.Result;
+                                credentialsLoginResult.IsAuthenticated = true;
                             }
                             else
                             {

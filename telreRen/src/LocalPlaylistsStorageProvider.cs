@@ -242,13 +242,14 @@ namespace telreRen
                 }
 
                 List<IPlaylist> workingPlaylists = new List<IPlaylist>(iCurrentPlaylists);
-                workingPlaylists.Insert((int)aPlaylist.Position, aPlaylist);
+                var now = DateTime.Now;
+                // What is stored, and kept in the in-memory list, gets a fresh UpdateId and
+                // timestamps.
+                var createdPlaylist = new Playlist(aPlaylist) { UpdateId = Guid.NewGuid().ToString(), Created = now, LastModified = now };
+                workingPlaylists.Insert((int)aPlaylist.Position, createdPlaylist);
                 Do.Assert(workingPlaylists.Count(p => p.Id == aPlaylist.Id) == 1);
 
-                var now = DateTime.Now;
-                // What is stored gets a fresh UpdateId and timestamps, but the in-memory list
-                // keeps the caller's object.
-                iStorage.Create(new Playlist(aPlaylist) { UpdateId = Guid.NewGuid().ToString(), Created = now, LastModified = now });
+                iStorage.Create(createdPlaylist);
                 iCurrentPlaylists = RenumberPlaylists(workingPlaylists);
                 UpdateWatchable(iCurrentPlaylists);
             }

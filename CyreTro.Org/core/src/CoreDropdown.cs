@@ -20,6 +20,7 @@ namespace CyreTro.Org
             // Copied so later changes to the caller's dictionary do not affect this control.
             iValues = new Dictionary<String, String>(aValues);
             UpdateValues();
+            ControlRegisterEventHandler("change", OnChange);
         }
 
         private void UpdateValues()

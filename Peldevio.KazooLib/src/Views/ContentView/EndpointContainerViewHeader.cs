@@ -701,8 +701,7 @@ namespace Peldevio.KazooLib.Views.ContentView
                 if (aProxyMediaEndpoint.Id == TuneInService.kServiceId)
                 {
                     // The program widget replaces the default one only for an album whose image
-                    // type begins with "p"; otherwise the widget from the base constructor path is
-                    // reused as it is.
+                    // type begins with "p"; any other album gets the base widget.
                     foreach (ITag tag in aMediaDatum.Type)
                     {
                         if (tag == iAppTab.Network.TagManager.Audio.Album && aMediaDatum[iAppTab.Network.TagManager.Image.Type].Value.StartsWith("p"))
@@ -710,13 +709,18 @@ namespace Peldevio.KazooLib.Views.ContentView
                             iAlbumActions = TrackActionsWidgetFactory.CreateProgamtWidget(iAppTab, iParentScroller, aProxyMediaEndpoint, iWatchableCurrentRoom,
                                  iPlaylists, aFavouritesManager, false, "view-album-details-track-actions", null,
                                  iShowMetadata, null, null);
+                            // SetPlayState relies on this field, so it must be called only after a
+                            // TuneIn item has created its widget here.
+                            iActionWidget = iAlbumActions;
+                            iAlbumActions.SetMediaDatums(new List<IMediaDatum> { iMediaDatum }, true);
+                            iAlbumActions.Container.AddClass("album-actions-widget");
+                            controlsContainer.Add(iAlbumActions);
                         }
-                        // SetPlayState relies on this field, so it must be called only after a
-                        // TuneIn item has created its widget here.
-                        iActionWidget = iAlbumActions;
-                        iAlbumActions.SetMediaDatums(new List<IMediaDatum> { iMediaDatum }, true);
-                        iAlbumActions.Container.AddClass("album-actions-widget");
-                        controlsContainer.Add(iAlbumActions);
+                        else if (tag == iAppTab.Network.TagManager.Audio.Album)
+                        {
+                            base.CreateTracksWidget(aMediaDatum, aProxyMediaEndpoint, controlsContainer, aFavouritesManager, iShowMetadata);
+                            iActionWidget = iAlbumActions;
+                        }
                     }
                 }
             }

@@ -164,14 +164,13 @@ namespace Peldevio.KazooLib.Views.ControlProviders
         }
 
         /// <summary>
-        /// Unlike UnselectTrack this does not check MediaPresetWrapper for null, so it requires
-        /// every tracked row to have content. It also leaves SelectedTracks unchanged.
+        /// Like UnselectTrack this skips rows with no content. It leaves SelectedTracks unchanged.
         /// </summary>
         public void SelectTrack(uint aIndex)
         {
             foreach (IQueueListItemPresetView<T> view in iItems)
             {
-                if (view.MediaPresetWrapper.ListIndex == aIndex)
+                if (view.MediaPresetWrapper != null && view.MediaPresetWrapper.ListIndex == aIndex)
                 {
                     // Headers get only the view marked selected, not the wrapper, so a later
                     // Select on that header will still raise the header callback.
