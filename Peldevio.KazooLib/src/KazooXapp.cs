@@ -129,10 +129,10 @@ namespace Peldevio.KazooLib
 
             iOutstandingTabs = new List<IXappFormsTab>();
 
-            // Registration hands this object to the handler before the house is built, so the
-            // handler may call back before iStandardHouse is set.
-            iAppHandler.RegisterXapp( this, "css/main.css", iJModule );
+            // The house is built before registration hands this object to the handler, which may
+            // call back at once to create a tab.
             iStandardHouse = new StandardHouse( iAppHandler.TopologyNetwork, iAppHandler.TopologyRooms, aLog );
+            iAppHandler.RegisterXapp( this, "css/main.css", iJModule );
         }
 
         public void Suspend() {}
