@@ -173,6 +173,38 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSearchTabChosenComesBackAfterARestart()
+        {
+            string folder;
+            using (var first = new KazooProgram(KazooProgram.DataWithHomeLibrary("Kitchen")))
+            using (var tab = first.OpenTab())
+            {
+                folder = first.DataFolder;
+                SearchTidal(tab, "mara");
+                tab.Click(tab.Find(@"\$\('#(c\d+)'\)\.html\(""Albums <small>"));
+                SettingsTests.WaitFor(() => SettingsTests.Option(folder, "kazoo.viewstate").Contains("\"SearchTabName\":\"Albums\""));
+            }
+            using (var second = new KazooProgram(folder))
+            using (var tab = second.OpenTab())
+            {
+                // Albums, where artists come first.
+                StreamingTests.AlbumsChosen(tab, SearchTidal(tab, "mar"));
+            }
+        }
+
+        /// <summary>
+        /// From Home, logs in to Tidal and searches it for aText until the results have loaded; returns where
+        /// the search began.
+        /// </summary>
+        private static int SearchTidal(KazooTab aTab, string aText)
+        {
+            aTab.Click(aTab.IdOfClass("header-home-icon"));
+            StreamingTests.Login(aTab, "Tidal", "alice@example.com");
+            aTab.PollUntil("Staff Picks");
+            return StreamingTests.Search(aTab, StreamingTests.Created(aTab, 0, "ohjtextbox\").attr(\"data-placeholder\",\"Find Music on Tidal"), aText);
+        }
+
+        [Fact]
         public void AKazooUrlOpensTheRoomSourceAndPlaceItNames()
         {
             using (var program = new KazooProgram(null, "kazoo://open?room=Kitchen&select=music&location=Artists&view=fullscreenheaderinfo"))

@@ -71,15 +71,7 @@ namespace Tests
                 tab.Click(tab.Find(@"\$\('#(c\d+)'\)\.html\(""Albums <small>"));
                 foreach (string text in new[] { "mar", "ma" })
                 {
-                    from = tab.Statements.Length;
-                    tab.Send(box, "ohjtextboxthrottledchange", "value", text);
-                    string view = tab.IdOfClass("search-view");
-                    string loader = tab.Awaiting(() => Regex.Matches(tab.Statements.Substring(from), @"\$\('#" + view + @"'\)\.append\(\$\('#(c\d+)'\)\)").Select(m => m.Groups[1].Value)
-                        .FirstOrDefault(id => tab.Statements.Contains("$('#" + id + "').addClass(\"spinner iconrotate spinner-lg")));
-                    tab.PollUntil(s => tab.Statements.IndexOf("$('#xappforms-pool').append($('#" + loader + "'))", from) > 0);
-                    string albums = Regex.Match(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.html\(""Albums <small>").Groups[1].Value;
-                    var tabs = Regex.Matches(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.html\(""\w+ <small>").Select(m => m.Groups[1].Value).ToList();
-                    Assert.Equal(albums, Regex.Matches(tab.Statements.Substring(from), @"\$\('#(c\d+)'\)\.addClass\(""common-text-active""\)").Select(m => m.Groups[1].Value).Last(tabs.Contains));
+                    AlbumsChosen(tab, Search(tab, box, text));
                 }
             }
         }
@@ -133,6 +125,30 @@ namespace Tests
         /// <summary>
         /// Opens the service from its Home tile and logs in through the tab's credentials panel.
         /// </summary>
+        /// <summary>
+        /// Sends aText to the search box aBox and waits until the search has loaded; returns where it began.
+        /// </summary>
+        internal static int Search(KazooTab aTab, string aBox, string aText)
+        {
+            int from = aTab.Statements.Length;
+            aTab.Send(aBox, "ohjtextboxthrottledchange", "value", aText);
+            string view = aTab.IdOfClass("search-view");
+            string loader = aTab.Awaiting(() => Regex.Matches(aTab.Statements.Substring(from), @"\$\('#" + view + @"'\)\.append\(\$\('#(c\d+)'\)\)").Select(m => m.Groups[1].Value)
+                .FirstOrDefault(id => aTab.Statements.Contains("$('#" + id + "').addClass(\"spinner iconrotate spinner-lg")));
+            aTab.PollUntil(s => aTab.Statements.IndexOf("$('#xappforms-pool').append($('#" + loader + "'))", from) > 0);
+            return from;
+        }
+
+        /// <summary>
+        /// Of the search's tabs made after aFrom, Albums is the one last made active.
+        /// </summary>
+        internal static void AlbumsChosen(KazooTab aTab, int aFrom)
+        {
+            string albums = Regex.Match(aTab.Statements.Substring(aFrom), @"\$\('#(c\d+)'\)\.html\(""Albums <small>").Groups[1].Value;
+            var tabs = Regex.Matches(aTab.Statements.Substring(aFrom), @"\$\('#(c\d+)'\)\.html\(""\w+ <small>").Select(m => m.Groups[1].Value).ToList();
+            Assert.Equal(albums, Regex.Matches(aTab.Statements.Substring(aFrom), @"\$\('#(c\d+)'\)\.addClass\(""common-text-active""\)").Select(m => m.Groups[1].Value).Last(tabs.Contains));
+        }
+
         internal static int Login(KazooTab aTab, string aService, string aUser, string aPassword = "secret")
         {
             aTab.PollUntil("Got a " + aService + " account?");
