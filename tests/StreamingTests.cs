@@ -123,9 +123,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// Opens the service from its Home tile and logs in through the tab's credentials panel.
-        /// </summary>
-        /// <summary>
         /// Sends aText to the search box aBox and waits until the search has loaded; returns where it began.
         /// </summary>
         internal static int Search(KazooTab aTab, string aBox, string aText)
@@ -149,6 +146,9 @@ namespace Tests
             Assert.Equal(albums, Regex.Matches(aTab.Statements.Substring(aFrom), @"\$\('#(c\d+)'\)\.addClass\(""common-text-active""\)").Select(m => m.Groups[1].Value).Last(tabs.Contains));
         }
 
+        /// <summary>
+        /// Opens the service from its Home tile and logs in through the tab's credentials panel.
+        /// </summary>
         internal static int Login(KazooTab aTab, string aService, string aUser, string aPassword = "secret")
         {
             aTab.PollUntil("Got a " + aService + " account?");
